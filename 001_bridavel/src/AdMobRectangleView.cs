@@ -1,0 +1,14 @@
+/*
+ * Placeholder ContentView with no content or behaviour of its own.
+ */
+using Xamarin.Forms;
+
+namespace bridavel
+{
+    public class AdMobRectangleView : ContentView
+    {
+        public AdMobRectangleView()
+        {
+        }
+    }
+}

@@ -1,0 +1,29 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using Rg.Plugins.Popup.Animations;
+
+namespace bridavel
+{
+	[XamlCompilation(XamlCompilationOptions.Compile)]
+	public partial class PopUpMessagePage : Rg.Plugins.Popup.Pages.PopupPage
+	{
+		public string mesage { get; set; }
+		public PopUpMessagePage()
+		{
+			InitializeComponent();
+			MessageLabel.Text = mesage;
+		}
+		protected override void OnAppearing()
+		{
+			base.OnAppearing();
+		}
+		protected override bool OnBackButtonPressed()
+		{
+			return base.OnBackButtonPressed();
+		}
+		protected override bool OnBackgroundClicked()
+		{
+			return base.OnBackgroundClicked();
+		}
+	}
+}

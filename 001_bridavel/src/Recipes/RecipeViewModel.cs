@@ -1,0 +1,12 @@
+using Xamarin.Forms;
+
+namespace bridavel.Recipes
+{
+    public class RecipeViewModel
+    {
+        public RecipeViewModel()
+        {
+            
+        }
+    }
+}
