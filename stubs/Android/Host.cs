@@ -42,6 +42,9 @@ namespace AndroidStandIn
         /// <summary>Errors that reached the UI thread's loop unhandled (on a phone, each would stop the app).</summary>
         public static IList<Exception> Crashes => Ui.Crashes;
 
+        /// <summary>Addresses the app asked the phone to open (in its browser or another app), newest last.</summary>
+        public static readonly List<string> OpenedUris = new List<string>();
+
         /// <summary>The status bar.</summary>
         public static Android.App.NotificationManager Notifications => Android.App.NotificationManager.Instance;
 

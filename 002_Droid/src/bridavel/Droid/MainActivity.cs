@@ -45,7 +45,7 @@ using Xamarin.Facebook.Internal;
 using bridavel.Login;
 using System.IO;
 using Java.IO;
-using static ParseStorage;
+using static bridavel.Droid.ParseStorage;
 using System.Collections.Generic;
 using ServiceStack.Text;
 using System.Linq;
@@ -319,7 +319,7 @@ namespace bridavel.Droid
                 StreamReader file;
                 using (file = System.IO.File.OpenText(path))
                 {
-                    JsonSerializer serializer = new JsonSerializer();
+                    Newtonsoft.Json.JsonSerializer serializer = new Newtonsoft.Json.JsonSerializer();
                     myRecipes = (List<recipeItem>)serializer.Deserialize(file, typeof(List<recipeItem>));
                 }
                 file.Close();

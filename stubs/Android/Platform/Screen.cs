@@ -1,0 +1,138 @@
+// Stand-in for what the phone's screen shows of the Forms platform: the pages on top, the renderers made
+// for them, the dialogs (Page.DisplayAlert/DisplayActionSheet, and any other stand-in's dialogs) and toasts.
+// The stand-in device reads the screen from here and sends its taps here.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using Xamarin.Forms;
+using Xamarin.Forms.Internals;
+using Xamarin.Forms.Platform.Android;
+
+namespace AndroidStandIn
+{
+    public static class Screen
+    {
+        internal static FormsAppCompatActivity Activity { get; set; }
+        static Xamarin.Forms.Platform.Android.AppCompat.Platform Platform => Activity?.Platform;
+
+        /// <summary>The application's main page as shown.</summary>
+        public static Page MainPage => Platform?.Page;
+        /// <summary>The app's modal pages, bottom first.</summary>
+        public static IReadOnlyList<Page> ModalStack => Platform?.Modals ?? new List<Page>();
+        /// <summary>The top modal page, else the main page.</summary>
+        public static Page TopPage => Platform?.CurrentRoot;
+        /// <summary>Whether a page is on the screen (on top, and current in each container above it).</summary>
+        public static bool IsOnScreen(Page page) => Platform?.IsOnScreen(page) ?? false;
+
+        static readonly ConditionalWeakTable<Element, IVisualElementRenderer> renderers = new ConditionalWeakTable<Element, IVisualElementRenderer>();
+        internal static void Remember(Element e, IVisualElementRenderer r) { renderers.Remove(e); renderers.Add(e, r); }
+        internal static void Forget(Element e, IVisualElementRenderer r) { if (renderers.TryGetValue(e, out var cur) && cur == r) renderers.Remove(e); }
+        /// <summary>The renderer the platform made for an element on the screen, if any.</summary>
+        public static IVisualElementRenderer RendererOf(Element e) => e != null && renderers.TryGetValue(e, out var r) ? r : null;
+
+        /// <summary>A tap on a tab header.</summary>
+        public static void TapTab(TabbedPage tabs, int index)
+        {
+            if (RendererOf(tabs) is Xamarin.Forms.Platform.Android.AppCompat.TabbedPageRenderer r) r.TapTab(index);
+            else if (index >= 0 && index < tabs.Children.Count) tabs.CurrentPage = tabs.Children[index];
+        }
+
+        /// <summary>Typing into an entry: it takes focus, gets the text, and the keyboard's action key is pressed.</summary>
+        public static void Type(InputView input, string text)
+        {
+            SetFocused(input, true);
+            if (RendererOf(input) is EntryRenderer er && er.Control != null && input is Entry)
+            {
+                er.Control.RequestFocus();
+                er.Control.Text = text;
+                if (!er.Control.OnEditorAction(er.Control.ImeOptions)) ((Entry)input).SendCompleted();
+                if (er.Control.HasFocus) er.Control.ClearFocus();
+            }
+            else
+            {
+                input.Text = text;
+                if (input is Entry entry) entry.SendCompleted();
+                else if (input is Editor editor) editor.SendCompleted();
+            }
+            SetFocused(input, false);
+        }
+
+        static void SetFocused(VisualElement v, bool focused)
+        {
+            var key = typeof(VisualElement).GetField("IsFocusedPropertyKey", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic)?.GetValue(null) as BindablePropertyKey;
+            if (key != null && v.IsFocused != focused) v.SetValueFromRenderer(key, focused);
+        }
+    }
+
+    /// <summary>A dialog on the screen (an alert or an action sheet): its buttons, and what a tap on one does.</summary>
+    public sealed class Dialog
+    {
+        public Dialog(string title, string message, IEnumerable<string> buttons, Action<string> answer, string cancel = null)
+        {
+            Title = title; Message = message; Buttons = buttons.Where(b => b != null).ToList(); this.answer = answer; Cancel = cancel;
+        }
+        public string Title { get; }
+        public string Message { get; }
+        public IReadOnlyList<string> Buttons { get; }
+        /// <summary>The answer the back button gives (the dialog is cancelled).</summary>
+        public string Cancel { get; }
+        readonly Action<string> answer;
+        internal void Answer(string button) => answer(button);
+    }
+
+    /// <summary>The dialogs and toasts on the screen.</summary>
+    public static class Dialogs
+    {
+        static readonly List<Dialog> shown = new List<Dialog>();
+        static readonly List<string> toasts = new List<string>();
+
+        /// <summary>Shown dialogs, the top one last.</summary>
+        public static IReadOnlyList<Dialog> Shown { get { lock (shown) return shown.ToList(); } }
+        public static Dialog Top { get { lock (shown) return shown.LastOrDefault(); } }
+
+        public static void Show(Dialog dialog) { lock (shown) shown.Add(dialog); }
+        public static void Dismiss(Dialog dialog) { lock (shown) shown.Remove(dialog); }
+
+        /// <summary>A tap on a dialog's button: the dialog closes and gives that answer.</summary>
+        public static void Answer(Dialog dialog, string button)
+        {
+            lock (shown) if (!shown.Remove(dialog)) return;
+            dialog.Answer(button);
+        }
+
+        /// <summary>The back button on a dialog cancels it.</summary>
+        public static void Cancel(Dialog dialog) => Answer(dialog, dialog.Cancel);
+
+        /// <summary>A short message shown for a moment at the bottom of the screen.</summary>
+        public static void Toast(string text) { lock (toasts) toasts.Add(text); }
+        /// <summary>The toasts shown since last asked.</summary>
+        public static IList<string> TakeToasts() { lock (toasts) { var t = toasts.ToList(); toasts.Clear(); return t; } }
+
+        static bool subscribed;
+        internal static void Subscribe(object owner)
+        {
+            if (subscribed) return;
+            subscribed = true;
+            MessagingCenter.Subscribe<Page, AlertArguments>(owner, Page.AlertSignalName, (page, args) =>
+            {
+                var buttons = new List<string>();
+                if (args.Accept != null) buttons.Add(args.Accept);
+                if (args.Cancel != null) buttons.Add(args.Cancel);
+                Show(new Dialog(args.Title, args.Message, buttons, b => args.SetResult(b != null && b == args.Accept && args.Accept != null), args.Cancel));
+            });
+            MessagingCenter.Subscribe<Page, ActionSheetArguments>(owner, Page.ActionSheetSignalName, (page, args) =>
+            {
+                var buttons = new List<string>();
+                if (args.Destruction != null) buttons.Add(args.Destruction);
+                buttons.AddRange(args.Buttons ?? Enumerable.Empty<string>());
+                if (args.Cancel != null) buttons.Add(args.Cancel);
+                Show(new Dialog(args.Title, null, buttons, b => args.SetResult(b), args.Cancel));
+            });
+            MessagingCenter.Subscribe<Page, PromptArguments>(owner, Page.PromptSignalName, (page, args) =>
+            {
+                Show(new Dialog(args.Title, args.Message, new[] { args.Accept, args.Cancel }, b => args.SetResult(b == args.Accept ? (args.InitialValue ?? "") : null), args.Cancel));
+            });
+        }
+    }
+}
