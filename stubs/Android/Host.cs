@@ -63,13 +63,21 @@ namespace AndroidStandIn
                 Application = app;
                 Android.App.Application.Context = app;
                 app.OnCreate();
-                var activity = (Android.App.Activity)Create(activityType);
-                activity.Application = app;
-                CurrentActivity = activity;
-                activity.OnCreate(null);
-                activity.OnStart();
-                activity.OnResume();
+                StartNewActivity(activityType, null);
             });
+        }
+
+        /// <summary>A new activity of the app: created, then OnCreate(null), OnStart and OnResume.</summary>
+        static void StartNewActivity(Type activityType, Android.Content.Intent intent)
+        {
+            var activity = (Android.App.Activity)Create(activityType);
+            activity.Application = Application;
+            if (intent != null) activity.Intent = intent;
+            CurrentActivity = activity;
+            Finished = false;
+            activity.OnCreate(null);
+            activity.OnStart();
+            activity.OnResume();
         }
 
         /// <summary>Android creates app classes through their (IntPtr, JniHandleOwnership) constructor when they have one, else the default one.</summary>
@@ -92,6 +100,12 @@ namespace AndroidStandIn
         internal static void StartActivity(Android.Content.Context from, Android.Content.Intent intent, int? requestCode)
         {
             var current = CurrentActivity;
+            if (intent.Component != null && typeof(Android.App.Activity).IsAssignableFrom(intent.Component) && (current == null || Finished))
+            {
+                // The app has no activity running: Android starts a new one.
+                Ui.Post(() => StartNewActivity(intent.Component, intent));
+                return;
+            }
             if (intent.Component != null && current != null && intent.Component.IsInstanceOfType(current))
             {
                 // The running activity is asked for again (e.g. from a notification): it gets the intent.
@@ -119,6 +133,13 @@ namespace AndroidStandIn
             Finished = true;
         }
     }
+
+    /// <summary>
+    /// Marks a public static parameterless method that the stand-in device (and the tests' setup) runs before it
+    /// starts the app: for services the phone reaches that run on this machine (such as the shop's servers).
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Method)]
+    public sealed class StartWithDeviceAttribute : Attribute { }
 
     /// <summary>The main looper: a thread running queued work one item at a time, with a SynchronizationContext so that async continuations come back to it.</summary>
     public sealed class UiThread
@@ -203,7 +224,10 @@ namespace AndroidStandIn
         /// pending and nothing run for `quiet`; async work that stays pending (awaiting a tap, say) is waited for
         /// until nothing has run for `pendingQuiet`. Gives up after `max`. True when settled.
         /// </summary>
-        public bool WaitIdle(TimeSpan quiet, TimeSpan pendingQuiet, TimeSpan max)
+        public bool WaitIdle(TimeSpan quiet, TimeSpan pendingQuiet, TimeSpan max) => WaitIdle(quiet, pendingQuiet, max, null);
+
+        /// <summary>As WaitIdle; while waitingForUser says so (a dialog is up, say), pending async work counts as settled.</summary>
+        public bool WaitIdle(TimeSpan quiet, TimeSpan pendingQuiet, TimeSpan max, Func<bool> waitingForUser)
         {
             var start = DateTime.UtcNow;
             while (DateTime.UtcNow - start < max)
@@ -214,7 +238,7 @@ namespace AndroidStandIn
                 if (empty && idleFor >= quiet)
                 {
                     var pending = Volatile.Read(ref pendingOperations) > 0 || Volatile.Read(ref pendingTimers) > 0;
-                    if (!pending || idleFor >= pendingQuiet) return true;
+                    if (!pending || idleFor >= pendingQuiet || (waitingForUser != null && waitingForUser())) return true;
                 }
                 Thread.Sleep(10);
             }

@@ -60,6 +60,7 @@ namespace Xamarin.Forms.Platform.Android
         protected internal override void OnResume()
         {
             base.OnResume();
+            Platform?.OnWindowShown();
             if (paused) { paused = false; application?.SendResume(); }
         }
 
@@ -117,7 +118,17 @@ namespace Xamarin.Forms.Platform.Android.AppCompat
             navModel.Push(newRoot, null);
             Application.Current.NavigationProxy.Inner = this;
             Show(newRoot);
-            newRoot.SendAppearing();
+            if (windowShown) newRoot.SendAppearing();
+        }
+
+        bool windowShown;
+
+        /// <summary>The activity's window is on the screen (after its first OnResume): the page on top appears.</summary>
+        public void OnWindowShown()
+        {
+            if (windowShown) return;
+            windowShown = true;
+            CurrentRoot?.SendAppearing();
         }
 
         /// <summary>The page on top: the top modal page, else the main page.</summary>
@@ -136,7 +147,7 @@ namespace Xamarin.Forms.Platform.Android.AppCompat
             CurrentRoot?.SendDisappearing();
             navModel.PushModal(modal);
             Show(modal);
-            if (CurrentRoot == modal) modal.SendAppearing();
+            if (CurrentRoot == modal && windowShown) modal.SendAppearing();
             return Task.CompletedTask;
         }
 

@@ -41,7 +41,7 @@ namespace AndroidStandIn
         /// <summary>Typing into an entry: it takes focus, gets the text, and the keyboard's action key is pressed.</summary>
         public static void Type(InputView input, string text)
         {
-            SetFocused(input, true);
+            Focus(input);
             if (RendererOf(input) is EntryRenderer er && er.Control != null && input is Entry)
             {
                 er.Control.RequestFocus();
@@ -58,10 +58,21 @@ namespace AndroidStandIn
             SetFocused(input, false);
         }
 
+        static VisualElement focusedView;
+
+        /// <summary>A tap on a text box: it takes the focus (the one that had it loses it).</summary>
+        public static void Focus(VisualElement v)
+        {
+            if (focusedView != null && focusedView != v) SetFocused(focusedView, false);
+            if (RendererOf(v) is EntryRenderer er && er.Control != null) er.Control.RequestFocus();
+            SetFocused(v, true);
+        }
+
         static void SetFocused(VisualElement v, bool focused)
         {
             var key = typeof(VisualElement).GetField("IsFocusedPropertyKey", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic)?.GetValue(null) as BindablePropertyKey;
             if (key != null && v.IsFocused != focused) v.SetValueFromRenderer(key, focused);
+            focusedView = focused ? v : (focusedView == v ? null : focusedView);
         }
     }
 

@@ -1,0 +1,602 @@
+// The stand-in device: starts the app as Android does when its icon is tapped (the class marked
+// [Application], then the one marked [Activity(MainLauncher = true)], found by their attributes), shows
+// the screen on top as numbered text lines, and takes taps, typing, the back button and push messages.
+// All app code runs on the app's UI thread; after each command the device waits for that work to settle.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Threading;
+using System.Threading.Tasks;
+using AndroidStandIn;
+using Xamarin.Forms;
+using Xamarin.Forms.Internals;
+
+namespace Device
+{
+    public sealed class Phone
+    {
+        /// <summary>One line of the screen: its text, and what a tap or typing on it does.</summary>
+        public sealed class Line
+        {
+            public string Text { get; internal set; }
+            internal Action Tap;
+            internal InputView Input;
+            internal SearchBar Search;
+            public bool Tappable => Tap != null;
+            public bool Typeable => Input != null || Search != null;
+        }
+
+        readonly string appAssemblyName;
+        List<Line> lines = new List<Line>();
+        int crashesShown;
+
+        /// <param name="appAssemblyName">The app's assembly (its manifest attributes say what to start).</param>
+        public Phone(string appAssemblyName = "bridavel.Droid") { this.appAssemblyName = appAssemblyName; }
+
+        public static UiThread Ui => Host.Ui;
+        /// <summary>Errors that reached the UI thread unhandled since the app started.</summary>
+        public IList<Exception> Errors => Host.Crashes;
+        public Assembly AppAssembly { get; private set; }
+
+        /// <summary>How long the app must stay quiet before a command counts as done.</summary>
+        public TimeSpan Quiet { get; set; } = TimeSpan.FromMilliseconds(150);
+        /// <summary>How long to wait for async work still pending (it may be waiting for a tap) before the screen is shown.</summary>
+        public TimeSpan PendingQuiet { get; set; } = TimeSpan.FromMilliseconds(1500);
+        public TimeSpan MaxWait { get; set; } = TimeSpan.FromSeconds(30);
+
+        /// <summary>Starts the services marked [StartWithDevice], then the app, and waits until it has settled.</summary>
+        public void Start()
+        {
+            AppAssembly = Assembly.Load(new AssemblyName(appAssemblyName));
+            Host.AppAssembly = AppAssembly;
+            StartServices(AppAssembly);
+            var types = TypesOf(AppAssembly);
+            var app = types.FirstOrDefault(t => t.GetCustomAttribute<Android.App.ApplicationAttribute>() != null);
+            var launcher = types.FirstOrDefault(t => t.GetCustomAttribute<Android.App.ActivityAttribute>()?.MainLauncher == true)
+                ?? throw new InvalidOperationException("The app has no activity marked [Activity(MainLauncher = true)].");
+            Host.Launch(app, launcher);
+            Settle();
+        }
+
+        static Type[] TypesOf(Assembly a)
+        {
+            try { return a.GetTypes(); }
+            catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); }
+        }
+
+        static readonly HashSet<string> started = new HashSet<string>();
+
+        /// <summary>Runs every public static method marked [StartWithDevice] in the app's assemblies (once per process).</summary>
+        public static void StartServices(Assembly app)
+        {
+            var seen = new HashSet<string>();
+            var queue = new Queue<Assembly>();
+            queue.Enqueue(app);
+            while (queue.Count > 0)
+            {
+                var a = queue.Dequeue();
+                if (!seen.Add(a.FullName)) continue;
+                foreach (var r in a.GetReferencedAssemblies())
+                {
+                    if (r.Name.StartsWith("System") || r.Name.StartsWith("Microsoft") || r.Name == "netstandard" || r.Name == "mscorlib") continue;
+                    try { queue.Enqueue(Assembly.Load(r)); } catch (IOException) { } catch (BadImageFormatException) { }
+                }
+                foreach (var t in TypesOf(a))
+                    foreach (var m in t.GetMethods(BindingFlags.Public | BindingFlags.Static))
+                        if (m.GetCustomAttribute<StartWithDeviceAttribute>() != null && m.GetParameters().Length == 0)
+                        {
+                            lock (started) if (!started.Add(t.FullName + "." + m.Name)) continue;
+                            m.Invoke(null, null);
+                        }
+            }
+        }
+
+        /// <summary>Waits until the app's work has settled (see UiThread.WaitIdle).</summary>
+        public void Settle() => Ui.WaitIdle(Quiet, PendingQuiet, MaxWait, () => Dialogs.Top != null);
+
+        // ---- commands
+
+        /// <summary>Runs one command line (tap N, type N text, back, push title|body); returns false for quit.</summary>
+        public bool Run(string command, TextWriter output)
+        {
+            command = (command ?? "").Trim();
+            if (command.Length == 0) return true;
+            var space = command.IndexOf(' ');
+            var verb = (space < 0 ? command : command.Substring(0, space)).ToLowerInvariant();
+            var rest = space < 0 ? "" : command.Substring(space + 1);
+            try
+            {
+                switch (verb)
+                {
+                    case "quit": case "exit": return false;
+                    case "tap": Tap(ParseNumber(rest)); break;
+                    case "type":
+                        var sp = rest.IndexOf(' ');
+                        Type(ParseNumber(sp < 0 ? rest : rest.Substring(0, sp)), sp < 0 ? "" : rest.Substring(sp + 1));
+                        break;
+                    case "back": Back(); break;
+                    case "push":
+                        var bar = rest.IndexOf('|');
+                        Push(bar < 0 ? "" : rest.Substring(0, bar).Trim(), bar < 0 ? rest.Trim() : rest.Substring(bar + 1).Trim());
+                        break;
+                    default: output.WriteLine("Commands: tap N | type N text | back | push title|body | quit"); return true;
+                }
+            }
+            catch (ArgumentException e) { output.WriteLine(e.Message); return true; }
+            return true;
+        }
+
+        static int ParseNumber(string s)
+        {
+            if (!int.TryParse(s.Trim(), out var n)) throw new ArgumentException("A line number is needed: " + s);
+            return n;
+        }
+
+        Line LineAt(int n)
+        {
+            if (n < 1 || n > lines.Count) throw new ArgumentException("No line " + n + " on the screen.");
+            return lines[n - 1];
+        }
+
+        /// <summary>Taps the element on line n of the last screen shown (Screen() is read first if none was).</summary>
+        public void Tap(int n)
+        {
+            if (lines.Count == 0) Screen();
+            var line = LineAt(n);
+            if (line.Tap == null) throw new ArgumentException("Nothing happens on a tap of line " + n + ".");
+            Ui.Invoke(line.Tap);
+            Settle();
+        }
+
+        /// <summary>Types text into the entry on line n (it takes focus, gets the text, the keyboard's action key is pressed).</summary>
+        public void Type(int n, string text)
+        {
+            if (lines.Count == 0) Screen();
+            var line = LineAt(n);
+            if (!line.Typeable) throw new ArgumentException("Line " + n + " takes no typing.");
+            Ui.Invoke(() =>
+            {
+                if (line.Input != null) AndroidStandIn.Screen.Type(line.Input, text);
+                else { line.Search.Text = text; line.Search.OnSearchButtonPressed(); }
+            });
+            Settle();
+        }
+
+        /// <summary>The back button: a dialog is cancelled; otherwise the activity handles it (popups, modal pages, navigation).</summary>
+        public void Back()
+        {
+            Ui.Invoke(() =>
+            {
+                var dialog = Dialogs.Top;
+                if (dialog != null) { Dialogs.Cancel(dialog); return; }
+                Host.CurrentActivity?.OnBackPressed();
+            });
+            Settle();
+        }
+
+        /// <summary>A push message arrives: Android creates the app's messaging service (the [Service] class deriving from FirebaseMessagingService) and calls OnMessageReceived on a worker thread.</summary>
+        public void Push(string title, string body)
+        {
+            var service = TypesOf(AppAssembly).FirstOrDefault(t => !t.IsAbstract && t.GetCustomAttribute<Android.App.ServiceAttribute>() != null && DerivesFrom(t, "FirebaseMessagingService"))
+                ?? throw new ArgumentException("The app has no messaging service.");
+            var onMessage = service.GetMethod("OnMessageReceived", BindingFlags.Public | BindingFlags.Instance)
+                ?? throw new ArgumentException("The messaging service has no OnMessageReceived.");
+            var messageType = onMessage.GetParameters()[0].ParameterType;
+            var message = NewRemoteMessage(messageType, title, body);
+            var worker = Task.Run(() =>
+            {
+                var s = Host.CreateService(service);
+                try { onMessage.Invoke(s, new[] { message }); }
+                catch (TargetInvocationException e) { lock (Host.Crashes) Host.Crashes.Add(e.InnerException); }
+            });
+            worker.Wait();
+            Settle();
+        }
+
+        static bool DerivesFrom(Type t, string baseName)
+        {
+            for (var b = t.BaseType; b != null; b = b.BaseType) if (b.Name == baseName) return true;
+            return false;
+        }
+
+        /// <summary>A RemoteMessage carrying a notification with that title and body: made by its (title, body) constructor, or by a static Create/Build(title, body).</summary>
+        static object NewRemoteMessage(Type messageType, string title, string body)
+        {
+            var ctor = messageType.GetConstructor(new[] { typeof(string), typeof(string) });
+            if (ctor != null) return ctor.Invoke(new object[] { title, body });
+            var factory = messageType.GetMethods(BindingFlags.Public | BindingFlags.Static)
+                .FirstOrDefault(m => m.ReturnType == messageType && m.GetParameters().Select(p => p.ParameterType).SequenceEqual(new[] { typeof(string), typeof(string) }));
+            if (factory != null) return factory.Invoke(null, new object[] { title, body });
+            throw new ArgumentException(messageType.FullName + " offers no way to make a message from a title and a body.");
+        }
+
+        // ---- the screen
+
+        /// <summary>The screen as text lines ("N  text"), read on the UI thread.</summary>
+        public IReadOnlyList<string> Screen()
+        {
+            var built = Ui.Invoke(() => new ScreenBuilder().Build());
+            var extra = new List<Line>();
+            List<Exception> newCrashes;
+            lock (Host.Crashes) { newCrashes = Host.Crashes.Skip(crashesShown).ToList(); crashesShown = Host.Crashes.Count; }
+            foreach (var c in newCrashes) extra.Add(new Line { Text = "!! The app stopped with an error: " + c.GetType().Name + ": " + c.Message });
+            lines = extra.Concat(built).ToList();
+            return lines.Select((l, i) => (i + 1).ToString().PadLeft(3) + "  " + l.Text).ToList();
+        }
+
+        /// <summary>The screen as one text.</summary>
+        public string ScreenText() => string.Join(Environment.NewLine, Screen());
+
+        /// <summary>The lines of the last screen shown.</summary>
+        public IReadOnlyList<Line> Lines => lines;
+
+        /// <summary>The number of the first line of the last screen whose text contains the given text, or 0.</summary>
+        public int Find(string text)
+        {
+            if (lines.Count == 0) Screen();
+            var i = lines.FindIndex(l => l.Text.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0);
+            return i + 1;
+        }
+
+        /// <summary>The page on top: a popup, else the top modal page, else the main page.</summary>
+        public static Page TopPage() => Ui.Invoke(() => PopupOnTop() ?? AndroidStandIn.Screen.TopPage);
+
+        /// <summary>The page shown: the top page, followed down through its containers' current pages.</summary>
+        public static Page VisiblePage() => Ui.Invoke(() => Leaf(PopupOnTop() ?? AndroidStandIn.Screen.TopPage));
+
+        static Page Leaf(Page page)
+        {
+            while (true)
+            {
+                switch (page)
+                {
+                    case NavigationPage nav when nav.CurrentPage != null: page = nav.CurrentPage; continue;
+                    case TabbedPage tabs when tabs.CurrentPage != null: page = tabs.CurrentPage; continue;
+                    case FlyoutPage fly when fly.Detail != null: page = fly.IsPresented ? fly.Flyout : fly.Detail; continue;
+                    default: return page;
+                }
+            }
+        }
+
+        /// <summary>The top page of Rg.Plugins.Popup's PopupNavigation stack, if that plugin is in the app (read by reflection).</summary>
+        internal static Page PopupOnTop()
+        {
+            var nav = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType("Rg.Plugins.Popup.Services.PopupNavigation")).FirstOrDefault(t => t != null);
+            var instance = nav?.GetProperty("Instance", BindingFlags.Public | BindingFlags.Static)?.GetValue(null);
+            var stack = instance?.GetType().GetProperty("PopupStack")?.GetValue(instance) as IEnumerable;
+            return stack?.Cast<object>().OfType<Page>().LastOrDefault();
+        }
+
+        sealed class ScreenBuilder
+        {
+            readonly List<Line> lines = new List<Line>();
+            int depth;
+
+            void Add(string text, Action tap = null, InputView input = null, SearchBar search = null)
+            {
+                if (text == null) return;
+                text = text.Replace("\r", "").Replace("\n", " / ").Trim();
+                if (text.Length == 0 && tap == null && input == null) return;
+                lines.Add(new Line { Text = new string(' ', depth * 2) + text, Tap = tap, Input = input, Search = search });
+            }
+
+            public List<Line> Build()
+            {
+                foreach (var n in Host.Notifications.Active)
+                {
+                    var note = n;
+                    Add("(notification) " + note, () => Host.Notifications.Tap(note));
+                }
+                if (Host.Finished) { Add("(the app is closed)"); return lines; }
+                foreach (var t in Dialogs.TakeToasts()) Add("(toast) " + t);
+                lock (Host.OpenedUris) { foreach (var u in Host.OpenedUris) Add("(opened in the browser) " + u); Host.OpenedUris.Clear(); }
+
+                var dialog = Dialogs.Top;
+                if (dialog != null)
+                {
+                    Add("-- dialog --");
+                    if (!string.IsNullOrEmpty(dialog.Title)) Add(dialog.Title);
+                    if (!string.IsNullOrEmpty(dialog.Message)) Add(dialog.Message);
+                    foreach (var b in dialog.Buttons) { var button = b; Add("[ " + b + " ]", () => Dialogs.Answer(dialog, button)); }
+                    return lines;
+                }
+
+                var popup = PopupOnTop();
+                if (popup != null) { Add("-- popup --"); Page(popup); return lines; }
+
+                var top = AndroidStandIn.Screen.TopPage;
+                if (top == null) { Add("(no page)"); return lines; }
+                Page(top);
+                return lines;
+            }
+
+            void Page(Page page)
+            {
+                switch (page)
+                {
+                    case NavigationPage nav:
+                        if (nav.CurrentPage != null)
+                        {
+                            var current = nav.CurrentPage;
+                            if (Xamarin.Forms.NavigationPage.GetHasNavigationBar(current) && !(current is NavigationPage) && !(current is TabbedPage))
+                                Add("== " + (current.Title ?? "") + (nav.StackDepth > 1 ? " (back)" : "") + " ==");
+                            Toolbar(current);
+                            Page(current);
+                        }
+                        return;
+                    case TabbedPage tabs:
+                        if (tabs.CurrentPage != null) Page(tabs.CurrentPage);
+                        for (var i = 0; i < tabs.Children.Count; i++)
+                        {
+                            var index = i;
+                            Add("[tab] " + (tabs.Children[i].Title ?? "") + (tabs.Children[i] == tabs.CurrentPage ? " (selected)" : ""), () => AndroidStandIn.Screen.TapTab(tabs, index));
+                        }
+                        return;
+                    case FlyoutPage fly:
+                        Page(fly.IsPresented ? fly.Flyout : fly.Detail);
+                        return;
+                    case ContentPage content:
+                        if (!(content.Parent is NavigationPage)) Toolbar(content);
+                        if (content.IsBusy) Add("(busy)");
+                        View(content.Content);
+                        return;
+                    default:
+                        foreach (var c in ((IElementController)page).LogicalChildren) if (c is View v) View(v);
+                        return;
+                }
+            }
+
+            void Toolbar(Page page)
+            {
+                foreach (var item in page.ToolbarItems)
+                {
+                    var ti = item;
+                    if (!ti.IsEnabled) continue;
+                    Add("[toolbar] " + (ti.Text ?? ti.IconImageSource?.ToString() ?? "item"), () => ((IMenuItemController)ti).Activate());
+                }
+            }
+
+            static string Bracket(string s) => "[ " + s + " ]";
+
+            void View(Element element)
+            {
+                if (element == null) return;
+                if (element is VisualElement ve && (!ve.IsVisible || ve.Opacity <= 0)) return;
+                var before = lines.Count;
+                switch (element)
+                {
+                    case Label label:
+                        Add(LabelText(label), TapFor(label));
+                        return;
+                    case Button button:
+                        Add(Bracket(ButtonText(button)) + (button.IsEnabled ? "" : " (disabled)"), button.IsEnabled ? (Action)(() => button.SendClicked()) : null);
+                        return;
+                    case ImageButton imageButton:
+                        Add(Bracket("image " + SourceName(imageButton.Source)), imageButton.IsEnabled ? (Action)(() => imageButton.SendClicked()) : null);
+                        return;
+                    case SearchBar search:
+                        Add("Search: " + (string.IsNullOrEmpty(search.Text) ? "(" + (search.Placeholder ?? "") + ")" : search.Text), null, null, search);
+                        return;
+                    case Entry entry:
+                        Add("Entry: " + InputText(entry.Text, entry.Placeholder, entry.IsPassword), TapFor(entry) ?? (() => AndroidStandIn.Screen.Focus(entry)), entry);
+                        return;
+                    case Editor editor:
+                        Add("Editor: " + InputText(editor.Text, editor.Placeholder, false), TapFor(editor) ?? (() => AndroidStandIn.Screen.Focus(editor)), editor);
+                        return;
+                    case Switch sw:
+                        Add("Switch: " + (sw.IsToggled ? "on" : "off"), sw.IsEnabled ? (Action)(() => sw.IsToggled = !sw.IsToggled) : null);
+                        return;
+                    case CheckBox cb:
+                        Add("[" + (cb.IsChecked ? "x" : " ") + "] check box", cb.IsEnabled ? (Action)(() => cb.IsChecked = !cb.IsChecked) : null);
+                        return;
+                    case RadioButton rb:
+                        Add("(" + (rb.IsChecked ? "*" : " ") + ") " + (rb.Content?.ToString() ?? ""), () => rb.IsChecked = true);
+                        return;
+                    case Picker picker:
+                        Add("Picker: " + (picker.SelectedIndex >= 0 && picker.SelectedIndex < picker.Items.Count ? picker.Items[picker.SelectedIndex] : "(" + (picker.Title ?? "choose") + ")"),
+                            () => Dialogs.Show(new Dialog(picker.Title, null, picker.Items.Concat(new[] { "Cancel" }), b => { var i = picker.Items.IndexOf(b); if (i >= 0) picker.SelectedIndex = i; }, "Cancel")));
+                        return;
+                    case DatePicker dp:
+                        Add("Date: " + dp.Date.ToString(dp.Format ?? "d"));
+                        return;
+                    case TimePicker tp:
+                        Add("Time: " + tp.Time);
+                        return;
+                    case Stepper stepper:
+                        Add("Stepper: " + stepper.Value + " [-]", () => stepper.Value = Math.Max(stepper.Minimum, stepper.Value - stepper.Increment));
+                        Add("Stepper: " + stepper.Value + " [+]", () => stepper.Value = Math.Min(stepper.Maximum, stepper.Value + stepper.Increment));
+                        return;
+                    case Slider slider:
+                        Add("Slider: " + slider.Value);
+                        return;
+                    case ActivityIndicator ai:
+                        if (ai.IsRunning) Add("(loading...)");
+                        return;
+                    case ProgressBar pb:
+                        Add("Progress: " + Math.Round(pb.Progress * 100) + "%");
+                        return;
+                    case WebView web:
+                        Add("Web page: " + (web.Source is UrlWebViewSource u ? u.Url : web.Source is HtmlWebViewSource h ? "(html)" : ""));
+                        return;
+                    case ListView list:
+                        ListItems(list);
+                        return;
+                    case CarouselView carousel:
+                        ItemsViewItems(carousel, carousel.CurrentItem);
+                        return;
+                    case ItemsView items:
+                        ItemsViewItems(items, null);
+                        return;
+                }
+                foreach (var child in ((IElementController)element).LogicalChildren) View(child);
+                // An area taken by taps that shows no text of its own (an image, a frame) still gets a line.
+                if (lines.Count == before && element is View view && HasTap(view))
+                    Add(Bracket(view is Image img ? "image " + SourceName(img.Source) : "tap area"), TapFor(view));
+            }
+
+            static string SourceName(ImageSource s)
+            {
+                switch (s)
+                {
+                    case FileImageSource f: return f.File;
+                    case UriImageSource u: return u.Uri?.ToString();
+                    case FontImageSource font: return font.Glyph;
+                    default: return "";
+                }
+            }
+
+            static string InputText(string text, string placeholder, bool password)
+            {
+                if (string.IsNullOrEmpty(text)) return "(" + (placeholder ?? "") + ")";
+                return password ? new string('•', text.Length) : text;
+            }
+
+            static string LabelText(Label label)
+            {
+                var text = label.FormattedText != null ? string.Concat(label.FormattedText.Spans.Select(s => s.Text)) : label.Text;
+                return Transform(text, label.TextTransform);
+            }
+
+            static string ButtonText(Button button)
+            {
+                var text = button.Text ?? "";
+                // Android's buttons draw their text in capitals unless told otherwise.
+                return button.TextTransform == TextTransform.Lowercase ? text.ToLowerInvariant() : button.TextTransform == TextTransform.None ? text : text.ToUpperInvariant();
+            }
+
+            static string Transform(string text, TextTransform t) =>
+                text == null ? null : t == TextTransform.Uppercase ? text.ToUpperInvariant() : t == TextTransform.Lowercase ? text.ToLowerInvariant() : text;
+
+            static bool HasTap(View v) => v.GestureRecognizers.OfType<TapGestureRecognizer>().Any();
+
+            /// <summary>What a tap on the element does: its own tap gestures, else those of the nearest element around it that has some, else the list row it is in.</summary>
+            static Action TapFor(Element element)
+            {
+                for (var e = element; e != null && !(e is Page); e = e.Parent)
+                {
+                    if (e is View v && HasTap(v))
+                        return () => { foreach (var g in v.GestureRecognizers.OfType<TapGestureRecognizer>().ToList()) g.SendTapped(v); };
+                    if (e is Button b && e != element) return () => b.SendClicked();
+                    if (e is Cell || e.Parent is ItemsView || e.Parent is ListView) return RowTap(e);
+                }
+                return null;
+            }
+
+            static readonly ConditionalWeakTable<Element, Action> rowTaps = new ConditionalWeakTable<Element, Action>();
+            static Action RowTap(Element e) => rowTaps.TryGetValue(e, out var a) ? a : null;
+
+            void ListItems(ListView list)
+            {
+                var templated = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
+                if (list.Header is View header) View(header); else if (list.Header != null) Add(list.Header.ToString());
+                const int max = 60;
+                if (list.IsGroupingEnabled)
+                {
+                    var shown = 0;
+                    for (var g = 0; g < templated.Count && shown < max; g++)
+                    {
+                        var group = templated.GetGroup(g);
+                        if (group.HeaderContent != null) Cell(group.HeaderContent, null);
+                        for (var i = 0; i < group.Count && shown < max; i++, shown++)
+                        {
+                            var cell = group[i]; int gi = g, ii = i;
+                            Cell(cell, () => list.NotifyRowTapped(gi, ii, cell));
+                        }
+                    }
+                }
+                else
+                {
+                    for (var i = 0; i < templated.Count && i < max; i++)
+                    {
+                        var cell = templated[i]; var index = i;
+                        Cell(cell, () => list.NotifyRowTapped(index, cell));
+                    }
+                    if (templated.Count > max) Add("(" + (templated.Count - max) + " more)");
+                }
+                if (list.Footer is View footer) View(footer); else if (list.Footer != null) Add(list.Footer.ToString());
+            }
+
+            void Cell(Cell cell, Action tap)
+            {
+                if (tap != null) { rowTaps.Remove(cell); rowTaps.Add(cell, tap); }
+                var before = lines.Count;
+                switch (cell)
+                {
+                    case ViewCell vc: if (vc.View != null) { if (tap != null) { rowTaps.Remove(vc.View); rowTaps.Add(vc.View, tap); } View(vc.View); } break;
+                    case SwitchCell sc: Add("Switch: " + sc.Text + " " + (sc.On ? "on" : "off"), () => sc.On = !sc.On); break;
+                    case EntryCell ec: Add((ec.Label ?? "") + " Entry: " + InputText(ec.Text, ec.Placeholder, false)); break;
+                    case TextCell tc: Add(tc.Text + (string.IsNullOrEmpty(tc.Detail) ? "" : " - " + tc.Detail), tap); break;
+                }
+                if (lines.Count == before && tap != null) Add("(row)", tap);
+                depth++;
+                foreach (var m in cell.ContextActions)
+                {
+                    var item = m;
+                    Add("[menu] " + item.Text, () => ((IMenuItemController)item).Activate());
+                }
+                depth--;
+            }
+
+            static readonly ConditionalWeakTable<ItemsView, Dictionary<object, View>> realized = new ConditionalWeakTable<ItemsView, Dictionary<object, View>>();
+
+            void ItemsViewItems(ItemsView view, object current)
+            {
+                var items = view.ItemsSource?.Cast<object>().ToList() ?? new List<object>();
+                if (items.Count == 0)
+                {
+                    if (view.EmptyView is View ev) View(ev); else if (view.EmptyView != null) Add(view.EmptyView.ToString());
+                    return;
+                }
+                var cache = realized.GetOrCreateValue(view);
+                var selectable = view as SelectableItemsView;
+                const int max = 60;
+                foreach (var item in items.Take(max))
+                {
+                    if (!cache.TryGetValue(item ?? "", out var content))
+                    {
+                        var template = view.ItemTemplate;
+                        if (template is DataTemplateSelector selector) template = selector.SelectTemplate(item, view);
+                        content = template?.CreateContent() as View;
+                        if (content != null)
+                        {
+                            content.BindingContext = item;
+                            view.AddLogicalChild(content);
+                            EnableTree(content);
+                        }
+                        cache[item ?? ""] = content;
+                    }
+                    var it = item;
+                    Action tap = null;
+                    if (selectable != null && selectable.SelectionMode != SelectionMode.None)
+                        tap = () =>
+                        {
+                            if (selectable.SelectionMode == SelectionMode.Single) selectable.SelectedItem = it;
+                            else if (selectable.SelectedItems.Contains(it)) selectable.SelectedItems.Remove(it); else selectable.SelectedItems.Add(it);
+                        };
+                    else if (view is CarouselView cv) tap = () => cv.CurrentItem = it;
+                    var before = lines.Count;
+                    if (content == null) Add(item?.ToString(), tap);
+                    else
+                    {
+                        if (tap != null) { rowTaps.Remove(content); rowTaps.Add(content, tap); }
+                        View(content);
+                    }
+                    if (current != null && Equals(item, current) && lines.Count > before) lines[before].Text += "  (current)";
+                    else if (selectable != null && lines.Count > before && (Equals(selectable.SelectedItem, item) || (selectable.SelectionMode == SelectionMode.Multiple && selectable.SelectedItems.Contains(item)))) lines[before].Text += "  (selected)";
+                    if (lines.Count == before && tap != null) Add("(item)", tap);
+                }
+                if (items.Count > max) Add("(" + (items.Count - max) + " more)");
+            }
+
+            static void EnableTree(Element e)
+            {
+                if (e is VisualElement ve) ve.IsPlatformEnabled = true;
+                foreach (var c in ((IElementController)e).LogicalChildren) EnableTree(c);
+            }
+        }
+    }
+}
