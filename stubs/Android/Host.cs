@@ -22,8 +22,9 @@ namespace AndroidStandIn
             {
                 var d = dataDir ?? Environment.GetEnvironmentVariable("BRIDAVEL_DATA");
                 if (string.IsNullOrEmpty(d)) d = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".bridavel");
+                d = Path.GetFullPath(d);
                 Directory.CreateDirectory(d);
-                return d;
+                return dataDir = d;
             }
             set { dataDir = value; }
         }
@@ -56,7 +57,10 @@ namespace AndroidStandIn
         public static void Launch(Type applicationType, Type activityType)
         {
             if (AppAssembly == null) AppAssembly = activityType.Assembly;
+            // As on Android, the app's home (its personal/documents folder) is its data folder.
+            Environment.SetEnvironmentVariable("HOME", DataDir);
             Finished = false;
+            Dialogs.Clear();
             Ui.Invoke(() =>
             {
                 var app = applicationType == null ? new Android.App.Application() : (Android.App.Application)Create(applicationType);

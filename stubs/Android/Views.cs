@@ -160,6 +160,17 @@ namespace Android.Widget
         }
     }
 
+    public enum ToastLength { Short = 0, Long = 1 }
+
+    /// <summary>A short message at the bottom of the screen: the device shows it once.</summary>
+    public class Toast : Java.Lang.Object
+    {
+        readonly string text;
+        Toast(string text) { this.text = text; }
+        public static Toast MakeText(Android.Content.Context context, string text, ToastLength duration) => new Toast(text);
+        public void Show() => AndroidStandIn.Dialogs.Toast(text);
+    }
+
     public class EditText : TextView
     {
         public EditText(Android.Content.Context context) : base(context) { }

@@ -432,7 +432,10 @@ namespace Device
                         ItemsViewItems(items, null);
                         return;
                 }
-                foreach (var child in ((IElementController)element).LogicalChildren) View(child);
+                IEnumerable<Element> children = ((IElementController)element).LogicalChildren;
+                // A grid is read row by row, each row left to right.
+                if (element is Grid) children = children.OrderBy(c => c is BindableObject b ? Grid.GetRow(b) : 0).ThenBy(c => c is BindableObject b ? Grid.GetColumn(b) : 0).ToList();
+                foreach (var child in children) View(child);
                 // An area taken by taps that shows no text of its own (an image, a frame) still gets a line.
                 if (lines.Count == before && element is View view && HasTap(view))
                     Add(Bracket(view is Image img ? "image " + SourceName(img.Source) : "tap area"), TapFor(view));

@@ -103,6 +103,7 @@ namespace AndroidStandIn
         public static Dialog Top { get { lock (shown) return shown.LastOrDefault(); } }
 
         public static void Show(Dialog dialog) { lock (shown) shown.Add(dialog); }
+        internal static void Clear() { lock (shown) shown.Clear(); lock (toasts) toasts.Clear(); }
         public static void Dismiss(Dialog dialog) { lock (shown) shown.Remove(dialog); }
 
         /// <summary>A tap on a dialog's button: the dialog closes and gives that answer.</summary>
