@@ -77,6 +77,11 @@ namespace Java.Lang
     public sealed class Double : Number { public Double(double value) : base(value) { } }
     public sealed class String : JavaValue { public String(string value) : base(value ?? "") { } }
 
+    public interface IIterable : Android.Runtime.IJavaObject
+    {
+        Java.Util.IIterator Iterator();
+    }
+
     public class Throwable : System.Exception, Android.Runtime.IJavaObject
     {
         public Throwable() { }
@@ -106,8 +111,11 @@ namespace Java.IO
 
 namespace Java.Util
 {
-    /// <summary>Present so that `using Java.Util;` resolves; no member of it is called.</summary>
-    public interface IEventListener : Android.Runtime.IJavaObject { }
+    public interface IIterator : Android.Runtime.IJavaObject
+    {
+        bool HasNext { get; }
+        Java.Lang.Object Next();
+    }
 }
 
 namespace Android.Runtime
