@@ -279,6 +279,9 @@ namespace Android.Content.Res
             return f?.Name;
         }
 
+        /// <summary>The phone's screen: 1080 x 1920 pixels at 2.625 pixels per dp.</summary>
+        public Android.Util.DisplayMetrics DisplayMetrics { get; } = new Android.Util.DisplayMetrics { WidthPixels = 1080, HeightPixels = 1920, Density = 2.625f };
+
         static string Folder => Path.Combine(AndroidStandIn.Host.AppDir, "Resources");
 
         public Stream OpenRawResource(int id)

@@ -226,6 +226,13 @@ namespace Android.Graphics.Drawables
 
 namespace Android.Util
 {
+    public class DisplayMetrics : Java.Lang.Object
+    {
+        public int WidthPixels { get; set; }
+        public int HeightPixels { get; set; }
+        public float Density { get; set; }
+    }
+
     public enum LogPriority { Verbose = 2, Debug = 3, Info = 4, Warn = 5, Error = 6, Assert = 7 }
 
     /// <summary>The device log: written to the file logcat.txt in the app's data folder.</summary>

@@ -425,7 +425,7 @@ namespace Device
                     case ListView list:
                         ListItems(list);
                         return;
-                    case CarouselView carousel:
+                    case Xamarin.Forms.CarouselView carousel:
                         ItemsViewItems(carousel, carousel.CurrentItem);
                         return;
                     case ItemsView items:
@@ -467,6 +467,7 @@ namespace Device
             static string ButtonText(Button button)
             {
                 var text = button.Text ?? "";
+                if (text.Length == 0 && button.ImageSource != null) return "image " + SourceName(button.ImageSource);
                 // Android's buttons draw their text in capitals unless told otherwise.
                 return button.TextTransform == TextTransform.Lowercase ? text.ToLowerInvariant() : button.TextTransform == TextTransform.None ? text : text.ToUpperInvariant();
             }
@@ -580,7 +581,7 @@ namespace Device
                             if (selectable.SelectionMode == SelectionMode.Single) selectable.SelectedItem = it;
                             else if (selectable.SelectedItems.Contains(it)) selectable.SelectedItems.Remove(it); else selectable.SelectedItems.Add(it);
                         };
-                    else if (view is CarouselView cv) tap = () => cv.CurrentItem = it;
+                    else if (view is Xamarin.Forms.CarouselView cv) tap = () => cv.CurrentItem = it;
                     var before = lines.Count;
                     if (content == null) Add(item?.ToString(), tap);
                     else
