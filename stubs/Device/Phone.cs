@@ -468,8 +468,24 @@ namespace Device
             {
                 var text = button.Text ?? "";
                 if (text.Length == 0 && button.ImageSource != null) return "image " + SourceName(button.ImageSource);
+                if (text.Length == 0) return " " + ExtraTextOf(button) + " ";
                 // Android's buttons draw their text in capitals unless told otherwise.
                 return button.TextTransform == TextTransform.Lowercase ? text.ToLowerInvariant() : button.TextTransform == TextTransform.None ? text : text.ToUpperInvariant();
+            }
+
+            /// <summary>
+            /// For a button of a derived type that draws no text of its own: the text properties its type adds
+            /// (such as an icon name or a caption that only a renderer would draw), so the line can be told apart.
+            /// </summary>
+            static string ExtraTextOf(Button button)
+            {
+                var parts = new List<string>();
+                for (var t = button.GetType(); t != null && t != typeof(Button); t = t.BaseType)
+                    foreach (var f in t.GetFields(BindingFlags.Public | BindingFlags.Static | BindingFlags.DeclaredOnly))
+                        if (f.FieldType == typeof(BindableProperty) && f.GetValue(null) is BindableProperty bp && bp.ReturnType == typeof(string)
+                            && button.GetValue(bp) is string v && v.Trim().Length > 0)
+                            parts.Add(bp.PropertyName + ": " + v.Trim());
+                return parts.Count == 0 ? "" : "{" + string.Join(", ", parts) + "}";
             }
 
             static string Transform(string text, TextTransform t) =>
