@@ -280,7 +280,7 @@ namespace Device
             {
                 if (text == null) return;
                 text = text.Replace("\r", "").Replace("\n", " / ").Trim();
-                if (text.Length == 0 && tap == null && input == null) return;
+                if (text.Length == 0 && input == null) return;
                 lines.Add(new Line { Text = new string(' ', depth * 2) + text, Tap = tap, Input = input, Search = search });
             }
 
@@ -322,7 +322,7 @@ namespace Device
                         if (nav.CurrentPage != null)
                         {
                             var current = nav.CurrentPage;
-                            if (Xamarin.Forms.NavigationPage.GetHasNavigationBar(current) && !(current is NavigationPage) && !(current is TabbedPage))
+                            if (Xamarin.Forms.NavigationPage.GetHasNavigationBar(current) && !(current is NavigationPage) && !(current is TabbedPage) && (!string.IsNullOrEmpty(current.Title) || nav.StackDepth > 1))
                                 Add("== " + (current.Title ?? "") + (nav.StackDepth > 1 ? " (back)" : "") + " ==");
                             Toolbar(current);
                             Page(current);
