@@ -203,11 +203,16 @@ namespace Device
             return false;
         }
 
-        /// <summary>A RemoteMessage carrying a notification with that title and body: made by its (title, body) constructor, or by a static Create/Build(title, body).</summary>
+        /// <summary>A RemoteMessage carrying a notification with that title and body: made by its (title, body) constructor, or by a static method taking (title, body).</summary>
         static object NewRemoteMessage(Type messageType, string title, string body)
         {
-            var ctor = messageType.GetConstructor(new[] { typeof(string), typeof(string) });
-            if (ctor != null) return ctor.Invoke(new object[] { title, body });
+            // A constructor taking (title, body), perhaps with more parameters that have defaults.
+            foreach (var c in messageType.GetConstructors())
+            {
+                var ps = c.GetParameters();
+                if (ps.Length >= 2 && ps[0].ParameterType == typeof(string) && ps[1].ParameterType == typeof(string) && ps.Skip(2).All(p => p.IsOptional))
+                    return c.Invoke(new object[] { title, body }.Concat(ps.Skip(2).Select(p => p.DefaultValue)).ToArray());
+            }
             var factory = messageType.GetMethods(BindingFlags.Public | BindingFlags.Static)
                 .FirstOrDefault(m => m.ReturnType == messageType && m.GetParameters().Select(p => p.ParameterType).SequenceEqual(new[] { typeof(string), typeof(string) }));
             if (factory != null) return factory.Invoke(null, new object[] { title, body });

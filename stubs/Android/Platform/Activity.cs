@@ -315,8 +315,21 @@ namespace Xamarin.Forms.Platform.Android.AppCompat
 
             static void EnableTree(Element e)
             {
-                if (e is VisualElement ve) ve.IsPlatformEnabled = true;
+                if (e is VisualElement ve)
+                {
+                    ve.IsPlatformEnabled = true;
+                    ve.FocusChangeRequested -= OnFocusChangeRequested;
+                    ve.FocusChangeRequested += OnFocusChangeRequested;
+                }
                 foreach (var c in ((IElementController)e).LogicalChildren) if (!(c is Page)) EnableTree(c);
+            }
+
+            // Focus() and Unfocus() on a view: its native view takes or gives up the focus.
+            static void OnFocusChangeRequested(object sender, VisualElement.FocusRequestArgs args)
+            {
+                var v = (VisualElement)sender;
+                if (args.Focus) AndroidStandIn.Screen.Focus(v); else AndroidStandIn.Screen.Unfocus(v);
+                args.Result = true;
             }
 
             bool IsMine(Element e)

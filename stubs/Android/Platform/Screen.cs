@@ -47,7 +47,6 @@ namespace AndroidStandIn
                 er.Control.RequestFocus();
                 er.Control.Text = text;
                 if (!er.Control.OnEditorAction(er.Control.ImeOptions)) ((Entry)input).SendCompleted();
-                if (er.Control.HasFocus) er.Control.ClearFocus();
             }
             else
             {
@@ -55,7 +54,7 @@ namespace AndroidStandIn
                 if (input is Entry entry) entry.SendCompleted();
                 else if (input is Editor editor) editor.SendCompleted();
             }
-            SetFocused(input, false);
+            Unfocus(input);
         }
 
         static VisualElement focusedView;
@@ -66,6 +65,13 @@ namespace AndroidStandIn
             if (focusedView != null && focusedView != v) SetFocused(focusedView, false);
             if (RendererOf(v) is EntryRenderer er && er.Control != null) er.Control.RequestFocus();
             SetFocused(v, true);
+        }
+
+        /// <summary>A view gives up the focus.</summary>
+        public static void Unfocus(VisualElement v)
+        {
+            if (RendererOf(v) is EntryRenderer er && er.Control != null && er.Control.HasFocus) er.Control.ClearFocus();
+            SetFocused(v, false);
         }
 
         static void SetFocused(VisualElement v, bool focused)
