@@ -1,0 +1,202 @@
+// Stand-in for Acr.UserDialogs: alerts go through the app page's DisplayAlert (the device shows them as it
+// shows the app's own alerts); loading and progress dialogs are small popups shown on top of everything.
+using System;
+using System.Linq;
+using Rg.Plugins.Popup.Pages;
+using Rg.Plugins.Popup.Services;
+using Xamarin.Forms;
+
+namespace Acr.UserDialogs
+{
+    public enum MaskType { Black, None }
+
+    public interface IProgressDialog : IDisposable
+    {
+        string Title { get; set; }
+        bool IsShowing { get; }
+        void Show();
+        void Hide();
+    }
+
+    public class ProgressDialogConfig
+    {
+        public string Title { get; set; }
+        public bool IsDeterministic { get; set; }
+        public MaskType? MaskType { get; set; }
+        public string CancelText { get; set; }
+        public Action OnCancel { get; set; }
+
+        public ProgressDialogConfig SetTitle(string title) { Title = title; return this; }
+        public ProgressDialogConfig SetIsDeterministic(bool isDeterministic) { IsDeterministic = isDeterministic; return this; }
+        public ProgressDialogConfig SetMaskType(MaskType maskType) { MaskType = maskType; return this; }
+        /// <summary>Makes the dialog cancellable: a cancel button (and the back button) hide it and run onCancel.</summary>
+        public ProgressDialogConfig SetCancel(string cancelText = null, Action onCancel = null)
+        {
+            CancelText = cancelText ?? "Cancel";
+            OnCancel = onCancel ?? (() => { });
+            return this;
+        }
+    }
+
+    public interface IUserDialogs
+    {
+        IDisposable Alert(string message, string title = null, string okText = null);
+        void ShowLoading(string title = null, MaskType? maskType = null);
+        void HideLoading();
+        IProgressDialog Progress(ProgressDialogConfig config);
+    }
+
+    public static class UserDialogs
+    {
+        static Func<Android.App.Activity> topActivity;
+        static IUserDialogs instance;
+
+        public static void Init(Func<Android.App.Activity> topActivityFunc)
+        {
+            topActivity = topActivityFunc;
+            instance = new UserDialogsImpl();
+        }
+
+        public static IUserDialogs Instance
+        {
+            get
+            {
+                if (instance == null) throw new ArgumentException("UserDialogs.Init has not been called.");
+                return instance;
+            }
+            set { instance = value; }
+        }
+    }
+
+    public class UserDialogsImpl : IUserDialogs
+    {
+        IProgressDialog loading;
+
+        public IDisposable Alert(string message, string title = null, string okText = null)
+        {
+            OnUiThread(() =>
+            {
+                var page = Application.Current?.MainPage;
+                if (page == null) Console.WriteLine("[alert] " + title + ": " + message);
+                else page.DisplayAlert(title, message, okText ?? "OK");
+            });
+            return new Disposable(() => { });
+        }
+
+        public void ShowLoading(string title = null, MaskType? maskType = null)
+        {
+            if (loading != null) loading.Hide();
+            loading = Progress(new ProgressDialogConfig { Title = title ?? "Loading", MaskType = maskType });
+            loading.Show();
+        }
+
+        public void HideLoading()
+        {
+            loading?.Hide();
+            loading = null;
+        }
+
+        public IProgressDialog Progress(ProgressDialogConfig config) => new ProgressDialog(config);
+
+        internal static void OnUiThread(Action action)
+        {
+            if (Device.IsInvokeRequired) Device.BeginInvokeOnMainThread(action);
+            else action();
+        }
+
+        class Disposable : IDisposable
+        {
+            Action dispose;
+            public Disposable(Action dispose) { this.dispose = dispose; }
+            public void Dispose() { dispose?.Invoke(); dispose = null; }
+        }
+    }
+
+    /// <summary>A progress dialog: a popup holding its title, a busy indicator and, when cancellable, a cancel button.</summary>
+    public class ProgressDialog : IProgressDialog
+    {
+        readonly ProgressDialogConfig config;
+        readonly DialogPage page;
+
+        public ProgressDialog(ProgressDialogConfig config)
+        {
+            this.config = config ?? throw new ArgumentNullException(nameof(config));
+            page = new DialogPage(this);
+        }
+
+        public string Title
+        {
+            get => page.TitleLabel.Text;
+            set => page.TitleLabel.Text = value;
+        }
+
+        public bool IsShowing { get; private set; }
+
+        public void Show()
+        {
+            if (IsShowing) return;
+            IsShowing = true;
+            UserDialogsImpl.OnUiThread(() =>
+            {
+                if (IsShowing && !PopupNavigation.Instance.PopupStack.Contains(page))
+                    PopupNavigation.Instance.PushAsync(page, false);
+            });
+        }
+
+        public void Hide()
+        {
+            if (!IsShowing) return;
+            IsShowing = false;
+            UserDialogsImpl.OnUiThread(() =>
+            {
+                if (!IsShowing && PopupNavigation.Instance.PopupStack.Contains(page))
+                    PopupNavigation.Instance.RemovePageAsync(page, false);
+            });
+        }
+
+        public void Dispose() => Hide();
+
+        internal void Cancel()
+        {
+            Hide();
+            config.OnCancel?.Invoke();
+        }
+
+        class DialogPage : PopupPage
+        {
+            readonly ProgressDialog dialog;
+            public readonly Label TitleLabel;
+
+            public DialogPage(ProgressDialog dialog)
+            {
+                this.dialog = dialog;
+                CloseWhenBackgroundIsClicked = false;
+                TitleLabel = new Label { Text = dialog.config.Title, HorizontalTextAlignment = TextAlignment.Center };
+                var layout = new StackLayout
+                {
+                    VerticalOptions = LayoutOptions.Center,
+                    HorizontalOptions = LayoutOptions.Center,
+                    BackgroundColor = dialog.config.MaskType == MaskType.None ? Color.Transparent : Color.Black,
+                    Padding = 20,
+                    Children = { new ActivityIndicator { IsRunning = true }, TitleLabel }
+                };
+                if (dialog.config.OnCancel != null)
+                {
+                    var cancel = new Button { Text = dialog.config.CancelText };
+                    cancel.Clicked += (s, e) => dialog.Cancel();
+                    layout.Children.Add(cancel);
+                }
+                Content = layout;
+            }
+
+            /// <summary>Back cancels a cancellable dialog; otherwise the dialog stays.</summary>
+            protected override bool OnBackButtonPressed()
+            {
+                if (dialog.config.OnCancel != null) dialog.Cancel();
+                return true;
+            }
+
+            protected override bool OnBackgroundClicked() => false;
+        }
+    }
+}
