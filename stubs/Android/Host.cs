@@ -22,8 +22,9 @@ namespace AndroidStandIn
             {
                 var d = dataDir ?? Environment.GetEnvironmentVariable("BRIDAVEL_DATA");
                 if (string.IsNullOrEmpty(d)) d = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".bridavel");
+                d = Path.GetFullPath(d);
                 Directory.CreateDirectory(d);
-                return d;
+                return dataDir = d;
             }
             set { dataDir = value; }
         }
@@ -42,6 +43,9 @@ namespace AndroidStandIn
         /// <summary>Errors that reached the UI thread's loop unhandled (on a phone, each would stop the app).</summary>
         public static IList<Exception> Crashes => Ui.Crashes;
 
+        /// <summary>Addresses the app asked the phone to open (in its browser or another app), newest last.</summary>
+        public static readonly List<string> OpenedUris = new List<string>();
+
         /// <summary>The status bar.</summary>
         public static Android.App.NotificationManager Notifications => Android.App.NotificationManager.Instance;
 
@@ -53,20 +57,31 @@ namespace AndroidStandIn
         public static void Launch(Type applicationType, Type activityType)
         {
             if (AppAssembly == null) AppAssembly = activityType.Assembly;
+            // As on Android, the app's home (its personal/documents folder) is its data folder.
+            Environment.SetEnvironmentVariable("HOME", DataDir);
             Finished = false;
+            Dialogs.Clear();
             Ui.Invoke(() =>
             {
                 var app = applicationType == null ? new Android.App.Application() : (Android.App.Application)Create(applicationType);
                 Application = app;
                 Android.App.Application.Context = app;
                 app.OnCreate();
-                var activity = (Android.App.Activity)Create(activityType);
-                activity.Application = app;
-                CurrentActivity = activity;
-                activity.OnCreate(null);
-                activity.OnStart();
-                activity.OnResume();
+                StartNewActivity(activityType, null);
             });
+        }
+
+        /// <summary>A new activity of the app: created, then OnCreate(null), OnStart and OnResume.</summary>
+        static void StartNewActivity(Type activityType, Android.Content.Intent intent)
+        {
+            var activity = (Android.App.Activity)Create(activityType);
+            activity.Application = Application;
+            if (intent != null) activity.Intent = intent;
+            CurrentActivity = activity;
+            Finished = false;
+            activity.OnCreate(null);
+            activity.OnStart();
+            activity.OnResume();
         }
 
         /// <summary>Android creates app classes through their (IntPtr, JniHandleOwnership) constructor when they have one, else the default one.</summary>
@@ -89,6 +104,12 @@ namespace AndroidStandIn
         internal static void StartActivity(Android.Content.Context from, Android.Content.Intent intent, int? requestCode)
         {
             var current = CurrentActivity;
+            if (intent.Component != null && typeof(Android.App.Activity).IsAssignableFrom(intent.Component) && (current == null || Finished))
+            {
+                // The app has no activity running: Android starts a new one.
+                Ui.Post(() => StartNewActivity(intent.Component, intent));
+                return;
+            }
             if (intent.Component != null && current != null && intent.Component.IsInstanceOfType(current))
             {
                 // The running activity is asked for again (e.g. from a notification): it gets the intent.
@@ -116,6 +137,13 @@ namespace AndroidStandIn
             Finished = true;
         }
     }
+
+    /// <summary>
+    /// Marks a public static parameterless method that the stand-in device (and the tests' setup) runs before it
+    /// starts the app: for services the phone reaches that run on this machine (such as the shop's servers).
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Method)]
+    public sealed class StartWithDeviceAttribute : Attribute { }
 
     /// <summary>The main looper: a thread running queued work one item at a time, with a SynchronizationContext so that async continuations come back to it.</summary>
     public sealed class UiThread
@@ -200,7 +228,10 @@ namespace AndroidStandIn
         /// pending and nothing run for `quiet`; async work that stays pending (awaiting a tap, say) is waited for
         /// until nothing has run for `pendingQuiet`. Gives up after `max`. True when settled.
         /// </summary>
-        public bool WaitIdle(TimeSpan quiet, TimeSpan pendingQuiet, TimeSpan max)
+        public bool WaitIdle(TimeSpan quiet, TimeSpan pendingQuiet, TimeSpan max) => WaitIdle(quiet, pendingQuiet, max, null);
+
+        /// <summary>As WaitIdle; while waitingForUser says so (a dialog is up, say), pending async work counts as settled.</summary>
+        public bool WaitIdle(TimeSpan quiet, TimeSpan pendingQuiet, TimeSpan max, Func<bool> waitingForUser)
         {
             var start = DateTime.UtcNow;
             while (DateTime.UtcNow - start < max)
@@ -211,7 +242,7 @@ namespace AndroidStandIn
                 if (empty && idleFor >= quiet)
                 {
                     var pending = Volatile.Read(ref pendingOperations) > 0 || Volatile.Read(ref pendingTimers) > 0;
-                    if (!pending || idleFor >= pendingQuiet) return true;
+                    if (!pending || idleFor >= pendingQuiet || (waitingForUser != null && waitingForUser())) return true;
                 }
                 Thread.Sleep(10);
             }
