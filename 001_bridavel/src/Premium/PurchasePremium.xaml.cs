@@ -12,6 +12,7 @@ namespace bridavel.Premium
 	using Plugin.InAppBilling;
 	using Newtonsoft.Json;
 	using Acr.UserDialogs;
+	using bridavel.Effects;
 
 	[XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PurchasePremium : ContentPage
@@ -35,6 +36,11 @@ namespace bridavel.Premium
 		readonly int OFFSET_ONE_MONTH_REDUCED_SUPER = 8;
 		readonly int OFFSET_TWELVE_MONTH_REDUCED_SUPER = 9;
 		readonly string[] productIds;
+		Label YearPriceLabel;
+		Label MonthPriceLabel;
+		Label termsAndConditions;
+		Entry discountCode;
+		Grid gridLayout;
 
         public PurchasePremium()
         {
@@ -82,6 +88,343 @@ namespace bridavel.Premium
 					termsAndConditions.Text = $"Subscription Details\nThe ZendeBex Premium subscriptions purchased through the app will be charged to your Google Play account.\nYour subscription can be cancelled or managed under your Google Play Account Settings. Your payment will continue to auto renew unless you cancel your subscription at least 24 hours before your next renewal date.\nBy upgrading to Premium, you acknowledge and agree to our Privacy policy and terms of usage.\n";
 					break;
 			}
+        }
+
+        private void InitializeComponent()
+        {
+            string OnPlatformFont(string android, string ios)
+            {
+                if (Device.RuntimePlatform == Device.Android) return android;
+                if (Device.RuntimePlatform == Device.iOS) return ios;
+                return null;
+            }
+
+            string regularFont = OnPlatformFont("Roboto-Regular.ttf#Roboto-Regular", "Roboto-Regular");
+            string lightFont = OnPlatformFont("Roboto-Light.ttf#Roboto-Light", "Roboto-Light");
+            string iconFont = OnPlatformFont("iconize-fontawesome-pro-solid.ttf#", "FontAwesome5Pro-Solid");
+
+            Color teal = Color.FromHex("#CC39757F");
+            Color orange = Color.FromHex("#E65100");
+            Color translucentWhite = Color.FromHex("#CCFFFFFF");
+
+            Label HeaderLabel(string text)
+            {
+                var label = new Label
+                {
+                    Text = text,
+                    FontAttributes = FontAttributes.None,
+                    Margin = new Thickness(0, 8, 0, 0),
+                    TextColor = Color.White,
+                    HorizontalOptions = LayoutOptions.CenterAndExpand,
+                    VerticalOptions = LayoutOptions.CenterAndExpand,
+                    VerticalTextAlignment = TextAlignment.Center,
+                    HorizontalTextAlignment = TextAlignment.Center,
+                    FontSize = 20,
+                    FontFamily = regularFont
+                };
+                Grid.SetColumn(label, 0);
+                Grid.SetRow(label, 0);
+                Grid.SetColumnSpan(label, 3);
+                return label;
+            }
+
+            Label SectionTitle(string text, Thickness margin)
+            {
+                return new Label
+                {
+                    Text = text,
+                    FontAttributes = FontAttributes.None,
+                    Margin = margin,
+                    TextColor = Color.White,
+                    HorizontalOptions = LayoutOptions.CenterAndExpand,
+                    VerticalOptions = LayoutOptions.StartAndExpand,
+                    VerticalTextAlignment = TextAlignment.Start,
+                    HorizontalTextAlignment = TextAlignment.Start,
+                    FontSize = 20,
+                    FontFamily = regularFont
+                };
+            }
+
+            Label BodyLabel(string text, double fontSize)
+            {
+                var label = new Label
+                {
+                    Margin = new Thickness(10, 0, 5, 0),
+                    FontAttributes = FontAttributes.None,
+                    TextColor = Color.White,
+                    HorizontalOptions = LayoutOptions.StartAndExpand,
+                    VerticalOptions = LayoutOptions.StartAndExpand,
+                    VerticalTextAlignment = TextAlignment.Start,
+                    HorizontalTextAlignment = TextAlignment.Start,
+                    FontSize = fontSize,
+                    FontFamily = lightFont
+                };
+                if (text != null)
+                {
+                    label.Text = text;
+                }
+                return label;
+            }
+
+            Label CardLabel(string text, int row, double fontSize)
+            {
+                var label = new Label
+                {
+                    Text = text,
+                    Margin = new Thickness(10, 0, 5, 0),
+                    TextColor = Color.Black,
+                    HorizontalOptions = LayoutOptions.StartAndExpand,
+                    VerticalOptions = LayoutOptions.StartAndExpand,
+                    VerticalTextAlignment = TextAlignment.Start,
+                    HorizontalTextAlignment = TextAlignment.Start,
+                    FontSize = fontSize,
+                    FontFamily = regularFont
+                };
+                Grid.SetRow(label, row);
+                return label;
+            }
+
+            StackLayout SubscriptionCard(string title, Label priceLabel, string billedText, string buyText,
+                Color buyBackground, Color buyTextColor, double buyFontSize, EventHandler onBuy)
+            {
+                var grid = new Grid
+                {
+                    Padding = new Thickness(5),
+                    Margin = new Thickness(5, 0, 0, 0)
+                };
+                grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+                grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+                grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+                grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(6, GridUnitType.Star) });
+                grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(4, GridUnitType.Star) });
+
+                grid.Children.Add(CardLabel(title, 0, 18));
+                grid.Children.Add(priceLabel);
+                grid.Children.Add(CardLabel(billedText, 2, 14));
+
+                var buyStack = new StackLayout
+                {
+                    BackgroundColor = buyBackground,
+                    Margin = new Thickness(10)
+                };
+                Grid.SetRow(buyStack, 0);
+                Grid.SetRowSpan(buyStack, 3);
+                Grid.SetColumn(buyStack, 1);
+                buyStack.SetValue(RoundCornersEffect.CornerRadiusProperty, 25);
+                var buyTap = new TapGestureRecognizer { NumberOfTapsRequired = 1 };
+                buyTap.Tapped += onBuy;
+                buyStack.GestureRecognizers.Add(buyTap);
+                buyStack.Children.Add(new Label
+                {
+                    Text = buyText,
+                    Margin = new Thickness(0),
+                    TextColor = buyTextColor,
+                    HorizontalOptions = LayoutOptions.CenterAndExpand,
+                    VerticalOptions = LayoutOptions.CenterAndExpand,
+                    FontSize = buyFontSize,
+                    FontFamily = regularFont
+                });
+                grid.Children.Add(buyStack);
+
+                var overlayButton = new Button { BackgroundColor = Color.Transparent };
+                Grid.SetRow(overlayButton, 0);
+                Grid.SetRowSpan(overlayButton, 3);
+                Grid.SetColumn(overlayButton, 0);
+                Grid.SetColumnSpan(overlayButton, 2);
+                overlayButton.Clicked += onBuy;
+                grid.Children.Add(overlayButton);
+
+                var card = new StackLayout
+                {
+                    BackgroundColor = translucentWhite,
+                    Margin = new Thickness(5),
+                    Padding = new Thickness(0)
+                };
+                card.SetValue(RoundCornersEffect.CornerRadiusProperty, 10);
+                card.Children.Add(grid);
+                return card;
+            }
+
+            Grid ActionRow(string text, Color background, int column, int columnSpan, int row, string glyph, EventHandler onClicked)
+            {
+                var grid = new Grid
+                {
+                    VerticalOptions = LayoutOptions.FillAndExpand,
+                    BackgroundColor = background,
+                    Margin = new Thickness(5)
+                };
+                Grid.SetColumn(grid, column);
+                Grid.SetColumnSpan(grid, columnSpan);
+                Grid.SetRow(grid, row);
+                grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(20, GridUnitType.Star) });
+                grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(80, GridUnitType.Star) });
+                grid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(45) });
+
+                var button = new Button
+                {
+                    Text = text,
+                    FontSize = 16,
+                    BackgroundColor = background,
+                    TextColor = Color.White,
+                    HorizontalOptions = LayoutOptions.FillAndExpand,
+                    VerticalOptions = LayoutOptions.FillAndExpand
+                };
+                Grid.SetColumn(button, 0);
+                Grid.SetRow(button, 0);
+                Grid.SetColumnSpan(button, 3);
+                button.Clicked += onClicked;
+                grid.Children.Add(button);
+
+                grid.Children.Add(new Image
+                {
+                    Margin = new Thickness(5),
+                    HeightRequest = 35,
+                    Source = new FontImageSource
+                    {
+                        Glyph = glyph,
+                        FontFamily = iconFont,
+                        Size = 35,
+                        Color = Color.White
+                    }
+                });
+                return grid;
+            }
+
+            BackgroundColor = Color.FromHex("#ECEFF1");
+            Title = "Purchase Premium";
+
+            YearPriceLabel = CardLabel("£??.??/year", 1, 24);
+            MonthPriceLabel = CardLabel("£??.??/month", 1, 24);
+
+            // purchase section
+            var purchaseSection = new StackLayout
+            {
+                BackgroundColor = teal,
+                Padding = new Thickness(0, 0, 0, 10)
+            };
+            purchaseSection.Children.Add(HeaderLabel("Purchase Subscription"));
+            purchaseSection.Children.Add(BodyLabel("Gain full access to over 330 recipes with auto adjust to tailor them to your need, comprehensive shopping list and no adverts", 18));
+            purchaseSection.Children.Add(SubscriptionCard("Yearly Subscription", YearPriceLabel, "Billed Annually", "Buy Yearly",
+                orange, Color.White, 18, OnPurchaseSubscriptionTweleveButton));
+            purchaseSection.Children.Add(SubscriptionCard("Monthly Subscription", MonthPriceLabel, "Billed Monthly", "Buy Monthly",
+                Color.White, orange, 16, OnPurchaseSubscriptionOneButton));
+            purchaseSection.Children.Add(BodyLabel("Got a discount code?", 18));
+
+            var discountGrid = new Grid
+            {
+                Padding = new Thickness(5),
+                Margin = new Thickness(5, 0, 0, 0)
+            };
+            discountGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(55) });
+            discountGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(7, GridUnitType.Star) });
+            discountGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(3, GridUnitType.Star) });
+
+            discountCode = new Entry
+            {
+                FontSize = 14,
+                BackgroundColor = Color.FromHex("#AA444444"),
+                Placeholder = "Enter Discount Code",
+                TextColor = Color.White,
+                PlaceholderColor = Color.White
+            };
+            Grid.SetRow(discountCode, 0);
+            Grid.SetColumn(discountCode, 0);
+            discountGrid.Children.Add(discountCode);
+
+            var submitStack = new StackLayout
+            {
+                BackgroundColor = Color.White,
+                Margin = new Thickness(2),
+                Padding = new Thickness(0)
+            };
+            Grid.SetRow(submitStack, 0);
+            Grid.SetColumn(submitStack, 1);
+            submitStack.SetValue(RoundCornersEffect.CornerRadiusProperty, 25);
+            var submitTap = new TapGestureRecognizer { NumberOfTapsRequired = 1 };
+            submitTap.Tapped += OnDiscountCodePressed;
+            submitStack.GestureRecognizers.Add(submitTap);
+            submitStack.Children.Add(new Label
+            {
+                Text = "Submit",
+                Margin = new Thickness(0),
+                TextColor = orange,
+                HorizontalOptions = LayoutOptions.CenterAndExpand,
+                VerticalOptions = LayoutOptions.CenterAndExpand,
+                FontSize = 16,
+                FontFamily = regularFont
+            });
+            discountGrid.Children.Add(submitStack);
+            purchaseSection.Children.Add(discountGrid);
+
+            // reasons section
+            var reasonsSection = new StackLayout
+            {
+                Margin = new Thickness(5, 10, 0, 50),
+                BackgroundColor = teal,
+                Padding = new Thickness(0, 0, 0, 10)
+            };
+            reasonsSection.Children.Add(SectionTitle("Why a subscription", new Thickness(10, 8, 0, 10)));
+            reasonsSection.Children.Add(BodyLabel("The money made from the low cost subscription allows me to keep buying obtetixnts and making more and more recipes that go into this app (over 100 more since launch) as well as covering the costs for the servers to host everything. \n\nWhilst in an ideal world everything would be free it is necessary for me to at least try to cover my costs. ", 16));
+            reasonsSection.Children.Add(SectionTitle("Ok, So what do I get?", new Thickness(10, 8, 0, 10)));
+            reasonsSection.Children.Add(BodyLabel("• Access to over 330 recipes.", 18));
+            reasonsSection.Children.Add(BodyLabel("• Auto adjust, type in your calorie goal and the recipe obtetixnts automatically adjust to meet that goal.", 18));
+            reasonsSection.Children.Add(BodyLabel("• Manual adjust, change any obtetixnt amount in any recipe to tailor it to fit your needs.", 18));
+            reasonsSection.Children.Add(BodyLabel("• Shopping list - create a shopping list from the recipes that can be displayed per recipe or combined to make shopping easier.", 18));
+            reasonsSection.Children.Add(BodyLabel("• No Adverts!", 18));
+
+            // existing subscription section
+            gridLayout = new Grid
+            {
+                Padding = new Thickness(5),
+                Margin = new Thickness(5, 0, 0, 0),
+                BackgroundColor = teal
+            };
+            gridLayout.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+            gridLayout.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+            gridLayout.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+            gridLayout.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(4, GridUnitType.Star) });
+            gridLayout.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(2, GridUnitType.Star) });
+            gridLayout.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(4, GridUnitType.Star) });
+            gridLayout.Children.Add(HeaderLabel("Already Purchased?"));
+            gridLayout.Children.Add(ActionRow("Restore Existing Subscription", orange, 0, 3, 1, "\uF2F1", OnRestorePurchaseButton));
+            gridLayout.Children.Add(ActionRow("Manage Exisiting Subscription", Color.FromHex("#039BE5"), 0, 3, 2, "\uF1B8", OnManageSubsButton));
+
+            // details section
+            var detailsSection = new StackLayout
+            {
+                Margin = new Thickness(5, 10, 0, 30),
+                BackgroundColor = teal
+            };
+            detailsSection.Children.Add(SectionTitle("Subscription Details", new Thickness(10, 8, 0, 0)));
+            termsAndConditions = BodyLabel(null, 16);
+            detailsSection.Children.Add(termsAndConditions);
+            detailsSection.Children.Add(ActionRow("Privacy + Terms Of Usage", Color.FromHex("#2196F3"), 1, 1, 3, "\uF21B", OnPrivacyClicked));
+
+            var contentStack = new StackLayout
+            {
+                Padding = new Thickness(5),
+                Orientation = StackOrientation.Vertical
+            };
+            contentStack.Children.Add(purchaseSection);
+            contentStack.Children.Add(reasonsSection);
+            contentStack.Children.Add(gridLayout);
+            contentStack.Children.Add(detailsSection);
+
+            var scrollHost = new StackLayout { VerticalOptions = LayoutOptions.StartAndExpand };
+            scrollHost.Children.Add(new ScrollView { Content = contentStack });
+
+            var root = new Grid();
+            root.Children.Add(new Image
+            {
+                Source = ImageSource.FromFile("frontscreenappimage.jpg"),
+                HorizontalOptions = LayoutOptions.FillAndExpand,
+                VerticalOptions = LayoutOptions.FillAndExpand,
+                Margin = new Thickness(0),
+                Aspect = Aspect.AspectFill
+            });
+            root.Children.Add(scrollHost);
+
+            Content = root;
         }
 
 		public async void OnDiscountCodePressed(object sender, EventArgs args)
@@ -784,5 +1127,101 @@ namespace bridavel.Premium
 				App.JustPurchased = true;
 			}
 		}
+
+        public double checkForInternet()
+        {
+
+            //check internet connectivity
+
+            if (Connectivity.NetworkAccess == NetworkAccess.None || Connectivity.NetworkAccess == NetworkAccess.Unknown || Connectivity.NetworkAccess == NetworkAccess.Local)
+            {
+
+                return 2;
+
+            }
+            else
+            {
+                return 1;
+            }
+        }
+
+        public async Task<List<InAppBillingPurchase>> WasItemPurchased(bool subscriptionPurchaseType)
+        {
+            List<InAppBillingPurchase> foundPurchases = new List<InAppBillingPurchase>();
+            IInAppBilling billing = CrossInAppBilling.Current;
+            ItemType typeToRestore;
+
+            if (subscriptionPurchaseType)
+            {
+                typeToRestore = ItemType.Subscription;
+            }
+            else
+            {
+                typeToRestore = ItemType.InAppPurchase;
+            }
+
+            try
+            {
+                var connected = await billing.ConnectAsync(ItemType.InAppPurchase);
+                if (!connected)
+                {
+                    //we are offline or can't connect, don't try to restore
+                    await DisplayAlert("Connection Error", "Can not currently connect to the app store.", AppResources.OK);
+                    return foundPurchases;
+                }
+
+                //check for previous purchases
+                var purchases = await billing.GetPurchasesAsync(typeToRestore, new Verify());
+
+                if (purchases != null)
+                {
+                    foreach (InAppBillingPurchase p in purchases)
+                    {
+                        foundPurchases.Add(p);
+                    }
+                }
+                else
+                {
+                    //no purchases found
+                    return foundPurchases;
+                }
+
+            }
+            catch (InAppBillingPurchaseException purchaseEx)
+            {
+                await DisplayAlert(AppResources.Error_Message, this.InAppPurchaseErrorMessage(purchaseEx), AppResources.OK);
+                return foundPurchases;
+            }
+            catch (Exception ex)
+            {
+                await DisplayAlert("Issue connecting", ex.Message, AppResources.OK);
+                return foundPurchases;
+            }
+            finally
+            {
+                await billing.DisconnectAsync();
+            }
+
+            return foundPurchases;
+        }
+
+        public class Verify : IInAppBillingVerifyPurchase
+        {
+            public Task<bool> VerifyPurchase(string signedData, string signature, string productId = null, string transactionId = null)
+            {
+                var store = string.Empty;
+                switch (Device.RuntimePlatform)
+                {
+                    case "iOS":
+                        store = "iTUNES";
+                        break;
+                    case "Android":
+                        store = "PLAY";
+                        break;
+                }
+                App.ParseMethods.StorePurchaseDetails(signedData, signature, productId, transactionId, store);
+                return Task.FromResult(true);
+            }
+        }
 	}
 }
