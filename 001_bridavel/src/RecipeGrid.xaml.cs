@@ -2,10 +2,7 @@ using FFImageLoading;
 using FFImageLoading.Forms;
 using FFImageLoading.Transformations;
 using Plugin.Settings;
-using bridavel.Adverts;
-using bridavel.Recipe;
 using bridavel.Recipes;
-using bridavel.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -1,7 +1,6 @@
 using System;
 using Xamarin.Forms;
 using CarouselView.FormsPlugin.Abstractions;
-using bridavel.Infoservice;
 
 namespace bridavel.Extras
 {

@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using bridavel.Recipes;
 using Xamarin.Forms;
 using Xamarin.Essentials;
+using Xamarin.Forms.Xaml;
 
 namespace bridavel.Favorites
 {

@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
 using Rg.Plugins.Popup.Animations;
-using bridavel.Pages;
 
 namespace bridavel.Login
 {

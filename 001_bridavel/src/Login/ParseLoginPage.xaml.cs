@@ -60,6 +60,13 @@ namespace bridavel.Login
 
         public int StartupStyle { get; set; }
 
+        public static class StartupStates
+        {
+            public const int EmailPassword = 0;
+            public const int GoogleSignIn = 1;
+            public const int FacebookSignIn = 2;
+        }
+
         #region Google logins
 
         void OnGoogleSignIn(object sender, EventArgs e)

@@ -11,5 +11,7 @@ namespace bridavel.Recipes
         public bool tagEnabled { get; set; } // if the tag is enabled
         public string icon1 { get; set; } // on 
         public string icon2 { get; set; } // off
+        public Xamarin.Forms.Color bgColor { get; set; } // the tile's colour
+        public bool ShowIcon { get; set; } = true; // if the tile shows its icons
     }
 }

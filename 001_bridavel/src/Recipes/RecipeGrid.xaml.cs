@@ -9,7 +9,7 @@ using System.IO;
 using System.Windows.Input;
 using DLToolkit.Forms.Controls;
 using Rg.Plugins.Popup.Services;
-using bridavel.Extras.CookSettings;
+using static bridavel.Extras.CookSettings;
 using bridavel.Premium;
 using Xamarin.Essentials;
 
@@ -21,6 +21,12 @@ namespace bridavel.Recipes
         private bool bSetupSearch;
 
         public static int tabViewMode;
+
+        public static class ViewType
+        {
+            public const int LargeGridView = 0;
+            public const int SmallGridView = 1;
+        }
 
         public ICommand ItemTappedCommand { get; private set; }
 
@@ -417,7 +423,7 @@ namespace bridavel.Recipes
 
             if (tagItemTapped.TagId == -1) return;
 
-            List<NewMasterTag> tagData = FrontPageDataSource.GetTagList();
+            List<NewMasterTag> tagData = FrontPageDataSource.GetTagList(true, true);
             string tagNameRemove = string.Empty;
 
             foreach (var tagsName in tagData)

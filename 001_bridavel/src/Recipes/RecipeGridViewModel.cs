@@ -7,7 +7,6 @@ using System.Windows.Input;
 using Xamarin.Forms;
 using bridavel.Recipes;
 using Newtonsoft.Json;
-using bridavel.CustomClasses;
 using Plugin.Messaging;
 using Plugin.Settings;
 

@@ -1,0 +1,14 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace bridavel
+{
+	[XamlCompilation(XamlCompilationOptions.Compile)]
+	public partial class RecipeGridGridView : StackLayout
+	{
+		public RecipeGridGridView()
+		{
+			InitializeComponent();
+		}
+	}
+}
