@@ -2,8 +2,6 @@
  * The app's tabbed page, with its tabs at the bottom; on Android CustomTabbedPageRenderer renders
  * it and sends "refreshPage" when a selected tab is tapped again.
  */
-using Xamarin.Forms;
-using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
 
 namespace bridavel
@@ -12,7 +10,7 @@ namespace bridavel
     {
         public CustomTabbedPage()
         {
-            On<Android>().SetToolbarPlacement(ToolbarPlacement.Bottom);
+            On<Xamarin.Forms.PlatformConfiguration.Android>().SetToolbarPlacement(ToolbarPlacement.Bottom);
         }
     }
 }
