@@ -5,6 +5,7 @@ namespace bridavel
     using System.Linq;
     using System.Net.Http;
     using bridavel.Helpers;
+    using Xamarin.Forms;
 
     public class TodoItemManager
     {

@@ -9,6 +9,9 @@ namespace bridavel.Controls
 {
     public partial class ColorConverter : IValueConverter
     {
+        public Color ColorForTrue { get; set; }
+        public Color ColorForFalse { get; set; }
+
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             // The value must be a bool; null or any other type throws on this cast.
