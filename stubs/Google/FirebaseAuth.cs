@@ -1,0 +1,446 @@
+// Stands in for Firebase Authentication (Firebase.Auth): a plain sign-in service on this device. It keeps
+// the accounts (email/password, anonymous, Google and Facebook) and the signed-in user in a file in the app
+// data folder; refusals throw the FirebaseAuth*Exception types with the service's messages. Emails it would
+// send (verification, password reset) are printed.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Text.RegularExpressions;
+using Google.Services;
+using Newtonsoft.Json;
+using SysTask = System.Threading.Tasks.Task;
+
+namespace Firebase.Auth
+{
+    public class FirebaseAuth : Java.Lang.Object
+    {
+        static readonly object gate = new object();
+        static FirebaseAuth instance;
+
+        readonly string file;
+        AccountStore store;
+        EventHandler<AuthStateEventArgs> authState;
+
+        FirebaseAuth(string file)
+        {
+            this.file = file;
+            store = File.Exists(file) ? JsonConvert.DeserializeObject<AccountStore>(File.ReadAllText(file)) : new AccountStore();
+        }
+
+        public static FirebaseAuth Instance
+        {
+            get
+            {
+                lock (gate) return instance ?? (instance = new FirebaseAuth(DeviceServices.DataFile("firebase-auth.json")));
+            }
+        }
+
+        public class AuthStateEventArgs : EventArgs
+        {
+            public AuthStateEventArgs(FirebaseAuth auth) { Auth = auth; }
+            public FirebaseAuth Auth { get; }
+        }
+
+        /// Raised once when a handler is added and after each sign-in and sign-out.
+        public event EventHandler<AuthStateEventArgs> AuthState
+        {
+            add
+            {
+                authState += value;
+                DeviceServices.Post(() => value(this, new AuthStateEventArgs(this)));
+            }
+            remove { authState -= value; }
+        }
+
+        public FirebaseUser CurrentUser
+        {
+            get
+            {
+                lock (gate)
+                {
+                    var account = store.Accounts.FirstOrDefault(a => a.Uid == store.CurrentUid);
+                    return account == null ? null : new FirebaseUser(this, account.Uid);
+                }
+            }
+        }
+
+        public System.Threading.Tasks.Task<IAuthResult> CreateUserWithEmailAndPasswordAsync(string email, string password)
+        {
+            return Run(() =>
+            {
+                CheckEmail(email);
+                CheckPassword(password);
+                if (FindByEmail(email) != null)
+                    throw new FirebaseAuthUserCollisionException("ERROR_EMAIL_ALREADY_IN_USE", "The email address is already in use by another account.");
+                var account = NewAccount("password", email);
+                SetPassword(account, password);
+                return SignIn(account);
+            });
+        }
+
+        public System.Threading.Tasks.Task<IAuthResult> SignInWithEmailAndPasswordAsync(string email, string password)
+        {
+            return Run(() =>
+            {
+                CheckEmail(email);
+                var account = FindByEmail(email);
+                if (account == null)
+                    throw new FirebaseAuthInvalidUserException("ERROR_USER_NOT_FOUND", "There is no user record corresponding to this identifier. The user may have been deleted.");
+                if (account.PasswordHash == null || !PasswordMatches(account, password))
+                    throw new FirebaseAuthInvalidCredentialsException("ERROR_WRONG_PASSWORD", "The password is invalid or the user does not have a password.");
+                return SignIn(account);
+            });
+        }
+
+        public System.Threading.Tasks.Task<IAuthResult> SignInAnonymouslyAsync()
+        {
+            return Run(() => SignIn(NewAccount("firebase", null)));
+        }
+
+        public System.Threading.Tasks.Task<IAuthResult> SignInWithCredentialAsync(AuthCredential credential)
+        {
+            return Run(() =>
+            {
+                if (credential == null || !IssuedCredentials.TryRedeem(credential.Provider, credential.Token, out var email))
+                    throw new FirebaseAuthInvalidCredentialsException("ERROR_INVALID_CREDENTIAL", "The supplied auth credential is malformed or has expired.");
+                var account = store.Accounts.FirstOrDefault(a => a.Provider == credential.Provider && Same(a.Email, email));
+                if (account == null)
+                {
+                    if (FindByEmail(email) != null)
+                        throw new FirebaseAuthUserCollisionException("ERROR_ACCOUNT_EXISTS_WITH_DIFFERENT_CREDENTIAL", "An account already exists with the same email address but different sign-in credentials. Sign in using a provider associated with this email address.");
+                    account = NewAccount(credential.Provider, email);
+                }
+                return SignIn(account);
+            });
+        }
+
+        /// Prints the reset email it would send; an unknown address fails the task.
+        public SysTask SendPasswordResetEmail(string email)
+        {
+            return Run(() =>
+            {
+                CheckEmail(email);
+                if (FindByEmail(email) == null)
+                    throw new FirebaseAuthInvalidUserException("ERROR_USER_NOT_FOUND", "There is no user record corresponding to this identifier. The user may have been deleted.");
+                Console.WriteLine("[Firebase Auth] password reset email sent to " + email);
+                return (IAuthResult)null;
+            });
+        }
+
+        public void SignOut()
+        {
+            lock (gate)
+            {
+                store.CurrentUid = null;
+                Save();
+            }
+            RaiseAuthState();
+        }
+
+        // ---- used by FirebaseUser ----
+
+        internal Account Find(string uid)
+        {
+            lock (gate) return store.Accounts.FirstOrDefault(a => a.Uid == uid);
+        }
+
+        internal SysTask UpdateEmail(string uid, string email)
+        {
+            return Run(() =>
+            {
+                var account = Signed(uid);
+                CheckEmail(email);
+                var other = FindByEmail(email);
+                if (other != null && other != account)
+                    throw new FirebaseAuthUserCollisionException("ERROR_EMAIL_ALREADY_IN_USE", "The email address is already in use by another account.");
+                account.Email = email;
+                Save();
+                return (IAuthResult)null;
+            });
+        }
+
+        internal SysTask UpdatePassword(string uid, string password)
+        {
+            return Run(() =>
+            {
+                var account = Signed(uid);
+                CheckPassword(password);
+                SetPassword(account, password);
+                Save();
+                return (IAuthResult)null;
+            });
+        }
+
+        internal SysTask Reload(string uid)
+        {
+            return Run(() =>
+            {
+                lock (gate)
+                {
+                    if (File.Exists(file)) store = JsonConvert.DeserializeObject<AccountStore>(File.ReadAllText(file));
+                }
+                if (Find(uid) == null)
+                    throw new FirebaseAuthInvalidUserException("ERROR_USER_NOT_FOUND", "There is no user record corresponding to this identifier. The user may have been deleted.");
+                return (IAuthResult)null;
+            });
+        }
+
+        internal SysTask SendEmailVerification(string uid)
+        {
+            return Run(() =>
+            {
+                var account = Signed(uid);
+                if (account.Email != null) Console.WriteLine("[Firebase Auth] verification email sent to " + account.Email);
+                return (IAuthResult)null;
+            });
+        }
+
+        // ---- inside ----
+
+        Account Signed(string uid)
+        {
+            var account = Find(uid);
+            if (account == null || store.CurrentUid != uid)
+                throw new FirebaseAuthInvalidUserException("ERROR_USER_NOT_FOUND", "There is no user record corresponding to this identifier. The user may have been deleted.");
+            return account;
+        }
+
+        static System.Threading.Tasks.Task<IAuthResult> Run(Func<IAuthResult> work)
+        {
+            try
+            {
+                IAuthResult result;
+                lock (gate) result = work();
+                return System.Threading.Tasks.Task.FromResult(result);
+            }
+            catch (Exception ex)
+            {
+                return System.Threading.Tasks.Task.FromException<IAuthResult>(ex);
+            }
+        }
+
+        IAuthResult SignIn(Account account)
+        {
+            store.CurrentUid = account.Uid;
+            Save();
+            RaiseAuthState();
+            return new AuthResult(new FirebaseUser(this, account.Uid));
+        }
+
+        void RaiseAuthState()
+        {
+            var handlers = authState;
+            if (handlers != null) DeviceServices.Post(() => handlers(this, new AuthStateEventArgs(this)));
+        }
+
+        Account NewAccount(string provider, string email)
+        {
+            var uid = Convert.ToBase64String(Guid.NewGuid().ToByteArray()).Replace("/", "").Replace("+", "").Substring(0, 20) + "AbC8";
+            var account = new Account { Uid = uid, Provider = provider, Email = email, Anonymous = email == null && provider == "firebase" };
+            store.Accounts.Add(account);
+            return account;
+        }
+
+        Account FindByEmail(string email) => store.Accounts.FirstOrDefault(a => a.Email != null && Same(a.Email, email));
+
+        static bool Same(string a, string b) => string.Equals(a, b, StringComparison.OrdinalIgnoreCase);
+
+        static void CheckEmail(string email)
+        {
+            if (string.IsNullOrWhiteSpace(email))
+                throw new FirebaseAuthInvalidCredentialsException("ERROR_INVALID_EMAIL", "Given String is empty or null");
+            if (!Regex.IsMatch(email, @"^[^@\s]+@[^@\s]+\.[^@\s]+$"))
+                throw new FirebaseAuthInvalidCredentialsException("ERROR_INVALID_EMAIL", "The email address is badly formatted.");
+        }
+
+        static void CheckPassword(string password)
+        {
+            if (password == null || password.Length < 6)
+                throw new FirebaseAuthWeakPasswordException("ERROR_WEAK_PASSWORD", "The given password is invalid. [ Password should be at least 6 characters ]", "Password should be at least 6 characters");
+        }
+
+        static void SetPassword(Account account, string password)
+        {
+            var salt = new byte[16];
+            using (var random = RandomNumberGenerator.Create()) random.GetBytes(salt);
+            account.Salt = Convert.ToBase64String(salt);
+            account.PasswordHash = Hash(password, salt);
+        }
+
+        static bool PasswordMatches(Account account, string password) =>
+            password != null && Hash(password, Convert.FromBase64String(account.Salt)) == account.PasswordHash;
+
+        static string Hash(string password, byte[] salt)
+        {
+            using (var kdf = new Rfc2898DeriveBytes(password, salt, 10000))
+                return Convert.ToBase64String(kdf.GetBytes(32));
+        }
+
+        void Save() => DeviceServices.WriteFile(file, JsonConvert.SerializeObject(store, Formatting.Indented));
+
+        internal class AccountStore
+        {
+            public string CurrentUid;
+            public List<Account> Accounts = new List<Account>();
+        }
+
+        internal class Account
+        {
+            public string Uid;
+            public string Provider;
+            public string Email;
+            public bool Anonymous;
+            public string Salt;
+            public string PasswordHash;
+        }
+    }
+
+    public class FirebaseUser : Java.Lang.Object
+    {
+        readonly FirebaseAuth auth;
+
+        internal FirebaseUser(FirebaseAuth auth, string uid)
+        {
+            this.auth = auth;
+            Uid = uid;
+        }
+
+        FirebaseAuth.Account Account => auth.Find(Uid);
+
+        public string Uid { get; }
+
+        public string Email => Account?.Email;
+
+        public bool IsAnonymous => Account?.Anonymous ?? false;
+
+        /// The identities the user signs in with: "password", "google.com", "facebook.com", or "firebase" for an anonymous user.
+        public IList<IUserInfo> ProviderData =>
+            new List<IUserInfo> { new UserInfo(Account?.Provider ?? "firebase", Uid, Email) };
+
+        public string ProviderId => "firebase";
+
+        public SysTask SendEmailVerification() => auth.SendEmailVerification(Uid);
+
+        public SysTask UpdateEmailAsync(string email) => auth.UpdateEmail(Uid, email);
+
+        public SysTask UpdatePasswordAsync(string password) => auth.UpdatePassword(Uid, password);
+
+        public SysTask ReloadAsync() => auth.Reload(Uid);
+
+        class UserInfo : Java.Lang.Object, IUserInfo
+        {
+            public UserInfo(string providerId, string uid, string email)
+            {
+                ProviderId = providerId;
+                Uid = uid;
+                Email = email;
+            }
+
+            public string ProviderId { get; }
+            public string Uid { get; }
+            public string Email { get; }
+        }
+    }
+
+    public interface IUserInfo
+    {
+        string ProviderId { get; }
+        string Uid { get; }
+        string Email { get; }
+    }
+
+    public interface IAuthResult
+    {
+        FirebaseUser User { get; }
+    }
+
+    class AuthResult : Java.Lang.Object, IAuthResult
+    {
+        public AuthResult(FirebaseUser user) { User = user; }
+        public FirebaseUser User { get; }
+    }
+
+    public class AuthCredential : Java.Lang.Object
+    {
+        internal AuthCredential(string provider, string token)
+        {
+            Provider = provider;
+            Token = token;
+        }
+
+        internal string Provider { get; }
+        internal string Token { get; }
+
+        public string SignInMethod => Provider;
+    }
+
+    public static class GoogleAuthProvider
+    {
+        public const string ProviderId = "google.com";
+
+        public static AuthCredential GetCredential(string idToken, string accessToken) => new AuthCredential(ProviderId, idToken);
+    }
+
+    public static class FacebookAuthProvider
+    {
+        public const string ProviderId = "facebook.com";
+
+        public static AuthCredential GetCredential(string accessToken) => new AuthCredential(ProviderId, accessToken);
+    }
+
+    public class FirebaseAuthException : FirebaseException
+    {
+        public FirebaseAuthException(string code, string message) : base(message) { ErrorCode = code; }
+        public string ErrorCode { get; }
+    }
+
+    public class FirebaseAuthInvalidCredentialsException : FirebaseAuthException
+    {
+        public FirebaseAuthInvalidCredentialsException(string code, string message) : base(code, message) { }
+    }
+
+    public class FirebaseAuthInvalidUserException : FirebaseAuthException
+    {
+        public FirebaseAuthInvalidUserException(string code, string message) : base(code, message) { }
+    }
+
+    public class FirebaseAuthUserCollisionException : FirebaseAuthException
+    {
+        public FirebaseAuthUserCollisionException(string code, string message) : base(code, message) { }
+    }
+
+    public class FirebaseAuthWeakPasswordException : FirebaseAuthInvalidCredentialsException
+    {
+        public FirebaseAuthWeakPasswordException(string code, string message, string reason) : base(code, message) { Reason = reason; }
+        public string Reason { get; }
+    }
+}
+
+namespace Google.Services
+{
+    /// The sign-in tokens that the Google and Facebook stand-ins hand out, each good for its account's email.
+    internal static class IssuedCredentials
+    {
+        static readonly Dictionary<string, (string provider, string email)> issued = new Dictionary<string, (string, string)>();
+
+        public static string Issue(string provider, string email)
+        {
+            var token = provider + "." + Guid.NewGuid().ToString("N");
+            lock (issued) issued[token] = (provider, email);
+            return token;
+        }
+
+        public static bool TryRedeem(string provider, string token, out string email)
+        {
+            email = null;
+            lock (issued)
+            {
+                if (token == null || !issued.TryGetValue(token, out var entry) || entry.provider != provider) return false;
+                email = entry.email;
+                return true;
+            }
+        }
+    }
+}
