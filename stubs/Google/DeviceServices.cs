@@ -8,18 +8,8 @@ namespace Google.Services
 {
     internal static class DeviceServices
     {
-        /// The app data folder: BRIDAVEL_DATA if set, else ~/.bridavel.
-        public static string DataFolder
-        {
-            get
-            {
-                var folder = Environment.GetEnvironmentVariable("BRIDAVEL_DATA");
-                if (string.IsNullOrEmpty(folder))
-                    folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".bridavel");
-                Directory.CreateDirectory(folder);
-                return folder;
-            }
-        }
+        /// The app data folder (BRIDAVEL_DATA if set, else ~/.bridavel), as the Android host keeps it.
+        public static string DataFolder => AndroidStandIn.Host.DataDir;
 
         public static string DataFile(string name) => Path.Combine(DataFolder, name);
 
@@ -35,17 +25,13 @@ namespace Google.Services
             return string.IsNullOrWhiteSpace(value) ? null : value.Trim();
         }
 
-        /// Runs a callback later on the UI thread, as the SDKs do; before Forms is initialised it runs at once.
-        public static void Post(Action action)
+        /// Runs a callback later on the UI thread, as the SDKs do.
+        public static void Post(Action action) => AndroidStandIn.Host.Ui.Post(action);
+
+        /// Lets another app's activity answer intents with this action (an account chooser, a login screen).
+        public static void ProvideActivity(string action, Func<Android.Content.Intent, Tuple<Android.App.Result, Android.Content.Intent>> answer)
         {
-            try
-            {
-                Xamarin.Forms.Device.BeginInvokeOnMainThread(action);
-            }
-            catch (InvalidOperationException)
-            {
-                action();
-            }
+            lock (AndroidStandIn.Host.ExternalActivities) AndroidStandIn.Host.ExternalActivities[action] = answer;
         }
 
         /// Writes a file whole, through a temporary file, so a reader never sees half of it.

@@ -1,11 +1,10 @@
 // Stands in for the Facebook SDK (Xamarin.Facebook, Xamarin.Facebook.Login, Xamarin.Facebook.Internal).
 // The device has at most one Facebook account, named by BRIDAVEL_FACEBOOK_ACCOUNT (an email). Logging in
-// starts the login activity for a result; the callback manager reads that result and calls the registered
-// callback: OnSuccess with an access token for the account, or, with none, OnCancel. Graph requests for
-// "/<user id>" answer with that account's profile.
+// starts the device's Facebook login screen for a result; the callback manager reads that result and calls
+// the registered callback: OnSuccess with an access token for the account, or, with none, OnCancel. Graph
+// requests for "/<user id>" answer with that account's profile.
 using System;
 using System.Collections.Generic;
-using System.Runtime.CompilerServices;
 using Google.Services;
 using Xamarin.Facebook.Login;
 
@@ -123,10 +122,18 @@ namespace Xamarin.Facebook.Internal
 
         internal IFacebookCallback LoginCallback { get; set; }
 
+        /// Hands the login activity's answer to the registered callback: a token is a success, anything else cancelled.
         public bool OnActivityResult(int requestCode, int resultCode, Android.Content.Intent data)
         {
             if (requestCode != LoginRequestCode || LoginCallback == null) return false;
-            LoginManager.Instance.Finish(data, LoginCallback);
+            var result = LoginManager.Instance.ResultFrom(resultCode, data);
+            if (result == null)
+            {
+                LoginCallback.OnCancel();
+                return true;
+            }
+            AccessToken.CurrentAccessToken = result.AccessToken;
+            LoginCallback.OnSuccess(result);
             return true;
         }
     }
@@ -148,10 +155,25 @@ namespace Xamarin.Facebook.Login
 
     public class LoginManager : Java.Lang.Object
     {
+        const string LoginAction = "com.facebook.LOGIN";
         static readonly LoginManager instance = new LoginManager();
-        static readonly ConditionalWeakTable<Android.Content.Intent, LoginResult> outcomes = new ConditionalWeakTable<Android.Content.Intent, LoginResult>();
-        LoginResult lastOutcome;
-        bool lastCancelled = true;
+
+        static LoginManager()
+        {
+            // The login screen: the device's one Facebook account grants what was asked, or the login is cancelled.
+            DeviceServices.ProvideActivity(LoginAction, intent =>
+            {
+                var email = DeviceServices.FacebookAccount;
+                if (email == null)
+                    return Tuple.Create(Android.App.Result.Canceled, (Android.Content.Intent)null);
+                var data = new Android.Content.Intent();
+                data.PutExtra("email", email);
+                data.PutExtra("userId", ((uint)email.ToLowerInvariant().GetHashCode()).ToString());
+                data.PutExtra("token", IssuedCredentials.Issue(Firebase.Auth.FacebookAuthProvider.ProviderId, email));
+                data.PutExtra("permissions", intent.GetStringExtra("permissions"));
+                return Tuple.Create(Android.App.Result.Ok, data);
+            });
+        }
 
         public static LoginManager Instance => instance;
 
@@ -162,35 +184,21 @@ namespace Xamarin.Facebook.Login
             if (callbackManager is Internal.CallbackManagerImpl impl) impl.LoginCallback = callback;
         }
 
-        /// Starts the login activity for a result; the intent carries the account's login, or none when the device has no Facebook account.
+        /// Starts the login screen for a result, which MainActivity hands to the callback manager.
         public void LogInWithReadPermissions(Android.App.Activity activity, ICollection<string> permissions)
         {
-            var intent = new Android.Content.Intent();
-            var email = DeviceServices.FacebookAccount;
-            lastCancelled = email == null;
-            lastOutcome = null;
-            if (email != null)
-            {
-                var userId = ((uint)email.ToLowerInvariant().GetHashCode()).ToString();
-                var token = new AccessToken(IssuedCredentials.Issue(Firebase.Auth.FacebookAuthProvider.ProviderId, email), userId, email);
-                lastOutcome = new LoginResult(token, new List<string>(permissions));
-                outcomes.AddOrUpdate(intent, lastOutcome);
-            }
+            var intent = new Android.Content.Intent(LoginAction);
+            intent.PutExtra("permissions", string.Join(",", permissions));
             activity.StartActivityForResult(intent, Internal.CallbackManagerImpl.LoginRequestCode);
         }
 
-        internal void Finish(Android.Content.Intent data, IFacebookCallback callback)
+        internal LoginResult ResultFrom(int resultCode, Android.Content.Intent data)
         {
-            LoginResult outcome = null;
-            if (data == null || !outcomes.TryGetValue(data, out outcome))
-                outcome = lastCancelled ? null : lastOutcome;
-            if (outcome == null)
-            {
-                callback.OnCancel();
-                return;
-            }
-            AccessToken.CurrentAccessToken = outcome.AccessToken;
-            callback.OnSuccess(outcome);
+            var token = data?.GetStringExtra("token");
+            if (resultCode != (int)Android.App.Result.Ok || token == null) return null;
+            var email = data.GetStringExtra("email");
+            var permissions = (data.GetStringExtra("permissions") ?? string.Empty).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+            return new LoginResult(new AccessToken(token, data.GetStringExtra("userId"), email), new List<string>(permissions));
         }
     }
 }

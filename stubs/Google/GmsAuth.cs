@@ -1,8 +1,8 @@
 // Stands in for Google Sign-In (Android.Gms.Auth.Api, Android.Gms.Auth.Api.SignIn). The device has at most
-// one Google account, named by BRIDAVEL_GOOGLE_ACCOUNT (an email). The sign-in intent carries the outcome
-// the account chooser would give: that account, or, with none, "cancelled" (status 12501), read back from
-// the activity result with GetSignInResultFromIntent.
-using System.Runtime.CompilerServices;
+// one Google account, named by BRIDAVEL_GOOGLE_ACCOUNT (an email). The sign-in intent starts the device's
+// account chooser, which answers with that account and an ID token for it, or, with none, Canceled; the
+// answer is read back with GetSignInResultFromIntent (a missing account reads as status 12501, cancelled).
+using System;
 using Android.Gms.Auth.Api.SignIn;
 using Android.Gms.Common.Apis;
 using Google.Services;
@@ -24,28 +24,40 @@ namespace Android.Gms.Auth.Api
 
     class GoogleSignInApiImpl : IGoogleSignInApi
     {
-        static readonly ConditionalWeakTable<Android.Content.Intent, GoogleSignInResult> outcomes = new ConditionalWeakTable<Android.Content.Intent, GoogleSignInResult>();
-        static GoogleSignInResult lastOutcome;
+        const string SignInAction = "com.google.android.gms.auth.GOOGLE_SIGN_IN";
+        const string AccountExtra = "googleSignInAccount";
+        const string TokenExtra = "idToken";
+
+        static GoogleSignInApiImpl()
+        {
+            // The account chooser: the device's one account, or cancelled when it has none.
+            DeviceServices.ProvideActivity(SignInAction, intent =>
+            {
+                var email = DeviceServices.GoogleAccount;
+                if (email == null)
+                    return Tuple.Create(Android.App.Result.Canceled, (Android.Content.Intent)null);
+                var data = new Android.Content.Intent();
+                data.PutExtra(AccountExtra, email);
+                if (intent.GetStringExtra("serverClientId") != null)
+                    data.PutExtra(TokenExtra, IssuedCredentials.Issue(Firebase.Auth.GoogleAuthProvider.ProviderId, email));
+                return Tuple.Create(Android.App.Result.Ok, data);
+            });
+        }
 
         public Android.Content.Intent GetSignInIntent(GoogleApiClient client)
         {
-            var intent = new Android.Content.Intent();
-            var email = DeviceServices.GoogleAccount;
-            GoogleSignInResult outcome;
-            if (email == null)
-                outcome = new GoogleSignInResult(null, new Statuses(GoogleSignInStatusCodes.SignInCancelled, "Sign in cancelled"));
-            else
-                outcome = new GoogleSignInResult(new GoogleSignInAccount(email, IssuedCredentials.Issue(Firebase.Auth.GoogleAuthProvider.ProviderId, email)), new Statuses(CommonStatusCodes.Success));
-            outcomes.AddOrUpdate(intent, outcome);
-            lastOutcome = outcome;
+            var intent = new Android.Content.Intent(SignInAction);
+            if (client.SignInOptions?.ServerClientId != null)
+                intent.PutExtra("serverClientId", client.SignInOptions.ServerClientId);
             return intent;
         }
 
-        /// The outcome the sign-in intent carried; an intent that did not come from GetSignInIntent reads as the latest sign-in.
         public GoogleSignInResult GetSignInResultFromIntent(Android.Content.Intent data)
         {
-            if (data != null && outcomes.TryGetValue(data, out var outcome)) return outcome;
-            return lastOutcome ?? new GoogleSignInResult(null, new Statuses(GoogleSignInStatusCodes.SignInCancelled));
+            var email = data?.GetStringExtra(AccountExtra);
+            if (email == null)
+                return new GoogleSignInResult(null, new Statuses(GoogleSignInStatusCodes.SignInCancelled, "Sign in cancelled"));
+            return new GoogleSignInResult(new GoogleSignInAccount(email, data.GetStringExtra(TokenExtra)), new Statuses(CommonStatusCodes.Success));
         }
     }
 }
@@ -82,13 +94,11 @@ namespace Android.Gms.Auth.Api.SignIn
             Email = email;
             IdToken = idToken;
             DisplayName = email.Split('@')[0];
-            Id = email.GetHashCode().ToString("x8");
         }
 
         public string Email { get; }
         public string IdToken { get; }
         public string DisplayName { get; }
-        public string Id { get; }
     }
 
     public class GoogleSignInResult : Java.Lang.Object, IResult

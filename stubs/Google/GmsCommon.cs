@@ -125,7 +125,10 @@ namespace Android.Gms.Common.Apis
             callbacks = builder.Callbacks;
             failedListeners = builder.FailedListeners;
             Scopes = builder.Scopes;
+            SignInOptions = builder.SignInOptions;
         }
+
+        internal Android.Gms.Auth.Api.SignIn.GoogleSignInOptions SignInOptions { get; }
 
         internal List<Scope> Scopes { get; }
         internal bool Has(Api api) => apis.Contains(api);
@@ -177,6 +180,7 @@ namespace Android.Gms.Common.Apis
             internal readonly List<Scope> Scopes = new List<Scope>();
             internal readonly List<IConnectionCallbacks> Callbacks = new List<IConnectionCallbacks>();
             internal readonly List<IOnConnectionFailedListener> FailedListeners = new List<IOnConnectionFailedListener>();
+            internal Android.Gms.Auth.Api.SignIn.GoogleSignInOptions SignInOptions;
             bool autoManage;
 
             public Builder(Android.Content.Context context) { }
@@ -191,7 +195,12 @@ namespace Android.Gms.Common.Apis
 
             public Builder AddApi(Api api) { Apis.Add(api); return this; }
 
-            public Builder AddApi(Api api, Java.Lang.Object options) { Apis.Add(api); return this; }
+            public Builder AddApi(Api api, Java.Lang.Object options)
+            {
+                Apis.Add(api);
+                if (options is Android.Gms.Auth.Api.SignIn.GoogleSignInOptions signIn) SignInOptions = signIn;
+                return this;
+            }
 
             public Builder AddScope(Scope scope) { Scopes.Add(scope); return this; }
 
