@@ -11,8 +11,6 @@ using Android.Gms.Auth.Api;
 using Android.Gms.Auth.Api.SignIn;
 using Android.Gms.Fitness;
 using Android.Gms.Fitness.Data;
-using Android.Gms.Fitness.Request;
-using Android.Gms.Fitness.Result;
 using Android.Gms.Common.Apis;
 using Android.Support.V4.App;
 using Acr.UserDialogs;

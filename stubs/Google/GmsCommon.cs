@@ -25,6 +25,10 @@ namespace Android.Gms.Common
 
         /// The stand-in device has no account chooser to offer, so no failure has a resolution.
         public bool HasResolution => false;
+
+        /// Starts the screen that resolves the failure; the caller's activity gets its answer with the request code.
+        public void StartResolutionForResult(Android.App.Activity activity, int requestCode) =>
+            activity.StartActivityForResult(new Android.Content.Intent("com.google.android.gms.common.RESOLVE_CONNECTION"), requestCode);
     }
 
     public class GoogleApiAvailability : Java.Lang.Object

@@ -13,6 +13,7 @@ using bridavel.Droid;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(AwesomeLabel), typeof(AwesomeLabelRendeer))]
 namespace bridavel.Droid
 {
     public class AwesomeLabelRendeer : LabelRenderer

@@ -22,8 +22,6 @@ using Android.Telephony;
 using Android.Views;
 using Android.Widget;
 using Firebase.Auth;
-using bridavel.H4UServices;
-using bridavel.H4UServices.DataModels;
 using bridavel;
 using bridavel.Login;
 using Xamarin.Forms;
@@ -37,14 +35,14 @@ using Firebase.Storage;
 using Xamarin.Facebook;
 using Xamarin.Facebook.Login;
 using bridavel.Droid;
-using bridavel.Droid.CustomRenderers;
 using static Xamarin.Forms.Application;
 using Android.Gms.Common;
 using Android.Gms.Common.Apis;
 using System.Threading;
-using static ParseStorage;
+using static bridavel.Droid.ParseStorage;
 using Android.Graphics;
 
+[assembly: ExportRenderer(typeof(GoogleSignInPage), typeof(GoogleSignInPageRenderer))]
 namespace bridavel.Droid
 {
     /// <summary>

@@ -16,7 +16,6 @@ using Android.Support.V4.App;
 using System.Threading.Tasks;
 using static System.Threading.Tasks.Task;
 using Java.IO;
-using ParseBaseServivesAzurecs;
 using System.Net.Http;
 using bridavel;
 

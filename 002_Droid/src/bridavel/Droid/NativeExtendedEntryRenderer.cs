@@ -24,6 +24,7 @@ using Android.Widget;
 using Android.Views;
 using Android.Graphics.Drawables;
 
+[assembly: ExportRenderer(typeof(ExtendedEntry), typeof(NativeExtendedEntryRenderer))]
 namespace bridavel.Droid
 {
     public class NativeExtendedEntryRenderer : EntryRenderer, global::Android.Views.View.IOnTouchListener

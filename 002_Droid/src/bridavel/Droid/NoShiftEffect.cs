@@ -9,6 +9,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using bridavel.Droid;
 
+[assembly: ExportEffect(typeof(NoShiftEffect), nameof(NoShiftEffect))]
 namespace bridavel.Droid
 {
     public class NoShiftEffect : PlatformEffect

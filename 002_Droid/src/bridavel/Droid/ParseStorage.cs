@@ -6,8 +6,6 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using ServiceStack.Text;
 using bridavel.Favorites;
-using bridavel.Main;
-using bridavel.Shopping;
 using bridavel.Extras;
 
 using Xamarin.Forms;
@@ -22,9 +20,8 @@ using Java.Util;
 using Java.Lang;
 using Android.OS;
 using Crashlytics = Com.Crashlytics.Android.Crashlytics;
-using bridavel.Extras.CookSettings;
+using static bridavel.Extras.CookSettings;
 using Android.Content;
-using ZennoVex;
 using System.IO;
 using System.Text;
 using Newtonsoft.Json.Linq;
@@ -1077,6 +1074,142 @@ namespace bridavel.Droid
             public void OnDataChange(DataSnapshot snapshot)
             {
                 ParseStorage.Default.HandleUserValueChange(snapshot);
+            }
+        }
+
+        public class FavouritesEventChangedListener : Java.Lang.Object, IChildEventListener
+        {
+            public void OnCancelled(DatabaseError error)
+            {
+                string fullString = string.Format("FavouritesEventChangedListener : OnCancelled {0}", error.Details);
+                ParseStorage.Default.LogEvent(fullString);
+            }
+
+            public void OnChildAdded(DataSnapshot snapshot, string previousChildName)
+            {
+                ParseStorage.Default.HandleFavouriteSnapshot(snapshot);
+            }
+
+            public void OnChildChanged(DataSnapshot snapshot, string previousChildName)
+            {
+                ParseStorage.Default.HandleFavouriteSnapshot(snapshot);
+            }
+
+            public void OnChildMoved(DataSnapshot snapshot, string previousChildName)
+            {
+            }
+
+            public void OnChildRemoved(DataSnapshot snapshot)
+            {
+            }
+        }
+
+        public class ServingsEventChangedListener : Java.Lang.Object, IChildEventListener
+        {
+            public void OnCancelled(DatabaseError error)
+            {
+                string fullString = string.Format("ServingsEventChangedListener : OnCancelled {0}", error.Details);
+                ParseStorage.Default.LogEvent(fullString);
+            }
+
+            public void OnChildAdded(DataSnapshot snapshot, string previousChildName)
+            {
+                ParseStorage.Default.HandleServingSnapshot(snapshot);
+            }
+
+            public void OnChildChanged(DataSnapshot snapshot, string previousChildName)
+            {
+                ParseStorage.Default.HandleServingSnapshot(snapshot);
+            }
+
+            public void OnChildMoved(DataSnapshot snapshot, string previousChildName)
+            {
+            }
+
+            public void OnChildRemoved(DataSnapshot snapshot)
+            {
+            }
+        }
+
+        public class ObtetixntsMetricEventChangedListener : Java.Lang.Object, IChildEventListener
+        {
+            public void OnCancelled(DatabaseError error)
+            {
+                string fullString = string.Format("ObtetixntsMetricEventChangedListener : OnCancelled {0}", error.Details);
+                ParseStorage.Default.LogEvent(fullString);
+            }
+
+            public void OnChildAdded(DataSnapshot snapshot, string previousChildName)
+            {
+                ParseStorage.Default.HandleRecipeEdit(snapshot, true);
+            }
+
+            public void OnChildChanged(DataSnapshot snapshot, string previousChildName)
+            {
+                ParseStorage.Default.HandleRecipeEdit(snapshot, true);
+            }
+
+            public void OnChildMoved(DataSnapshot snapshot, string previousChildName)
+            {
+            }
+
+            public void OnChildRemoved(DataSnapshot snapshot)
+            {
+            }
+        }
+
+        public class ObtetixntsUSAEventChangedListener : Java.Lang.Object, IChildEventListener
+        {
+            public void OnCancelled(DatabaseError error)
+            {
+                string fullString = string.Format("ObtetixntsUSAEventChangedListener : OnCancelled {0}", error.Details);
+                ParseStorage.Default.LogEvent(fullString);
+            }
+
+            public void OnChildAdded(DataSnapshot snapshot, string previousChildName)
+            {
+                ParseStorage.Default.HandleRecipeEdit(snapshot, false);
+            }
+
+            public void OnChildChanged(DataSnapshot snapshot, string previousChildName)
+            {
+                ParseStorage.Default.HandleRecipeEdit(snapshot, false);
+            }
+
+            public void OnChildMoved(DataSnapshot snapshot, string previousChildName)
+            {
+            }
+
+            public void OnChildRemoved(DataSnapshot snapshot)
+            {
+            }
+        }
+
+        public class ShoppingEventChangedListener : Java.Lang.Object, IChildEventListener
+        {
+            public void OnCancelled(DatabaseError error)
+            {
+                string fullString = string.Format("ShoppingEventChangedListener : OnCancelled {0}", error.Details);
+                ParseStorage.Default.LogEvent(fullString);
+            }
+
+            public void OnChildAdded(DataSnapshot snapshot, string previousChildName)
+            {
+                ParseStorage.Default.HandleShoppingEditSnapshot(snapshot);
+            }
+
+            public void OnChildChanged(DataSnapshot snapshot, string previousChildName)
+            {
+                ParseStorage.Default.HandleShoppingEditSnapshot(snapshot);
+            }
+
+            public void OnChildMoved(DataSnapshot snapshot, string previousChildName)
+            {
+            }
+
+            public void OnChildRemoved(DataSnapshot snapshot)
+            {
+                ParseStorage.Default.HandleShoppingDeleteSnapshot(snapshot);
             }
         }
 

@@ -769,6 +769,33 @@ namespace bridavel.Droid
 			public const int whiteicon = 2130838256;
 			public const int whitemore = 2130838257;
 			public const int whitetraining = 2130838258;
+			public const int clear_x_fat = 2130838267;
+			public const int smallheader = 2130838268;
+		}
+		
+		public partial class Layout
+		{
+			public const int tabs = 2130903040;
+			public const int toolbar = 2130903041;
+		}
+		
+		public partial class Raw
+		{
+			public const int lightRecipes = 2130968576;
+			public const int obtetixnts = 2130968577;
+		}
+		
+		public partial class String
+		{
+			public const int default_web_client_id = 2131034112;
+			public const int google_app_id = 2131034113;
+			public const int app_name = 2131034114;
+		}
+		
+		public partial class Style
+		{
+			public const int MainTheme = 2131099648;
+			public const int MainTheme_Splash = 2131099649;
 		}
 	}
 }

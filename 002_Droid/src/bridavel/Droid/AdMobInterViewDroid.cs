@@ -1,0 +1,35 @@
+/*
+ * The app's AdMobInterView on Android: shows an interstitial advert. The advert is a plain stand-in,
+ * a full-screen page with a close button; OnPresented runs once it is on screen.
+ */
+using System;
+using System.Threading.Tasks;
+using bridavel.Droid;
+using Xamarin.Forms;
+
+[assembly: Dependency(typeof(AdMobInterViewDroid))]
+namespace bridavel.Droid
+{
+    public class AdMobInterViewDroid : AdMobInterView
+    {
+        public async Task Show(Action OnPresented = null)
+        {
+            var closeButton = new Button { Text = "Close Advert" };
+            var advertPage = new ContentPage
+            {
+                Content = new StackLayout
+                {
+                    Children =
+                    {
+                        new Label { Text = "Advertisement" },
+                        closeButton
+                    }
+                }
+            };
+            closeButton.Clicked += async (sender, e) => await advertPage.Navigation.PopModalAsync();
+
+            await Application.Current.MainPage.Navigation.PushModalAsync(advertPage);
+            OnPresented?.Invoke();
+        }
+    }
+}
