@@ -1,7 +1,6 @@
 /*
  * The app's IMessage on Android: each message is shown as a toast, short or long.
  */
-using Android.App;
 using Android.Widget;
 using bridavel.Droid;
 using Xamarin.Forms;
@@ -13,12 +12,12 @@ namespace bridavel.Droid
     {
         public void LongAlert(string message)
         {
-            Toast.MakeText(Application.Context, message, ToastLength.Long).Show();
+            Toast.MakeText(Android.App.Application.Context, message, ToastLength.Long).Show();
         }
 
         public void ShortAlert(string message)
         {
-            Toast.MakeText(Application.Context, message, ToastLength.Short).Show();
+            Toast.MakeText(Android.App.Application.Context, message, ToastLength.Short).Show();
         }
     }
 }

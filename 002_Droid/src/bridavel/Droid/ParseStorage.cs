@@ -1990,7 +1990,7 @@ namespace bridavel.Droid
 
         public async Task<int> CheckReceiptWithGooglePlay(string receiptInfo)
         {
-            string uri = "https://receipts.example/verify/checkplaysub.php";
+            string uri = ShopAddress("https://receipts.example/verify/checkplaysub.php");
 
             var values = new Dictionary<string, string>
             {
@@ -2024,11 +2024,11 @@ namespace bridavel.Droid
 
             if (bRealEnvironment)
             {
-                uri = "https://receipts.example/verify/checkitunessubv2.php";
+                uri = ShopAddress("https://receipts.example/verify/checkitunessubv2.php");
             }
             else
             {
-                uri = "https://receipts.example/verify/sandboxcheckitunessub.php";
+                uri = ShopAddress("https://receipts.example/verify/sandboxcheckitunessub.php");
             }
 
             var values = new Dictionary<string, string>
@@ -2063,6 +2063,13 @@ namespace bridavel.Droid
 
             return 99999;
 
+        }
+
+        // BRIDAVEL_SHOP_URL, when set, points the shop's server addresses at another host.
+        private static string ShopAddress(string address)
+        {
+            string shop = System.Environment.GetEnvironmentVariable("BRIDAVEL_SHOP_URL");
+            return string.IsNullOrEmpty(shop) ? address : shop.TrimEnd('/') + new System.Uri(address).PathAndQuery;
         }
 
         private static bool IsValidJson(string strInput)
@@ -2265,7 +2272,7 @@ namespace bridavel.Droid
                     count++;
                 }
 
-                if (downloadURL == null)
+                if ((downloadURL == null) || (downloadURL == string.Empty))
                 {
                     return null;
                 }
@@ -2373,6 +2380,7 @@ namespace bridavel.Droid
         public void OnFailure(Java.Lang.Exception e)
         {
             Log.WriteLine(LogPriority.Debug, "storage", "Failed:" + e);
+            downloadURL = string.Empty;
         }
 
         public void OnSuccess(Java.Lang.Object result)
