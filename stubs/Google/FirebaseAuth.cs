@@ -237,7 +237,11 @@ namespace Firebase.Auth
 
         Account NewAccount(string provider, string email)
         {
-            var uid = Convert.ToBase64String(Guid.NewGuid().ToByteArray()).Replace("/", "").Replace("+", "").Substring(0, 20) + "AbC8";
+            // 28 letters and digits, like the service's user ids.
+            const string alphabet = "ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz0123456789";
+            var bytes = new byte[28];
+            using (var random = RandomNumberGenerator.Create()) random.GetBytes(bytes);
+            var uid = new string(bytes.Select(b => alphabet[b % alphabet.Length]).ToArray());
             var account = new Account { Uid = uid, Provider = provider, Email = email, Anonymous = email == null && provider == "firebase" };
             store.Accounts.Add(account);
             return account;
