@@ -6,8 +6,6 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using ServiceStack.Text;
 using bridavel.Favorites;
-using bridavel.Main;
-using bridavel.Shopping;
 using bridavel.Extras;
 
 using Xamarin.Forms;
@@ -22,9 +20,8 @@ using Java.Util;
 using Java.Lang;
 using Android.OS;
 using Crashlytics = Com.Crashlytics.Android.Crashlytics;
-using bridavel.Extras.CookSettings;
+using static bridavel.Extras.CookSettings;
 using Android.Content;
-using ZennoVex;
 using System.IO;
 using System.Text;
 using Newtonsoft.Json.Linq;
@@ -1080,6 +1077,142 @@ namespace bridavel.Droid
             }
         }
 
+        public class FavouritesEventChangedListener : Java.Lang.Object, IChildEventListener
+        {
+            public void OnCancelled(DatabaseError error)
+            {
+                string fullString = string.Format("FavouritesEventChangedListener : OnCancelled {0}", error.Details);
+                ParseStorage.Default.LogEvent(fullString);
+            }
+
+            public void OnChildAdded(DataSnapshot snapshot, string previousChildName)
+            {
+                ParseStorage.Default.HandleFavouriteSnapshot(snapshot);
+            }
+
+            public void OnChildChanged(DataSnapshot snapshot, string previousChildName)
+            {
+                ParseStorage.Default.HandleFavouriteSnapshot(snapshot);
+            }
+
+            public void OnChildMoved(DataSnapshot snapshot, string previousChildName)
+            {
+            }
+
+            public void OnChildRemoved(DataSnapshot snapshot)
+            {
+            }
+        }
+
+        public class ServingsEventChangedListener : Java.Lang.Object, IChildEventListener
+        {
+            public void OnCancelled(DatabaseError error)
+            {
+                string fullString = string.Format("ServingsEventChangedListener : OnCancelled {0}", error.Details);
+                ParseStorage.Default.LogEvent(fullString);
+            }
+
+            public void OnChildAdded(DataSnapshot snapshot, string previousChildName)
+            {
+                ParseStorage.Default.HandleServingSnapshot(snapshot);
+            }
+
+            public void OnChildChanged(DataSnapshot snapshot, string previousChildName)
+            {
+                ParseStorage.Default.HandleServingSnapshot(snapshot);
+            }
+
+            public void OnChildMoved(DataSnapshot snapshot, string previousChildName)
+            {
+            }
+
+            public void OnChildRemoved(DataSnapshot snapshot)
+            {
+            }
+        }
+
+        public class ObtetixntsMetricEventChangedListener : Java.Lang.Object, IChildEventListener
+        {
+            public void OnCancelled(DatabaseError error)
+            {
+                string fullString = string.Format("ObtetixntsMetricEventChangedListener : OnCancelled {0}", error.Details);
+                ParseStorage.Default.LogEvent(fullString);
+            }
+
+            public void OnChildAdded(DataSnapshot snapshot, string previousChildName)
+            {
+                ParseStorage.Default.HandleRecipeEdit(snapshot, true);
+            }
+
+            public void OnChildChanged(DataSnapshot snapshot, string previousChildName)
+            {
+                ParseStorage.Default.HandleRecipeEdit(snapshot, true);
+            }
+
+            public void OnChildMoved(DataSnapshot snapshot, string previousChildName)
+            {
+            }
+
+            public void OnChildRemoved(DataSnapshot snapshot)
+            {
+            }
+        }
+
+        public class ObtetixntsUSAEventChangedListener : Java.Lang.Object, IChildEventListener
+        {
+            public void OnCancelled(DatabaseError error)
+            {
+                string fullString = string.Format("ObtetixntsUSAEventChangedListener : OnCancelled {0}", error.Details);
+                ParseStorage.Default.LogEvent(fullString);
+            }
+
+            public void OnChildAdded(DataSnapshot snapshot, string previousChildName)
+            {
+                ParseStorage.Default.HandleRecipeEdit(snapshot, false);
+            }
+
+            public void OnChildChanged(DataSnapshot snapshot, string previousChildName)
+            {
+                ParseStorage.Default.HandleRecipeEdit(snapshot, false);
+            }
+
+            public void OnChildMoved(DataSnapshot snapshot, string previousChildName)
+            {
+            }
+
+            public void OnChildRemoved(DataSnapshot snapshot)
+            {
+            }
+        }
+
+        public class ShoppingEventChangedListener : Java.Lang.Object, IChildEventListener
+        {
+            public void OnCancelled(DatabaseError error)
+            {
+                string fullString = string.Format("ShoppingEventChangedListener : OnCancelled {0}", error.Details);
+                ParseStorage.Default.LogEvent(fullString);
+            }
+
+            public void OnChildAdded(DataSnapshot snapshot, string previousChildName)
+            {
+                ParseStorage.Default.HandleShoppingEditSnapshot(snapshot);
+            }
+
+            public void OnChildChanged(DataSnapshot snapshot, string previousChildName)
+            {
+                ParseStorage.Default.HandleShoppingEditSnapshot(snapshot);
+            }
+
+            public void OnChildMoved(DataSnapshot snapshot, string previousChildName)
+            {
+            }
+
+            public void OnChildRemoved(DataSnapshot snapshot)
+            {
+                ParseStorage.Default.HandleShoppingDeleteSnapshot(snapshot);
+            }
+        }
+
         void removeListeners()
         {
             getFavouritesRootNode().RemoveEventListener(favsEventChangedListener);
@@ -1857,7 +1990,7 @@ namespace bridavel.Droid
 
         public async Task<int> CheckReceiptWithGooglePlay(string receiptInfo)
         {
-            string uri = "https://receipts.example/verify/checkplaysub.php";
+            string uri = ShopAddress("https://receipts.example/verify/checkplaysub.php");
 
             var values = new Dictionary<string, string>
             {
@@ -1891,11 +2024,11 @@ namespace bridavel.Droid
 
             if (bRealEnvironment)
             {
-                uri = "https://receipts.example/verify/checkitunessubv2.php";
+                uri = ShopAddress("https://receipts.example/verify/checkitunessubv2.php");
             }
             else
             {
-                uri = "https://receipts.example/verify/sandboxcheckitunessub.php";
+                uri = ShopAddress("https://receipts.example/verify/sandboxcheckitunessub.php");
             }
 
             var values = new Dictionary<string, string>
@@ -1930,6 +2063,13 @@ namespace bridavel.Droid
 
             return 99999;
 
+        }
+
+        // BRIDAVEL_SHOP_URL, when set, points the shop's server addresses at another host.
+        private static string ShopAddress(string address)
+        {
+            string shop = System.Environment.GetEnvironmentVariable("BRIDAVEL_SHOP_URL");
+            return string.IsNullOrEmpty(shop) ? address : shop.TrimEnd('/') + new System.Uri(address).PathAndQuery;
         }
 
         private static bool IsValidJson(string strInput)
@@ -2132,7 +2272,7 @@ namespace bridavel.Droid
                     count++;
                 }
 
-                if (downloadURL == null)
+                if ((downloadURL == null) || (downloadURL == string.Empty))
                 {
                     return null;
                 }
@@ -2240,6 +2380,7 @@ namespace bridavel.Droid
         public void OnFailure(Java.Lang.Exception e)
         {
             Log.WriteLine(LogPriority.Debug, "storage", "Failed:" + e);
+            downloadURL = string.Empty;
         }
 
         public void OnSuccess(Java.Lang.Object result)
