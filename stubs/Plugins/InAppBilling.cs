@@ -44,6 +44,7 @@ namespace Plugin.InAppBilling.Abstractions
         public string Id { get; set; }
         public string ProductId { get; set; }
         public string Payload { get; set; }
+        public DateTime TransactionDateUtc { get; set; }
     }
 
     public interface IInAppBillingVerifyPurchase
@@ -199,6 +200,7 @@ namespace Plugin.InAppBilling
                 Id = answer.Item2.GetStringExtra("orderId"),
                 ProductId = answer.Item2.GetStringExtra("productId"),
                 Payload = answer.Item2.GetStringExtra("payload"),
+                TransactionDateUtc = DateTime.UtcNow,
             };
             if (verifyPurchase != null && !await verifyPurchase.VerifyPurchase(SignedData(purchase), string.Empty, purchase.ProductId, purchase.Id))
                 return null;

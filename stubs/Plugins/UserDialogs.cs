@@ -1,5 +1,5 @@
-// Stand-in for Acr.UserDialogs: alerts go through the app page's DisplayAlert (the device shows them as it
-// shows the app's own alerts); loading and progress dialogs are small popups shown on top of everything.
+// Stand-in for Acr.UserDialogs: alerts are dialogs on the phone's screen (as the app's own alerts are);
+// loading and progress dialogs are small popups shown on top of the app's pages.
 using System;
 using System.Linq;
 using Rg.Plugins.Popup.Pages;
@@ -74,13 +74,10 @@ namespace Acr.UserDialogs
 
         public IDisposable Alert(string message, string title = null, string okText = null)
         {
-            OnUiThread(() =>
-            {
-                var page = Application.Current?.MainPage;
-                if (page == null) Console.WriteLine("[alert] " + title + ": " + message);
-                else page.DisplayAlert(title, message, okText ?? "OK");
-            });
-            return new Disposable(() => { });
+            var ok = okText ?? "OK";
+            var dialog = new AndroidStandIn.Dialog(title, message, new[] { ok }, button => { }, ok);
+            AndroidStandIn.Dialogs.Show(dialog);
+            return new Disposable(() => AndroidStandIn.Dialogs.Dismiss(dialog));
         }
 
         public void ShowLoading(string title = null, MaskType? maskType = null)

@@ -1,5 +1,5 @@
-// Stand-in for SegmentedControl.FormsPlugin: a row of buttons, one per option; the selected one is shown in
-// brackets. Tapping another selects it and raises ValueChanged. The Android renderer's Init that MainActivity calls.
+// Stand-in for SegmentedControl.FormsPlugin: a row of buttons, one per option; the selected one is marked ●,
+// the others ○. Tapping another selects it and raises ValueChanged. The Android renderer's Init that MainActivity calls.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -64,7 +64,7 @@ namespace SegmentedControl.FormsPlugin.Abstractions
                 var selected = index == SelectedSegment;
                 var button = new Button
                 {
-                    Text = selected ? "[" + Children[i].Text + "]" : Children[i].Text,
+                    Text = (selected ? "● " : "○ ") + Children[i].Text,
                     TextColor = selected ? SelectedTextColor : TintColor,
                     IsEnabled = IsEnabled,
                     HorizontalOptions = LayoutOptions.FillAndExpand,
