@@ -487,6 +487,7 @@ namespace bridavel.Droid
             try
             {
                 handleLoginAuth = false;
+                loginResultString = null;
 
                 FirebaseAuth.Instance.SendPasswordResetEmail(emailaddress.ToLower());
 
