@@ -37,6 +37,8 @@ namespace Plugin.InAppBilling.Abstractions
         public string ProductId { get; set; }
         public string Name { get; set; }
         public string LocalizedPrice { get; set; }
+        public string CurrencyCode { get; set; }
+        public long MicrosPrice { get; set; }
     }
 
     public class InAppBillingPurchase
@@ -119,7 +121,7 @@ namespace Plugin.InAppBilling
             var list = (productIds ?? new string[0])
                 .Where(id => !string.IsNullOrEmpty(id) && KindOf(id) == itemType)
                 .Distinct()
-                .Select(id => new InAppBillingProduct { ProductId = id, Name = id, LocalizedPrice = PriceOf(id).ToString("C", PriceCulture()) })
+                .Select(id => new InAppBillingProduct { ProductId = id, Name = id, LocalizedPrice = PriceOf(id).ToString("C", PriceCulture()), CurrencyCode = new RegionInfo(PriceCulture().Name).ISOCurrencySymbol, MicrosPrice = (long)(PriceOf(id) * 1000000) })
                 .ToList();
             return Task.FromResult<IEnumerable<InAppBillingProduct>>(list);
         }
