@@ -48,9 +48,10 @@ namespace Device
         public TimeSpan PendingQuiet { get; set; } = TimeSpan.FromMilliseconds(1500);
         public TimeSpan MaxWait { get; set; } = TimeSpan.FromSeconds(30);
 
-        /// <summary>Starts the services marked [StartWithDevice], then the app, and waits until it has settled.</summary>
+        /// <summary>Starts the shop's servers and the services marked [StartWithDevice], then the app, and waits until it has settled.</summary>
         public void Start()
         {
+            Shop.ShopServer.Start();
             AppAssembly = Assembly.Load(new AssemblyName(appAssemblyName));
             Host.AppAssembly = AppAssembly;
             StartServices(AppAssembly);
