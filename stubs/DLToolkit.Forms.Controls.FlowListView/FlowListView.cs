@@ -1,7 +1,7 @@
 // Stand-in for DLToolkit.Forms.Controls.FlowListView: a Forms ListView whose rows each hold FlowColumnCount
 // items of FlowItemsSource, shown side by side as their realized FlowColumnTemplate. Tapping an item sets
 // FlowLastTappedItem, raises FlowItemTapped and runs FlowItemTappedCommand. With IsGroupingEnabled, the
-// FlowItemsSource holds groups (each a list of items); group headers bind to the group itself.
+// FlowItemsSource holds groups (each a list of items); group headers bind to the app's group itself.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -76,8 +76,7 @@ namespace DLToolkit.Forms.Controls
         public static readonly BindableProperty FlowColumnExpandProperty =
             BindableProperty.Create(nameof(FlowColumnExpand), typeof(FlowColumnExpand), typeof(FlowListView), FlowColumnExpand.None);
         public static readonly BindableProperty FlowGroupDisplayBindingProperty =
-            BindableProperty.Create(nameof(FlowGroupDisplayBinding), typeof(BindingBase), typeof(FlowListView), null,
-                propertyChanged: (b, o, n) => ((FlowListView)b).SetHeaderTemplate());
+            BindableProperty.Create(nameof(FlowGroupDisplayBinding), typeof(BindingBase), typeof(FlowListView), null);
 
         public IList FlowItemsSource { get => (IList)GetValue(FlowItemsSourceProperty); set => SetValue(FlowItemsSourceProperty, value); }
         public int FlowColumnCount { get => (int)GetValue(FlowColumnCountProperty); set => SetValue(FlowColumnCountProperty, value); }
@@ -94,8 +93,6 @@ namespace DLToolkit.Forms.Controls
         public event EventHandler<ItemTappedEventArgs> FlowItemTapped;
 
         readonly List<INotifyCollectionChanged> observed = new List<INotifyCollectionChanged>();
-        DataTemplate groupHeaderTemplate;
-        bool settingHeader;
 
         public FlowListView() : base(ListViewCachingStrategy.RetainElement)
         {
@@ -112,45 +109,27 @@ namespace DLToolkit.Forms.Controls
         {
             base.OnPropertyChanged(propertyName);
             if (propertyName == IsGroupingEnabledProperty.PropertyName) Rebuild();
-            else if (propertyName == GroupHeaderTemplateProperty.PropertyName && !settingHeader)
-            {
-                groupHeaderTemplate = GroupHeaderTemplate;
-                SetHeaderTemplate();
-            }
+            else if (propertyName == GroupHeaderTemplateProperty.PropertyName && GroupHeaderTemplate != null && !(GroupHeaderTemplate is GroupHeader))
+                GroupHeaderTemplate = new GroupHeader(GroupHeaderTemplate);
         }
 
         /// <summary>
-        /// The list's group items are the flow groups; a header is made from the app's GroupHeaderTemplate (or,
-        /// without one, a text cell showing FlowGroupDisplayBinding) and bound to the app's own group.
+        /// The list's group items are the flow groups: a header made from the app's GroupHeaderTemplate is bound
+        /// to the app's own group instead.
         /// </summary>
-        void SetHeaderTemplate()
+        class GroupHeader : DataTemplate
         {
-            var userTemplate = groupHeaderTemplate;
-            var display = FlowGroupDisplayBinding as Binding;
-            if (userTemplate == null && display == null) return;
-            settingHeader = true;
-            try
+            public GroupHeader(DataTemplate appTemplate) : base(() =>
             {
-                GroupHeaderTemplate = new DataTemplate(() =>
+                var cell = appTemplate.CreateContent() as Cell ?? new TextCell();
+                cell.BindingContextChanged += (s, e) =>
                 {
-                    Cell cell;
-                    if (userTemplate != null)
-                    {
-                        cell = userTemplate.CreateContent() as Cell ?? new TextCell();
-                    }
-                    else
-                    {
-                        cell = new TextCell();
-                        cell.SetBinding(TextCell.TextProperty, new Binding(display.Path, display.Mode, display.Converter, display.ConverterParameter, display.StringFormat));
-                    }
-                    cell.BindingContextChanged += (s, e) =>
-                    {
-                        if (cell.BindingContext is FlowGroup g) cell.BindingContext = g.Key;
-                    };
-                    return cell;
-                });
+                    if (cell.BindingContext is FlowGroup g) cell.BindingContext = g.Key;
+                };
+                return cell;
+            })
+            {
             }
-            finally { settingHeader = false; }
         }
 
         void OnFlowItemsSourceChanged(IList oldSource, IList newSource) => Rebuild();

@@ -1,6 +1,6 @@
 // Stand-in for Xamarin.Essentials' phone services that the code uses: Preferences (kept in the same store
-// as Plugin.Settings), MainThread (the UI thread), Browser and Launcher (the device prints the address
-// they open) and Connectivity.
+// as Plugin.Settings), MainThread (the UI thread), Browser and Launcher (they hand the address to the phone,
+// which opens it in another app: the device prints it) and Connectivity.
 using System;
 using System.Threading.Tasks;
 using Plugin.Settings;
@@ -42,22 +42,22 @@ namespace Xamarin.Essentials
 
     public static class Browser
     {
-        /// <summary>Opens the page in the phone's browser: the device prints the address.</summary>
+        /// <summary>Opens the page in the phone's browser.</summary>
         public static Task<bool> OpenAsync(string uri, BrowserLaunchOptions options)
         {
             if (string.IsNullOrWhiteSpace(uri)) throw new ArgumentNullException(nameof(uri));
-            Console.WriteLine("[browser] opens " + new Uri(uri).AbsoluteUri);
+            Xamarin.Forms.Device.OpenUri(new Uri(uri));
             return Task.FromResult(true);
         }
     }
 
     public static class Launcher
     {
-        /// <summary>Hands the address to the app that opens it: the device prints the address.</summary>
+        /// <summary>Hands the address to the app that opens it.</summary>
         public static Task OpenAsync(Uri uri)
         {
             if (uri == null) throw new ArgumentNullException(nameof(uri));
-            Console.WriteLine("[launcher] opens " + uri.AbsoluteUri);
+            Xamarin.Forms.Device.OpenUri(uri);
             return Task.CompletedTask;
         }
     }
