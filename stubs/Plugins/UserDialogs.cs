@@ -110,7 +110,7 @@ namespace Acr.UserDialogs
     }
 
     /// <summary>A progress dialog: a popup holding its title, a busy indicator and, when cancellable, a cancel button.</summary>
-    public class ProgressDialog : IProgressDialog
+    internal class ProgressDialog : IProgressDialog
     {
         readonly ProgressDialogConfig config;
         readonly DialogPage page;
