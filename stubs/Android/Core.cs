@@ -77,6 +77,11 @@ namespace Java.Lang
     public sealed class Double : Number { public Double(double value) : base(value) { } }
     public sealed class String : JavaValue { public String(string value) : base(value ?? "") { } }
 
+    public interface IIterable : Android.Runtime.IJavaObject
+    {
+        Java.Util.IIterator Iterator();
+    }
+
     public class Throwable : System.Exception, Android.Runtime.IJavaObject
     {
         public Throwable() { }
@@ -106,8 +111,11 @@ namespace Java.IO
 
 namespace Java.Util
 {
-    /// <summary>Present so that `using Java.Util;` resolves; no member of it is called.</summary>
-    public interface IEventListener : Android.Runtime.IJavaObject { }
+    public interface IIterator : Android.Runtime.IJavaObject
+    {
+        bool HasNext { get; }
+        Java.Lang.Object Next();
+    }
 }
 
 namespace Android.Runtime
@@ -270,6 +278,9 @@ namespace Android.Content.Res
             var f = t?.GetFields(BindingFlags.Public | BindingFlags.Static).FirstOrDefault(x => x.FieldType == typeof(int) && (int)x.GetValue(null) == id);
             return f?.Name;
         }
+
+        /// <summary>The phone's screen: 1080 x 1920 pixels at 2.625 pixels per dp.</summary>
+        public Android.Util.DisplayMetrics DisplayMetrics { get; } = new Android.Util.DisplayMetrics { WidthPixels = 1080, HeightPixels = 1920, Density = 2.625f };
 
         static string Folder => Path.Combine(AndroidStandIn.Host.AppDir, "Resources");
 

@@ -203,11 +203,16 @@ namespace Device
             return false;
         }
 
-        /// <summary>A RemoteMessage carrying a notification with that title and body: made by its (title, body) constructor, or by a static Create/Build(title, body).</summary>
+        /// <summary>A RemoteMessage carrying a notification with that title and body: made by its (title, body) constructor, or by a static method taking (title, body).</summary>
         static object NewRemoteMessage(Type messageType, string title, string body)
         {
-            var ctor = messageType.GetConstructor(new[] { typeof(string), typeof(string) });
-            if (ctor != null) return ctor.Invoke(new object[] { title, body });
+            // A constructor taking (title, body), perhaps with more parameters that have defaults.
+            foreach (var c in messageType.GetConstructors())
+            {
+                var ps = c.GetParameters();
+                if (ps.Length >= 2 && ps[0].ParameterType == typeof(string) && ps[1].ParameterType == typeof(string) && ps.Skip(2).All(p => p.IsOptional))
+                    return c.Invoke(new object[] { title, body }.Concat(ps.Skip(2).Select(p => p.DefaultValue)).ToArray());
+            }
             var factory = messageType.GetMethods(BindingFlags.Public | BindingFlags.Static)
                 .FirstOrDefault(m => m.ReturnType == messageType && m.GetParameters().Select(p => p.ParameterType).SequenceEqual(new[] { typeof(string), typeof(string) }));
             if (factory != null) return factory.Invoke(null, new object[] { title, body });
@@ -280,7 +285,7 @@ namespace Device
             {
                 if (text == null) return;
                 text = text.Replace("\r", "").Replace("\n", " / ").Trim();
-                if (text.Length == 0 && tap == null && input == null) return;
+                if (text.Length == 0 && input == null) return;
                 lines.Add(new Line { Text = new string(' ', depth * 2) + text, Tap = tap, Input = input, Search = search });
             }
 
@@ -322,7 +327,7 @@ namespace Device
                         if (nav.CurrentPage != null)
                         {
                             var current = nav.CurrentPage;
-                            if (Xamarin.Forms.NavigationPage.GetHasNavigationBar(current) && !(current is NavigationPage) && !(current is TabbedPage))
+                            if (Xamarin.Forms.NavigationPage.GetHasNavigationBar(current) && !(current is NavigationPage) && !(current is TabbedPage) && (!string.IsNullOrEmpty(current.Title) || nav.StackDepth > 1))
                                 Add("== " + (current.Title ?? "") + (nav.StackDepth > 1 ? " (back)" : "") + " ==");
                             Toolbar(current);
                             Page(current);
@@ -425,7 +430,7 @@ namespace Device
                     case ListView list:
                         ListItems(list);
                         return;
-                    case CarouselView carousel:
+                    case Xamarin.Forms.CarouselView carousel:
                         ItemsViewItems(carousel, carousel.CurrentItem);
                         return;
                     case ItemsView items:
@@ -467,8 +472,25 @@ namespace Device
             static string ButtonText(Button button)
             {
                 var text = button.Text ?? "";
+                if (text.Length == 0 && button.ImageSource != null) return "image " + SourceName(button.ImageSource);
+                if (text.Length == 0) return " " + ExtraTextOf(button) + " ";
                 // Android's buttons draw their text in capitals unless told otherwise.
                 return button.TextTransform == TextTransform.Lowercase ? text.ToLowerInvariant() : button.TextTransform == TextTransform.None ? text : text.ToUpperInvariant();
+            }
+
+            /// <summary>
+            /// For a button of a derived type that draws no text of its own: the text properties its type adds
+            /// (such as an icon name or a caption that only a renderer would draw), so the line can be told apart.
+            /// </summary>
+            static string ExtraTextOf(Button button)
+            {
+                var parts = new List<string>();
+                for (var t = button.GetType(); t != null && t != typeof(Button); t = t.BaseType)
+                    foreach (var f in t.GetFields(BindingFlags.Public | BindingFlags.Static | BindingFlags.DeclaredOnly))
+                        if (f.FieldType == typeof(BindableProperty) && f.GetValue(null) is BindableProperty bp && bp.ReturnType == typeof(string)
+                            && button.GetValue(bp) is string v && v.Trim().Length > 0)
+                            parts.Add(bp.PropertyName + ": " + v.Trim());
+                return parts.Count == 0 ? "" : "{" + string.Join(", ", parts) + "}";
             }
 
             static string Transform(string text, TextTransform t) =>
@@ -580,7 +602,7 @@ namespace Device
                             if (selectable.SelectionMode == SelectionMode.Single) selectable.SelectedItem = it;
                             else if (selectable.SelectedItems.Contains(it)) selectable.SelectedItems.Remove(it); else selectable.SelectedItems.Add(it);
                         };
-                    else if (view is CarouselView cv) tap = () => cv.CurrentItem = it;
+                    else if (view is Xamarin.Forms.CarouselView cv) tap = () => cv.CurrentItem = it;
                     var before = lines.Count;
                     if (content == null) Add(item?.ToString(), tap);
                     else
