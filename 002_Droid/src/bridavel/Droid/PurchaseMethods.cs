@@ -1,11 +1,13 @@
 /*
- * The app's IStorePrices on Google Play billing (Plugin.InAppBilling): prices and currencies of the
- * telririo pack and the 1, 3, 6 and 12 month subscriptions as the store lists them, and their
+ * The app's IStorePrices on Google Play billing (Plugin.InAppBilling): prices and currency symbols of
+ * the telririo pack and the 1, 3, 6 and 12 month subscriptions as the store lists them, and their
  * purchase. A purchase counts only when the store completes it; its details are stored through
  * App.ParseMethods.
  */
 using System;
+using System.Globalization;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Plugin.InAppBilling;
 using Plugin.InAppBilling.Abstractions;
@@ -39,8 +41,8 @@ namespace bridavel.Droid
             {
                 return 0;
             }
-            burbleCurrency = product.CurrencyCode;
-            return product.MicrosPrice / 1000000.0;
+            burbleCurrency = CurrencyOf(product);
+            return PriceOf(product);
         }
 
         public string BurbleCurrency()
@@ -57,8 +59,8 @@ namespace bridavel.Droid
                 var product = products.FirstOrDefault(p => p.ProductId == subscriptionIds[n]);
                 if (product != null)
                 {
-                    prices[n] = product.MicrosPrice / 1000000.0;
-                    subscriptionCurrency = product.CurrencyCode;
+                    prices[n] = PriceOf(product);
+                    subscriptionCurrency = CurrencyOf(product);
                 }
             }
             return prices;
@@ -82,6 +84,30 @@ namespace bridavel.Droid
                 return false;
             }
             return await Purchase(subscriptionIds[index], ItemType.Subscription);
+        }
+
+        // The store gives each price as text in the phone's format, such as "£3.99" or "3,99 €": a
+        // separator followed by one or two digits at the end is the decimal point, others group thousands.
+        static double PriceOf(InAppBillingProduct product)
+        {
+            string number = Regex.Match(product.LocalizedPrice ?? string.Empty, @"\d[\d.,\s]*").Value.Trim();
+            int point = number.LastIndexOfAny(new[] { '.', ',' });
+            string whole = number;
+            string fraction = string.Empty;
+            if (point >= 0 && number.Length - point - 1 <= 2)
+            {
+                whole = number.Substring(0, point);
+                fraction = number.Substring(point + 1);
+            }
+            whole = Regex.Replace(whole, @"[^\d]", string.Empty);
+            double price;
+            double.TryParse(whole + "." + fraction + "0", NumberStyles.Float, CultureInfo.InvariantCulture, out price);
+            return price;
+        }
+
+        static string CurrencyOf(InAppBillingProduct product)
+        {
+            return Regex.Replace(product.LocalizedPrice ?? string.Empty, @"[\d.,\s]", string.Empty);
         }
 
         async Task<InAppBillingProduct[]> GetProducts(ItemType itemType, string[] productIds)
