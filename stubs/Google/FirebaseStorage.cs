@@ -1,6 +1,7 @@
 // Stands in for Firebase Storage (Firebase.Storage): files are served from the "storage" folder in the app
-// data folder (for example storage/ticker/ticker.json, storage/ticker/images/1.jpg). DownloadUrl gives a
-// file:// address for a file that is there and fails with "Object does not exist at location." otherwise.
+// data folder (for example storage/ticker/ticker.json, storage/ticker/images/1.jpg), else from the bucket's
+// shipped contents (firebase-storage/ beside this assembly: a few stories for the ticker). DownloadUrl gives
+// a file:// address for a file that is there and fails with "Object does not exist at location." otherwise.
 using System;
 using System.IO;
 using System.Linq;
@@ -35,9 +36,13 @@ namespace Firebase.Storage
         {
             get
             {
-                var file = System.IO.Path.Combine(new[] { DeviceServices.DataFolder, "storage" }.Concat(Path.Split('/')).ToArray());
-                if (Path.Length > 0 && File.Exists(file))
-                    return Android.Gms.Tasks.Task.FromResult(new Java.Lang.String(new Uri(file).AbsoluteUri));
+                var shipped = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(typeof(StorageReference).Assembly.Location), "firebase-storage");
+                foreach (var folder in new[] { System.IO.Path.Combine(DeviceServices.DataFolder, "storage"), shipped })
+                {
+                    var file = System.IO.Path.Combine(new[] { folder }.Concat(Path.Split('/')).ToArray());
+                    if (Path.Length > 0 && File.Exists(file))
+                        return Android.Gms.Tasks.Task.FromResult(new Java.Lang.String(new Uri(file).AbsoluteUri));
+                }
                 return Android.Gms.Tasks.Task.FromException(new StorageException("Object does not exist at location.", -13010));
             }
         }
