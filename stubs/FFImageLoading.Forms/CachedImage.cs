@@ -28,12 +28,9 @@ namespace FFImageLoading.Forms.Platform
 {
     public static class CachedImageRenderer
     {
-        public static bool IsInitialized { get; private set; }
-
-        /// <summary>Registers the renderer; CachedImage is a Forms Image, so the platform's image renderer draws it.</summary>
+        /// <summary>CachedImage is a Forms Image, so the platform's image renderer draws it: nothing to register.</summary>
         public static void Init(bool? enableFastRenderer)
         {
-            IsInitialized = true;
         }
     }
 }

@@ -20,11 +20,9 @@ namespace ImageCircle.Forms.Plugin.Droid
 {
     public class ImageCircleRenderer
     {
-        public static bool IsInitialized { get; private set; }
-
+        /// <summary>CircleImage is a Forms Image, so the platform's image renderer draws it: nothing to register.</summary>
         public static void Init()
         {
-            IsInitialized = true;
         }
     }
 }

@@ -99,16 +99,6 @@ namespace Plugin.Settings
             }
         }
 
-        public static void Remove(string fileName, string key)
-        {
-            lock (gate)
-            {
-                var path = PathOf(fileName);
-                var values = Load(path);
-                if (values.Remove(key)) Save(path, values);
-            }
-        }
-
         public static void Clear(string fileName)
         {
             lock (gate)

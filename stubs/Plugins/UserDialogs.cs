@@ -48,12 +48,11 @@ namespace Acr.UserDialogs
 
     public static class UserDialogs
     {
-        static Func<Android.App.Activity> topActivity;
         static IUserDialogs instance;
 
+        /// <summary>The dialogs go on the phone's screen above whichever activity is on top, so the activity itself is not kept.</summary>
         public static void Init(Func<Android.App.Activity> topActivityFunc)
         {
-            topActivity = topActivityFunc;
             instance = new UserDialogsImpl();
         }
 

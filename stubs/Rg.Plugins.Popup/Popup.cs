@@ -13,11 +13,9 @@ namespace Rg.Plugins.Popup
 {
     public static class Popup
     {
-        public static bool IsInitialized { get; private set; }
-
+        /// <summary>The popups are shown by the stack below; nothing needs setting up on the activity.</summary>
         public static void Init(Android.Content.Context context, Android.OS.Bundle bundle)
         {
-            IsInitialized = true;
         }
 
         /// <summary>
@@ -104,8 +102,6 @@ namespace Rg.Plugins.Popup.Pages
             set => SetValue(CloseWhenBackgroundIsClickedProperty, value);
         }
 
-        public event EventHandler BackgroundClicked;
-
         /// <summary>Back pressed while this popup is on top: true keeps it open (handled), false closes it.</summary>
         protected override bool OnBackButtonPressed() => false;
 
@@ -118,7 +114,6 @@ namespace Rg.Plugins.Popup.Pages
         /// <summary>A tap on the background around the popup; closes it if OnBackgroundClicked agrees.</summary>
         public async Task SendBackgroundClick()
         {
-            BackgroundClicked?.Invoke(this, EventArgs.Empty);
             if (OnBackgroundClicked())
                 await PopupNavigation.Instance.RemovePageAsync(this);
         }

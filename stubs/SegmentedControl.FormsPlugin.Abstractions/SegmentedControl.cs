@@ -83,11 +83,9 @@ namespace SegmentedControl.FormsPlugin.Android
 {
     public class SegmentedControlRenderer
     {
-        public static bool IsInitialized { get; private set; }
-
+        /// <summary>The control is made of Forms buttons, which the platform draws: nothing to register.</summary>
         public static void Init()
         {
-            IsInitialized = true;
         }
     }
 }
