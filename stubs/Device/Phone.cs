@@ -59,7 +59,8 @@ namespace Device
             var app = types.FirstOrDefault(t => t.GetCustomAttribute<Android.App.ApplicationAttribute>() != null);
             var launcher = types.FirstOrDefault(t => t.GetCustomAttribute<Android.App.ActivityAttribute>()?.MainLauncher == true)
                 ?? throw new InvalidOperationException("The app has no activity marked [Activity(MainLauncher = true)].");
-            Host.Launch(app, launcher);
+            try { Host.Launch(app, launcher); }
+            catch (TargetInvocationException e) { Crashed(e.InnerException); }
             Settle();
         }
 
@@ -149,7 +150,7 @@ namespace Device
             if (lines.Count == 0) Screen();
             var line = LineAt(n);
             if (line.Tap == null) throw new ArgumentException("Nothing happens on a tap of line " + n + ".");
-            Ui.Invoke(line.Tap);
+            OnUi(line.Tap);
             Settle();
         }
 
@@ -159,7 +160,7 @@ namespace Device
             if (lines.Count == 0) Screen();
             var line = LineAt(n);
             if (!line.Typeable) throw new ArgumentException("Line " + n + " takes no typing.");
-            Ui.Invoke(() =>
+            OnUi(() =>
             {
                 if (line.Input != null) AndroidStandIn.Screen.Type(line.Input, text);
                 else { line.Search.Text = text; line.Search.OnSearchButtonPressed(); }
@@ -170,7 +171,7 @@ namespace Device
         /// <summary>The back button: a dialog is cancelled; otherwise the activity handles it (popups, modal pages, navigation).</summary>
         public void Back()
         {
-            Ui.Invoke(() =>
+            OnUi(() =>
             {
                 var dialog = Dialogs.Top;
                 if (dialog != null) { Dialogs.Cancel(dialog); return; }
@@ -192,11 +193,20 @@ namespace Device
             {
                 var s = Host.CreateService(service);
                 try { onMessage.Invoke(s, new[] { message }); }
-                catch (TargetInvocationException e) { lock (Host.Crashes) Host.Crashes.Add(e.InnerException); }
+                catch (TargetInvocationException e) { Crashed(e.InnerException); }
             });
             worker.Wait();
             Settle();
         }
+
+        /// <summary>Runs the user's action on the UI thread; an error it throws is the app's crash, shown on the next screen.</summary>
+        static void OnUi(Action action)
+        {
+            try { Ui.Invoke(action); }
+            catch (TargetInvocationException e) { Crashed(e.InnerException); }
+        }
+
+        static void Crashed(Exception e) { lock (Host.Crashes) Host.Crashes.Add(e); }
 
         static bool DerivesFrom(Type t, string baseName)
         {
