@@ -292,8 +292,29 @@ namespace Device
             readonly List<Line> lines = new List<Line>();
             int depth;
 
+            Action overlayTap;
+
+            /// <summary>For each child of the grid covered by a later, text-less, enabled button: that button.</summary>
+            static Dictionary<View, Button> Overlays(Grid grid)
+            {
+                var result = new Dictionary<View, Button>();
+                var kids = grid.Children.ToList();
+                for (var i = 0; i < kids.Count; i++)
+                {
+                    for (var j = kids.Count - 1; j > i; j--)
+                    {
+                        if (!(kids[j] is Button b) || !b.IsVisible || !b.IsEnabled || !string.IsNullOrEmpty(b.Text) || b.ImageSource != null) continue;
+                        int r = Grid.GetRow(kids[i]), c = Grid.GetColumn(kids[i]);
+                        int br = Grid.GetRow(b), bc = Grid.GetColumn(b), brs = Grid.GetRowSpan(b), bcs = Grid.GetColumnSpan(b);
+                        if (r >= br && r < br + brs && c >= bc && c < bc + bcs) { result[kids[i]] = b; break; }
+                    }
+                }
+                return result;
+            }
+
             void Add(string text, Action tap = null, InputView input = null, SearchBar search = null)
             {
+                if (tap == null && input == null && search == null) tap = overlayTap;
                 if (text == null) return;
                 text = text.Replace("\r", "").Replace("\n", " / ").Trim();
                 if (text.Length == 0 && input == null) return;
@@ -389,10 +410,10 @@ namespace Device
                         Add(LabelText(label), TapFor(label));
                         return;
                     case Button button:
-                        Add(Bracket(ButtonText(button)) + (button.IsEnabled ? "" : " (disabled)"), button.IsEnabled ? (Action)(() => button.SendClicked()) : null);
+                        Add(Bracket(ButtonText(button)) + (button.IsEnabled ? "" : " (disabled)"), button.IsEnabled ? Press(button) : null);
                         return;
                     case ImageButton imageButton:
-                        Add(Bracket("image " + SourceName(imageButton.Source)), imageButton.IsEnabled ? (Action)(() => imageButton.SendClicked()) : null);
+                        Add(Bracket("image " + SourceName(imageButton.Source)), imageButton.IsEnabled ? (Action)(() => { imageButton.SendPressed(); imageButton.SendReleased(); imageButton.SendClicked(); }) : null);
                         return;
                     case SearchBar search:
                         Add("Search: " + (string.IsNullOrEmpty(search.Text) ? "(" + (search.Placeholder ?? "") + ")" : search.Text), null, null, search);
@@ -449,13 +470,33 @@ namespace Device
                         return;
                 }
                 IEnumerable<Element> children = ((IElementController)element).LogicalChildren;
-                // A grid is read row by row, each row left to right.
-                if (element is Grid) children = children.OrderBy(c => c is BindableObject b ? Grid.GetRow(b) : 0).ThenBy(c => c is BindableObject b ? Grid.GetColumn(b) : 0).ToList();
+                if (element is Grid grid)
+                {
+                    // A grid is read row by row, each row left to right. A button without text laid over other
+                    // children (a common way to make an area tappable) takes the taps on what it covers.
+                    var overlays = Overlays(grid);
+                    foreach (var child in children.OrderBy(c => c is BindableObject b ? Grid.GetRow(b) : 0).ThenBy(c => c is BindableObject b ? Grid.GetColumn(b) : 0).ToList())
+                    {
+                        if (child is Button ob && overlays.Values.Contains(ob)) { if (!overlays.Keys.Any(k => k.IsVisible)) View(child); continue; }
+                        if (overlays.TryGetValue(child as View ?? new ContentView(), out var over))
+                        {
+                            var saved = overlayTap;
+                            overlayTap = Press(over);
+                            View(child);
+                            overlayTap = saved;
+                        }
+                        else View(child);
+                    }
+                    return;
+                }
                 foreach (var child in children) View(child);
                 // An area taken by taps that shows no text of its own (an image, a frame) still gets a line.
                 if (lines.Count == before && element is View view && HasTap(view))
                     Add(Bracket(view is Image img ? "image " + SourceName(img.Source) : "tap area"), TapFor(view));
             }
+
+            /// <summary>A tap on a button: pressed on touch down, released on touch up, then clicked.</summary>
+            static Action Press(Button b) => () => { b.SendPressed(); b.SendReleased(); b.SendClicked(); };
 
             static string SourceName(ImageSource s)
             {
@@ -516,7 +557,7 @@ namespace Device
                 {
                     if (e is View v && HasTap(v))
                         return () => { foreach (var g in v.GestureRecognizers.OfType<TapGestureRecognizer>().ToList()) g.SendTapped(v); };
-                    if (e is Button b && e != element) return () => b.SendClicked();
+                    if (e is Button b && e != element) return Press(b);
                     if (e is Cell || e.Parent is ItemsView || e.Parent is ListView) return RowTap(e);
                 }
                 return null;
