@@ -122,12 +122,9 @@ namespace Firebase.Messaging
         {
             notification = new Notification(title, body);
             Data = data ?? new Dictionary<string, string>();
-            MessageId = Guid.NewGuid().ToString("N");
         }
 
         public IDictionary<string, string> Data { get; }
-
-        public string MessageId { get; }
 
         public Notification GetNotification() => notification;
 

@@ -323,8 +323,6 @@ namespace Firebase.Auth
         public IList<IUserInfo> ProviderData =>
             new List<IUserInfo> { new UserInfo(Account?.Provider ?? "firebase", Uid, Email) };
 
-        public string ProviderId => "firebase";
-
         public SysTask SendEmailVerification() => auth.SendEmailVerification(Uid);
 
         public SysTask UpdateEmailAsync(string email) => auth.UpdateEmail(Uid, email);

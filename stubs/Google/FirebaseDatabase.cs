@@ -205,8 +205,6 @@ namespace Firebase.Database
             this.path = path;
         }
 
-        public string Key => path.Length == 0 ? null : path[path.Length - 1];
-
         public DatabaseReference Child(string pathString) =>
             new DatabaseReference(database, path.Concat(FirebaseDatabase.Split(pathString)).ToArray());
 
@@ -244,8 +242,6 @@ namespace Firebase.Database
         public string Key => path.Length == 0 ? null : path[path.Length - 1];
 
         public bool Exists() => Token != null;
-
-        public bool HasChildren => Token is JObject o && o.HasValues;
 
         public long ChildrenCount => Token is JObject o ? o.Count : 0;
 

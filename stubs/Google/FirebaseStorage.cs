@@ -24,8 +24,6 @@ namespace Firebase.Storage
 
         public string Path { get; }
 
-        public string Name => Path.Split('/').LastOrDefault(p => p.Length > 0) ?? string.Empty;
-
         public StorageReference Child(string pathString)
         {
             var parts = (Path + "/" + pathString).Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries);

@@ -93,12 +93,10 @@ namespace Android.Gms.Auth.Api.SignIn
         {
             Email = email;
             IdToken = idToken;
-            DisplayName = email.Split('@')[0];
         }
 
         public string Email { get; }
         public string IdToken { get; }
-        public string DisplayName { get; }
     }
 
     public class GoogleSignInResult : Java.Lang.Object, IResult

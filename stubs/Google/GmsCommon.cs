@@ -10,7 +10,6 @@ namespace Android.Gms.Common
     public class ConnectionResult : Java.Lang.Object
     {
         public const int Success = 0;
-        public const int ServiceMissing = 1;
         public const int SignInRequired = 4;
 
         public ConnectionResult(int errorCode, string errorMessage = null)
@@ -21,7 +20,6 @@ namespace Android.Gms.Common
 
         public int ErrorCode { get; }
         public string ErrorMessage { get; }
-        public bool IsSuccess => ErrorCode == Success;
 
         /// The stand-in device has no account chooser to offer, so no failure has a resolution.
         public bool HasResolution => false;
@@ -43,8 +41,6 @@ namespace Android.Gms.Common
 
     public static class Scopes
     {
-        public const string Email = "email";
-        public const string Profile = "profile";
         public const string FitnessNutritionReadWrite = "https://www.googleapis.com/auth/fitness.nutrition.write";
     }
 }
@@ -93,7 +89,6 @@ namespace Android.Gms.Common.Apis
         public int StatusCode { get; }
         public string StatusMessage { get; }
         public bool IsSuccess => StatusCode <= 0;
-        public bool IsCanceled => StatusCode == CommonStatusCodes.Canceled;
         public Statuses Status => this;
 
         public override string ToString() => "Status{statusCode=" + StatusCode + ", resolution=null}";
@@ -103,8 +98,6 @@ namespace Android.Gms.Common.Apis
     {
         public const int Success = 0;
         public const int SignInRequired = 4;
-        public const int Error = 13;
-        public const int Canceled = 16;
     }
 
     /// A result that arrives later; its callback runs on the UI thread.
@@ -246,7 +239,6 @@ namespace Android.Gms.Tasks
         internal static Task FromResult(Java.Lang.Object result) => new Task(result, null);
         internal static Task FromException(Java.Lang.Exception exception) => new Task(null, exception);
 
-        public bool IsComplete => true;
         public bool IsSuccessful => Exception == null;
         public Java.Lang.Object Result { get; }
         public Java.Lang.Exception Exception { get; }

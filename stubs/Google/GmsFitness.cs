@@ -149,11 +149,7 @@ namespace Android.Gms.Fitness.Data
 
         public void SetString(string value) => content = value;
         public void SetInt(int value) => content = value;
-        public void SetFloat(float value) => content = value;
         public void SetKeyValue(string key, float value) => map[key] = value;
-
-        public string AsString() => content as string;
-        public float? GetKeyValue(string key) => map.TryGetValue(key, out var v) ? v : (float?)null;
 
         public override string ToString() =>
             map.Count > 0
