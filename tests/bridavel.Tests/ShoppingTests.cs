@@ -1,0 +1,208 @@
+// The shopping list jobs (JOBS.md 21-23), driven through the stand-in device as a user does.
+using System.IO;
+using System.Linq;
+using System.Text.Json.Nodes;
+using Xunit;
+
+namespace bridavel.Tests
+{
+    public class ShoppingTests
+    {
+        // A new account signed up from the welcome screen, past the first-run help, on the Recipes tab.
+        static DeviceSession SignedUp(string dataDir = null)
+        {
+            var device = new DeviceSession(dataDir);
+            device.Tap("New Users");
+            device.Type("(Email Address)", "shopper@example.com");
+            device.Type("(Repeat Email Address)", "shopper@example.com");
+            device.Type("Entry: ()", "secret123");
+            device.Type("Entry: ()", "secret123");
+            device.Tap("Signup");
+            device.Tap("[ OK ]");
+            device.Back();
+            return device;
+        }
+
+        // The Free recipe's add-to-shopping button (taking the one free try it offers first, when it does).
+        static void AddFromRecipe(DeviceSession device, string recipe, bool freeTry)
+        {
+            device.Tap("[tab] Recipes");
+            device.Tap("Dinner");
+            device.Tap(recipe);
+            device.Tap("Items To Shopping");
+            if (freeTry)
+            {
+                device.Tap("Yes Please!");
+                device.Tap("[ OK ]");
+                device.Tap("Items To Shopping");
+            }
+            Assert.Contains("Added To Shopping List", device.Screen);
+            device.Back();
+        }
+
+        static void AddPersonal(DeviceSession device, string name)
+        {
+            device.Tap("Add Item");
+            device.Type("(Enter your list item)", name);
+        }
+
+        // Each row is its check box, its text and its edit (pencil) area.
+        static string TapBefore(DeviceSession d, string text) => d.Do("tap " + (d.Line(text) - 1));
+        static string TapAfter(DeviceSession d, string text) => d.Do("tap " + (d.Line(text) + 1));
+        static string TapNth(DeviceSession d, string text, int n) =>
+            d.Do("tap " + d.Lines.Where(l => l.Contains(text)).Select(l => l.Substring(0, 5).Trim()).ElementAt(n - 1));
+        static string Trash(DeviceSession d) => TapNth(d, "[ image", 1);
+        static string Share(DeviceSession d) => TapNth(d, "[ image", 2);
+        static int Index(DeviceSession d, string text) => d.Lines.ToList().FindIndex(l => l.Contains(text));
+
+        [Fact]
+        public void ListShowsRecipeAndPersonalItemsTogetherOrByRecipe()
+        {
+            using var device = SignedUp();
+            AddFromRecipe(device, "Garlic Chicken", true);
+            device.Tap("[tab] Shopping List");
+            AddPersonal(device, "Milk");
+
+            Assert.True(Index(device, "Obtetixnts") < Index(device, "300 g Brown rice"), device.Screen);
+            Assert.True(Index(device, "20 ml Olive oil") < Index(device, "Personal Items"), device.Screen);
+            Assert.True(Index(device, "Personal Items") < Index(device, "Milk"), device.Screen);
+            Assert.False(device.Shows("Garlic Chicken with Broccoli Rice"), device.Screen);
+
+            device.Tap("BY RECIPE");
+            Assert.True(device.Shows("Shopping items split by recipe"), device.Screen);
+            Assert.True(Index(device, "Garlic Chicken with Broccoli Rice") < Index(device, "300 g Brown rice"), device.Screen);
+            Assert.True(device.Shows("Milk"), device.Screen);
+        }
+
+        [Fact]
+        public void PersonalItemIsAddedRenamedTickedAndClearedAndTheListIsKept()
+        {
+            using (var device = SignedUp())
+            {
+                device.Tap("[tab] Shopping List");
+                AddPersonal(device, "Milk");
+                AddPersonal(device, "Bread");
+                Assert.False(device.Shows("No personal items added."), device.Screen);
+
+                TapAfter(device, "Milk");
+                device.Type("Entry: Milk", "Oat milk");
+                Assert.True(device.Shows("Oat milk"), device.Screen);
+
+                TapBefore(device, "Bread");
+                Assert.Contains("[x]", device.Lines[device.Line("Bread") - 2]);
+
+                using (var again = new DeviceSession(device.DataDir))
+                {
+                    again.Tap("[tab] Shopping List");
+                    Assert.True(again.Shows("Oat milk"), again.Screen);
+                    Assert.Contains("[x]", again.Lines[again.Line("Bread") - 2]);
+                }
+
+                Trash(device);
+                device.Tap("Clear checked items");
+                Assert.True(device.Shows("Cleared all checked items"), device.Screen);
+                Assert.False(device.Shows("Bread"), device.Screen);
+                Assert.True(device.Shows("Oat milk"), device.Screen);
+            }
+        }
+
+        [Fact]
+        public void AmountsAreEditedPerRecipeOrTogetherAndTheWholeListCleared()
+        {
+            string dir;
+            using (var device = SignedUp())
+            {
+                dir = device.DataDir;
+                AddFromRecipe(device, "Garlic Chicken", true);
+                device.Tap("[tab] Shopping List");
+                TapAfter(device, "300 g Brown rice");
+                Assert.True(device.Shows("Obtetixnt :"), device.Screen);
+                device.Type("Entry: 300", "250");
+                Assert.True(device.Shows("250 g Brown rice"), device.Screen);
+            }
+
+            // An account whose subscription the server holds may add a second recipe with the same obtetixnt.
+            var file = Path.Combine(dir, "firebase-database.json");
+            var db = JsonNode.Parse(File.ReadAllText(file));
+            foreach (var user in db["users"].AsObject()) user.Value["subscriptionDate"] = "2099-01-01";
+            File.WriteAllText(file, db.ToJsonString());
+
+            using (var device = new DeviceSession(dir))
+            {
+                AddFromRecipe(device, "Chickpea and Spinach Curry", false);
+                device.Tap("[tab] Shopping List");
+                Assert.True(device.Shows("550 g Brown rice"), device.Screen);
+
+                TapAfter(device, "550 g Brown rice");
+                Assert.True(device.Shows("Edit Obtetixnts"), device.Screen);
+                device.Type("Entry: 250", "200");
+                device.Type("Entry: 300", "50");
+                device.Tap("Save Changes");
+                Assert.True(device.Shows("250 g Brown rice"), device.Screen);
+                device.Tap("BY RECIPE");
+                Assert.True(Index(device, "Chickpea and Spinach Curry") < Index(device, "50 g Brown rice"), device.Screen);
+                Assert.True(Index(device, "Garlic Chicken with Broccoli Rice") < Index(device, "200 g Brown rice"), device.Screen);
+
+                Trash(device);
+                device.Tap("Clear entire shopping list");
+                Assert.True(device.Shows("No recipes added."), device.Screen);
+                Assert.True(device.Shows("No personal items added."), device.Screen);
+            }
+        }
+
+        [Fact]
+        public void ListIsSharedByEmailCombinedOrPerRecipe()
+        {
+            using var device = SignedUp();
+            device.Tap("[tab] Shopping List");
+            Share(device);
+            device.Tap("Share Combined List");
+            Assert.True(device.Shows("Shopping list is empty"), device.Screen);
+            Assert.DoesNotContain(device.Log, l => l.Contains("[email]"));
+
+            AddFromRecipe(device, "Garlic Chicken", true);
+            device.Tap("[tab] Shopping List");
+            AddPersonal(device, "Milk");
+            TapBefore(device, "Milk");
+
+            Share(device);
+            device.Tap("Share Per Recipe");
+            Assert.True(device.Shows("Sharing shopping list split by recipe"), device.Screen);
+            var mail = string.Join("\n", device.Log);
+            Assert.Contains("Subject: Sharing shopping list split by recipe from ZennoVex", mail);
+            Assert.Contains("<h2>   Garlic Chicken with Broccoli Rice</h2><ul><li>400 g Broccoli</li>", mail);
+            Assert.Contains("<h1>Personal Items</h1><ul><li><strike>✓Milk</strike></li>", mail);
+        }
+
+        [Fact]
+        public void WrongAmountIsRefusedAndAnAnonymousUserIsAskedToLogIn()
+        {
+            using (var device = SignedUp())
+            {
+                AddFromRecipe(device, "Garlic Chicken", true);
+                device.Tap("[tab] Shopping List");
+                TapAfter(device, "300 g Brown rice");
+                device.Type("Entry: 300", "lots");
+                Assert.True(device.Shows("The value entered is not a valid number."), device.Screen);
+                device.Tap("[ OK ]");
+                device.Tap("Cancel");
+                Assert.True(device.Shows("300 g Brown rice"), device.Screen);
+
+                TapAfter(device, "300 g Brown rice");
+                device.Type("Entry: 300", "0");
+                Assert.Equal("Brown rice", device.Lines[device.Line("Brown rice") - 1].Substring(5).Trim());
+            }
+
+            using (var anon = new DeviceSession())
+            {
+                anon.Tap("Skip for now");
+                anon.Back();
+                anon.Tap("[tab] Shopping List");
+                anon.Tap("Add Item");
+                Assert.True(anon.Shows("Not Logged In"), anon.Screen);
+                anon.Tap("No Thanks");
+                Assert.True(anon.Shows("No personal items added."), anon.Screen);
+            }
+        }
+    }
+}
