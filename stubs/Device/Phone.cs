@@ -623,12 +623,18 @@ namespace Device
             void ItemsViewItems(ItemsView view, object current)
             {
                 var items = view.ItemsSource?.Cast<object>().ToList() ?? new List<object>();
+                var cache = realized.GetOrCreateValue(view);
+                // Views of items no longer in the list go away.
+                foreach (var gone in cache.Keys.Where(k => !items.Contains(k is string str && str.Length == 0 ? null : k) && !items.Contains(k)).ToList())
+                {
+                    if (cache[gone] != null) view.RemoveLogicalChild(cache[gone]);
+                    cache.Remove(gone);
+                }
                 if (items.Count == 0)
                 {
                     if (view.EmptyView is View ev) View(ev); else if (view.EmptyView != null) Add(view.EmptyView.ToString());
                     return;
                 }
-                var cache = realized.GetOrCreateValue(view);
                 var selectable = view as SelectableItemsView;
                 const int max = 60;
                 foreach (var item in items.Take(max))
