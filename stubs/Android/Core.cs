@@ -173,7 +173,6 @@ namespace Android.OS
         readonly Dictionary<string, object> values = new Dictionary<string, object>();
         public void PutString(string key, string value) { values[key] = value; }
         public string GetString(string key) => values.TryGetValue(key, out var v) ? v as string : null;
-        public ICollection<string> KeySet() => values.Keys;
     }
 
     /// <summary>A window token.</summary>
@@ -188,7 +187,6 @@ namespace Android.Content
     public class Context : Java.Lang.Object
     {
         public const string InputMethodService = "input_method";
-        public const string NotificationService = "notification";
 
         public Context() { }
         public Context(IntPtr handle, Android.Runtime.JniHandleOwnership transfer) : base(handle, transfer) { }
@@ -196,7 +194,6 @@ namespace Android.Content
         public virtual Android.Content.Res.Resources Resources => Android.Content.Res.Resources.App;
         public virtual Android.Content.Res.AssetManager Assets => Android.Content.Res.AssetManager.App;
         public virtual string PackageName => Android.Content.Res.Resources.PackageNameOfApp;
-        public virtual Context ApplicationContext => (Context)Android.App.Application.Context ?? this;
         public string GetString(int resId) => Resources.GetString(resId);
 
         public virtual Java.Lang.Object GetSystemService(string name)
@@ -204,12 +201,9 @@ namespace Android.Content
             switch (name)
             {
                 case InputMethodService: return new Android.Views.InputMethods.InputMethodManager();
-                case NotificationService: return Android.App.NotificationManager.Instance;
                 default: return null;
             }
         }
-
-        public virtual void StartActivity(Intent intent) => AndroidStandIn.Host.StartActivity(this, intent, null);
     }
 
     public class Intent : Java.Lang.Object
@@ -343,11 +337,10 @@ namespace Android.App
         public Activity(IntPtr handle, Android.Runtime.JniHandleOwnership transfer) : base(handle, transfer) { }
 
         public Application Application { get; internal set; }
-        public int ThemeResId { get; private set; }
-        public bool IsFinishing { get; private set; }
+        int themeResId;
         public Android.Content.Intent Intent { get; internal set; } = new Android.Content.Intent();
 
-        public virtual void SetTheme(int resid) { ThemeResId = resid; }
+        public virtual void SetTheme(int resid) { themeResId = resid; }
 
         protected internal virtual void OnCreate(Android.OS.Bundle savedInstanceState)
         {
@@ -362,15 +355,13 @@ namespace Android.App
 
         /// <summary>With nothing of its own to go back to, the activity finishes: the device closes the app.</summary>
         public virtual void OnBackPressed() { Finish(); }
-        public virtual void Finish() { IsFinishing = true; AndroidStandIn.Host.ActivityFinished(this); }
+        public virtual void Finish() { AndroidStandIn.Host.ActivityFinished(this); }
 
         protected internal virtual void OnActivityResult(int requestCode, Result resultCode, Android.Content.Intent data) { }
         public virtual void OnConfigurationChanged(Android.Content.Res.Configuration newConfig) { }
 
         /// <summary>Starts the activity the intent names; what it answers comes back through OnActivityResult.</summary>
         public virtual void StartActivityForResult(Android.Content.Intent intent, int requestCode) => AndroidStandIn.Host.StartActivity(this, intent, requestCode);
-
-        public void RunOnUiThread(Action action) => AndroidStandIn.Host.Ui.Post(action);
     }
 
     public class Application : Android.Content.Context
@@ -406,6 +397,5 @@ namespace Android.App
         public Service() { }
         public Service(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer) { }
         public virtual void OnCreate() { }
-        public virtual void OnDestroy() { }
     }
 }

@@ -56,9 +56,6 @@ namespace Android.App
             }
         }
 
-        public void Cancel(int id) { lock (shown) shown.RemoveAll(p => p.Key == id); }
-        public void CancelAll() { lock (shown) shown.Clear(); }
-
         /// <summary>The notifications in the status bar.</summary>
         public IList<Notification> Active { get { lock (shown) return shown.Select(p => p.Value).ToList(); } }
 

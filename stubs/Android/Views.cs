@@ -87,12 +87,10 @@ namespace Android.Views.InputMethods
     [Flags]
     public enum ImeAction { ImeNull = 0, Unspecified = 0, None = 1, Go = 2, Search = 3, Send = 4, Next = 5, Done = 6, Previous = 7 }
 
+    /// <summary>The soft keyboard (the device types without one: there is nothing to hide).</summary>
     public class InputMethodManager : Java.Lang.Object
     {
-        /// <summary>Whether the soft keyboard is shown.</summary>
-        public static bool KeyboardShown { get; private set; }
-        public bool HideSoftInputFromWindow(Android.OS.IBinder windowToken, int flags) { var was = KeyboardShown; KeyboardShown = false; return was; }
-        public bool ShowSoftInput(Android.Views.View view, int flags) { KeyboardShown = true; return true; }
+        public bool HideSoftInputFromWindow(Android.OS.IBinder windowToken, int flags) => false;
     }
 }
 
@@ -174,8 +172,8 @@ namespace Android.Widget
     public class EditText : TextView
     {
         public EditText(Android.Content.Context context) : base(context) { }
-        public int SelectionStart { get; private set; }
-        public void SetSelection(int index) { SelectionStart = index; }
+        int selection;
+        public void SetSelection(int index) { selection = index; }
     }
 }
 
@@ -186,8 +184,6 @@ namespace Android.Graphics
         public Color(int argb) { ToArgb = argb; }
         public int ToArgb { get; }
         public static Color Black => new Color(unchecked((int)0xFF000000));
-        public static Color White => new Color(unchecked((int)0xFFFFFFFF));
-        public static Color Transparent => new Color(0);
     }
 
     public class PorterDuff : Java.Lang.Object
@@ -199,7 +195,6 @@ namespace Android.Graphics
     {
         Typeface(string source) { Source = source; }
         public string Source { get; }
-        public static Typeface Default { get; } = new Typeface("default");
 
         /// <summary>Loads a font from the app's assets; a missing file throws, as on Android.</summary>
         public static Typeface CreateFromAsset(Android.Content.Res.AssetManager mgr, string path)
@@ -218,7 +213,6 @@ namespace Android.Graphics.Drawables
         internal Drawable(int resourceId) { ResourceId = resourceId; }
         public int ResourceId { get; }
         public int IntrinsicWidth { get; set; } = 48;
-        public int IntrinsicHeight { get; set; } = 48;
         public Color? ColorFilter { get; private set; }
         public void SetColorFilter(Color color, PorterDuff.Mode mode) { ColorFilter = color; }
     }
@@ -240,9 +234,7 @@ namespace Android.Util
     {
         public static int Debug(string tag, string msg) => WriteLine(LogPriority.Debug, tag, msg);
         public static int Error(string tag, string msg) => WriteLine(LogPriority.Error, tag, msg);
-        public static int Info(string tag, string msg) => WriteLine(LogPriority.Info, tag, msg);
         public static int Warn(string tag, string msg) => WriteLine(LogPriority.Warn, tag, msg);
-        public static int Verbose(string tag, string msg) => WriteLine(LogPriority.Verbose, tag, msg);
 
         static readonly object gate = new object();
         public static int WriteLine(LogPriority priority, string tag, string msg)
@@ -311,7 +303,6 @@ namespace Org.Json
     public class JSONObject : Java.Lang.Object
     {
         readonly Newtonsoft.Json.Linq.JObject values;
-        public JSONObject() { values = new Newtonsoft.Json.Linq.JObject(); }
         public JSONObject(string json)
         {
             try { values = Newtonsoft.Json.Linq.JObject.Parse(json); }
@@ -323,7 +314,6 @@ namespace Org.Json
             if (v == null || v.Type == Newtonsoft.Json.Linq.JTokenType.Null) throw new JSONException("No value for " + name);
             return v.Type == Newtonsoft.Json.Linq.JTokenType.String ? (string)v : v.ToString(Newtonsoft.Json.Formatting.None);
         }
-        public bool Has(string name) => values[name] != null;
         public override string ToString() => values.ToString(Newtonsoft.Json.Formatting.None);
     }
 
