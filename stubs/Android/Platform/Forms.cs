@@ -41,7 +41,7 @@ namespace Xamarin.Forms
             if (!IsInitialized)
             {
                 DependencyService.Register<ISystemResourcesProvider, ResourcesProvider>();
-                Registrar.RegisterAll(new[] { typeof(ExportRendererAttribute), typeof(ExportCellAttribute), typeof(ExportImageSourceHandlerAttribute) });
+                Registrar.RegisterAll(new[] { typeof(ExportRendererAttribute) });
             }
             IsInitialized = true;
         }
@@ -61,18 +61,6 @@ namespace Xamarin.Forms
     {
         public ExportRendererAttribute(Type handler, Type target) : base(handler, target) { }
         public ExportRendererAttribute(Type handler, Type target, Type[] supportedVisuals) : base(handler, target, supportedVisuals) { }
-    }
-
-    [AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
-    public sealed class ExportCellAttribute : HandlerAttribute
-    {
-        public ExportCellAttribute(Type handler, Type target) : base(handler, target) { }
-    }
-
-    [AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
-    public sealed class ExportImageSourceHandlerAttribute : HandlerAttribute
-    {
-        public ExportImageSourceHandlerAttribute(Type handler, Type target) : base(handler, target) { }
     }
 }
 

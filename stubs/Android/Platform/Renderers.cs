@@ -54,7 +54,6 @@ namespace Xamarin.Forms.Platform.Android
         protected bool AutoPackage { get; set; } = true;
 
         public event EventHandler<VisualElementChangedEventArgs> ElementChanged;
-        public event EventHandler<PropertyChangedEventArgs> ElementPropertyChanged;
 
         void IVisualElementRenderer.SetElement(VisualElement element) => SetElement((TElement)element);
 
@@ -82,8 +81,7 @@ namespace Xamarin.Forms.Platform.Android
         protected virtual void OnElementChanged(ElementChangedEventArgs<TElement> e)
             => ElementChanged?.Invoke(this, new VisualElementChangedEventArgs(e.OldElement, e.NewElement));
 
-        protected virtual void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
-            => ElementPropertyChanged?.Invoke(this, e);
+        protected virtual void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e) { }
 
         /// <summary>The native view effects are attached to as Control.</summary>
         protected virtual global::Android.Views.View EffectControl => this;
