@@ -37,6 +37,8 @@ namespace Plugin.InAppBilling.Abstractions
         public string ProductId { get; set; }
         public string Name { get; set; }
         public string LocalizedPrice { get; set; }
+        public string CurrencyCode { get; set; }
+        public long MicrosPrice { get; set; }
     }
 
     public class InAppBillingPurchase
@@ -44,6 +46,7 @@ namespace Plugin.InAppBilling.Abstractions
         public string Id { get; set; }
         public string ProductId { get; set; }
         public string Payload { get; set; }
+        public DateTime TransactionDateUtc { get; set; }
     }
 
     public interface IInAppBillingVerifyPurchase
@@ -118,7 +121,7 @@ namespace Plugin.InAppBilling
             var list = (productIds ?? new string[0])
                 .Where(id => !string.IsNullOrEmpty(id) && KindOf(id) == itemType)
                 .Distinct()
-                .Select(id => new InAppBillingProduct { ProductId = id, Name = id, LocalizedPrice = PriceOf(id).ToString("C", PriceCulture()) })
+                .Select(id => new InAppBillingProduct { ProductId = id, Name = id, LocalizedPrice = PriceOf(id).ToString("C", PriceCulture()), CurrencyCode = new RegionInfo(PriceCulture().Name).ISOCurrencySymbol, MicrosPrice = (long)(PriceOf(id) * 1000000) })
                 .ToList();
             return Task.FromResult<IEnumerable<InAppBillingProduct>>(list);
         }
@@ -199,6 +202,7 @@ namespace Plugin.InAppBilling
                 Id = answer.Item2.GetStringExtra("orderId"),
                 ProductId = answer.Item2.GetStringExtra("productId"),
                 Payload = answer.Item2.GetStringExtra("payload"),
+                TransactionDateUtc = DateTime.UtcNow,
             };
             if (verifyPurchase != null && !await verifyPurchase.VerifyPurchase(SignedData(purchase), string.Empty, purchase.ProductId, purchase.Id))
                 return null;

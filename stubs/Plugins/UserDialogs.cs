@@ -1,5 +1,5 @@
-// Stand-in for Acr.UserDialogs: alerts go through the app page's DisplayAlert (the device shows them as it
-// shows the app's own alerts); loading and progress dialogs are small popups shown on top of everything.
+// Stand-in for Acr.UserDialogs: alerts are dialogs on the phone's screen (as the app's own alerts are);
+// loading and progress dialogs are small popups shown on top of the app's pages.
 using System;
 using System.Linq;
 using Rg.Plugins.Popup.Pages;
@@ -48,12 +48,11 @@ namespace Acr.UserDialogs
 
     public static class UserDialogs
     {
-        static Func<Android.App.Activity> topActivity;
         static IUserDialogs instance;
 
+        /// <summary>The dialogs go on the phone's screen above whichever activity is on top, so the activity itself is not kept.</summary>
         public static void Init(Func<Android.App.Activity> topActivityFunc)
         {
-            topActivity = topActivityFunc;
             instance = new UserDialogsImpl();
         }
 
@@ -74,13 +73,10 @@ namespace Acr.UserDialogs
 
         public IDisposable Alert(string message, string title = null, string okText = null)
         {
-            OnUiThread(() =>
-            {
-                var page = Application.Current?.MainPage;
-                if (page == null) Console.WriteLine("[alert] " + title + ": " + message);
-                else page.DisplayAlert(title, message, okText ?? "OK");
-            });
-            return new Disposable(() => { });
+            var ok = okText ?? "OK";
+            var dialog = new AndroidStandIn.Dialog(title, message, new[] { ok }, button => { }, ok);
+            AndroidStandIn.Dialogs.Show(dialog);
+            return new Disposable(() => AndroidStandIn.Dialogs.Dismiss(dialog));
         }
 
         public void ShowLoading(string title = null, MaskType? maskType = null)
@@ -113,7 +109,7 @@ namespace Acr.UserDialogs
     }
 
     /// <summary>A progress dialog: a popup holding its title, a busy indicator and, when cancellable, a cancel button.</summary>
-    public class ProgressDialog : IProgressDialog
+    internal class ProgressDialog : IProgressDialog
     {
         readonly ProgressDialogConfig config;
         readonly DialogPage page;
