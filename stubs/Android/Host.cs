@@ -59,6 +59,8 @@ namespace AndroidStandIn
             if (AppAssembly == null) AppAssembly = activityType.Assembly;
             // As on Android, the app's home (its personal/documents folder) is its data folder.
             Environment.SetEnvironmentVariable("HOME", DataDir);
+            // .NET finds the personal/documents folder at $HOME/Documents only once it exists.
+            Directory.CreateDirectory(Path.Combine(DataDir, "Documents"));
             Finished = false;
             Dialogs.Clear();
             Ui.Invoke(() =>
