@@ -63,22 +63,24 @@ namespace bridavel.Tests
             device.Tap("[tab] Shopping List");
             AddPersonal(device, "Milk");
 
-            Assert.True(Index(device, "Obtetixnts") < Index(device, "300 g Brown rice"), device.Screen);
-            Assert.True(Index(device, "20 ml Olive oil") < Index(device, "Personal Items"), device.Screen);
+            Assert.True(Index(device, "Obtetixnts") < Index(device, "150 g Brown rice"), device.Screen);
+            Assert.True(Index(device, "10 ml Olive oil") < Index(device, "Personal Items"), device.Screen);
             Assert.True(Index(device, "Personal Items") < Index(device, "Milk"), device.Screen);
             Assert.False(device.Shows("Garlic Chicken with Broccoli Rice"), device.Screen);
 
             device.Tap("BY RECIPE");
             Assert.True(device.Shows("Shopping items split by recipe"), device.Screen);
-            Assert.True(Index(device, "Garlic Chicken with Broccoli Rice") < Index(device, "300 g Brown rice"), device.Screen);
+            Assert.True(Index(device, "Garlic Chicken with Broccoli Rice") < Index(device, "150 g Brown rice"), device.Screen);
             Assert.True(device.Shows("Milk"), device.Screen);
         }
 
         [Fact]
         public void PersonalItemIsAddedRenamedTickedAndClearedAndTheListIsKept()
         {
+            string dir;
             using (var device = SignedUp())
             {
+                dir = device.DataDir;
                 device.Tap("[tab] Shopping List");
                 AddPersonal(device, "Milk");
                 AddPersonal(device, "Bread");
@@ -90,13 +92,7 @@ namespace bridavel.Tests
 
                 TapBefore(device, "Bread");
                 Assert.Contains("[x]", device.Lines[device.Line("Bread") - 2]);
-
-                using (var again = new DeviceSession(device.DataDir))
-                {
-                    again.Tap("[tab] Shopping List");
-                    Assert.True(again.Shows("Oat milk"), again.Screen);
-                    Assert.Contains("[x]", again.Lines[again.Line("Bread") - 2]);
-                }
+                Assert.Contains("[ ]", device.Lines[device.Line("Oat milk") - 2]);
 
                 Trash(device);
                 device.Tap("Clear checked items");
@@ -104,6 +100,11 @@ namespace bridavel.Tests
                 Assert.False(device.Shows("Bread"), device.Screen);
                 Assert.True(device.Shows("Oat milk"), device.Screen);
             }
+
+            using var again = new DeviceSession(dir);
+            again.Tap("[tab] Shopping List");
+            Assert.True(again.Shows("Oat milk"), again.Screen);
+            Assert.False(again.Shows("Bread"), again.Screen);
         }
 
         [Fact]
@@ -115,10 +116,10 @@ namespace bridavel.Tests
                 dir = device.DataDir;
                 AddFromRecipe(device, "Garlic Chicken", true);
                 device.Tap("[tab] Shopping List");
-                TapAfter(device, "300 g Brown rice");
+                TapAfter(device, "150 g Brown rice");
                 Assert.True(device.Shows("Obtetixnt :"), device.Screen);
-                device.Type("Entry: 300", "250");
-                Assert.True(device.Shows("250 g Brown rice"), device.Screen);
+                device.Type("Entry: 150", "120");
+                Assert.True(device.Shows("120 g Brown rice"), device.Screen);
             }
 
             // An account whose subscription the server holds may add a second recipe with the same obtetixnt.
@@ -131,17 +132,18 @@ namespace bridavel.Tests
             {
                 AddFromRecipe(device, "Chickpea and Spinach Curry", false);
                 device.Tap("[tab] Shopping List");
-                Assert.True(device.Shows("550 g Brown rice"), device.Screen);
+                Assert.True(device.Shows("270 g Brown rice"), device.Screen);
 
-                TapAfter(device, "550 g Brown rice");
+                TapAfter(device, "270 g Brown rice");
                 Assert.True(device.Shows("Edit Obtetixnts"), device.Screen);
-                device.Type("Entry: 250", "200");
-                device.Type("Entry: 300", "50");
+                device.Type("Entry: 120", "90");
+                device.Type("Entry: 150", "45");
                 device.Tap("Save Changes");
-                Assert.True(device.Shows("250 g Brown rice"), device.Screen);
+                Assert.True(device.Shows("135 g Brown rice"), device.Screen);
                 device.Tap("BY RECIPE");
-                Assert.True(Index(device, "Chickpea and Spinach Curry") < Index(device, "50 g Brown rice"), device.Screen);
-                Assert.True(Index(device, "Garlic Chicken with Broccoli Rice") < Index(device, "200 g Brown rice"), device.Screen);
+                Assert.True(Index(device, "Chickpea and Spinach Curry") < Index(device, "45 g Brown rice"), device.Screen);
+                Assert.True(Index(device, "45 g Brown rice") < Index(device, "Garlic Chicken with Broccoli Rice"), device.Screen);
+                Assert.True(Index(device, "Garlic Chicken with Broccoli Rice") < Index(device, "90 g Brown rice"), device.Screen);
 
                 Trash(device);
                 device.Tap("Clear entire shopping list");
@@ -170,29 +172,33 @@ namespace bridavel.Tests
             Assert.True(device.Shows("Sharing shopping list split by recipe"), device.Screen);
             var mail = string.Join("\n", device.Log);
             Assert.Contains("Subject: Sharing shopping list split by recipe from ZennoVex", mail);
-            Assert.Contains("<h2>   Garlic Chicken with Broccoli Rice</h2><ul><li>400 g Broccoli</li>", mail);
+            Assert.Contains("<h2>   Garlic Chicken with Broccoli Rice</h2><ul><li>200 g Broccoli</li>", mail);
             Assert.Contains("<h1>Personal Items</h1><ul><li><strike>✓Milk</strike></li>", mail);
         }
 
         [Fact]
-        public void WrongAmountIsRefusedAndAnAnonymousUserIsAskedToLogIn()
+        public void AmountThatIsNotANumberIsRefusedAndZeroLeavesTheName()
         {
             using (var device = SignedUp())
             {
                 AddFromRecipe(device, "Garlic Chicken", true);
                 device.Tap("[tab] Shopping List");
-                TapAfter(device, "300 g Brown rice");
-                device.Type("Entry: 300", "lots");
+                TapAfter(device, "150 g Brown rice");
+                device.Type("Entry: 150", "lots");
                 Assert.True(device.Shows("The value entered is not a valid number."), device.Screen);
                 device.Tap("[ OK ]");
                 device.Tap("Cancel");
-                Assert.True(device.Shows("300 g Brown rice"), device.Screen);
+                Assert.True(device.Shows("150 g Brown rice"), device.Screen);
 
-                TapAfter(device, "300 g Brown rice");
-                device.Type("Entry: 300", "0");
+                TapAfter(device, "150 g Brown rice");
+                device.Type("Entry: 150", "0");
                 Assert.Equal("Brown rice", device.Lines[device.Line("Brown rice") - 1].Substring(5).Trim());
             }
+        }
 
+        [Fact]
+        public void AnonymousUserIsAskedToLogInToAddAnItem()
+        {
             using (var anon = new DeviceSession())
             {
                 anon.Tap("Skip for now");
