@@ -413,6 +413,7 @@ namespace bridavel
 
         public TodoItem getShoppingId(int recipeId, int obtetixntId)
         {
+            mainDictionary = App.ParseMethods.GetLatestShoppingList();
             foreach (KeyValuePair<string, TodoItem> pair in mainDictionary)
             {
                 TodoItem item = pair.Value;

@@ -75,6 +75,24 @@ namespace bridavel.Tests
         }
 
         [Fact]
+        public void RecipeAddedAgainAfterARestartAddsToItsAmounts()
+        {
+            string dir;
+            using (var device = SignedUp())
+            {
+                dir = device.DataDir;
+                AddFromRecipe(device, "Garlic Chicken", true);
+            }
+
+            using var again = new DeviceSession(dir);
+            AddFromRecipe(again, "Garlic Chicken", false);
+            again.Tap("[tab] Shopping List");
+            again.Tap("BY RECIPE");
+            Assert.True(again.Shows("300 g Brown rice"), again.Screen);
+            Assert.False(again.Shows("150 g Brown rice"), again.Screen);
+        }
+
+        [Fact]
         public void PersonalItemIsAddedRenamedTickedAndClearedAndTheListIsKept()
         {
             string dir;
