@@ -331,6 +331,7 @@ namespace Device
                             if (Xamarin.Forms.NavigationPage.GetHasNavigationBar(current) && !(current is NavigationPage) && !(current is TabbedPage) && (!string.IsNullOrEmpty(current.Title) || nav.StackDepth > 1))
                                 Add("== " + (current.Title ?? "") + (nav.StackDepth > 1 ? " (back)" : "") + " ==");
                             Toolbar(current);
+                            if (Xamarin.Forms.NavigationPage.GetTitleView(current) is View titleView) View(titleView);
                             Page(current);
                         }
                         return;

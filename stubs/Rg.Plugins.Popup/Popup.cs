@@ -1,5 +1,5 @@
 // Stand-in for Rg.Plugins.Popup: popup pages kept on a stack of their own and shown on top of the app's
-// page (the device prints the top popup), with the back-button and background-click rules the pages rely on.
+// page (the device prints the top popup; the platform makes their renderers, as the plugin adds them to the window), with the back-button and background-click rules the pages rely on.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -155,6 +155,7 @@ namespace Rg.Plugins.Popup.Services
             // Shown over the app, the popup takes the app's resources and styles as its pages do.
             page.Parent = Application.Current;
             stack.Add(page);
+            AndroidStandIn.Screen.ShowOver(page);
             ((IPageController)page).SendAppearing();
             await page.AppearingAnimationEnd();
         }
@@ -177,6 +178,7 @@ namespace Rg.Plugins.Popup.Services
             if (page == null) throw new ArgumentNullException(nameof(page));
             if (!stack.Remove(page)) throw new InvalidOperationException("The page has not been pushed yet or has been removed already.");
             ((IPageController)page).SendDisappearing();
+            AndroidStandIn.Screen.RemoveOver(page);
             page.Parent = null;
             return Task.CompletedTask;
         }

@@ -25,6 +25,11 @@ namespace AndroidStandIn
         /// <summary>Whether a page is on the screen (on top, and current in each container above it).</summary>
         public static bool IsOnScreen(Page page) => Platform?.IsOnScreen(page) ?? false;
 
+        /// <summary>A page put over the app's window (as a popup plugin adds it to the activity's content): its renderers are made and it is laid out.</summary>
+        public static void ShowOver(Page page) => Platform?.Show(page);
+        /// <summary>A page put over the window goes away: its renderers are disposed.</summary>
+        public static void RemoveOver(Page page) => Platform?.Destroy(page);
+
         static readonly ConditionalWeakTable<Element, IVisualElementRenderer> renderers = new ConditionalWeakTable<Element, IVisualElementRenderer>();
         internal static void Remember(Element e, IVisualElementRenderer r) { renderers.Remove(e); renderers.Add(e, r); }
         internal static void Forget(Element e, IVisualElementRenderer r) { if (renderers.TryGetValue(e, out var cur) && cur == r) renderers.Remove(e); }
