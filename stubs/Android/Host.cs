@@ -130,7 +130,7 @@ namespace AndroidStandIn
 
         internal static void ActivityFinished(Android.App.Activity activity)
         {
-            if (activity != CurrentActivity) return;
+            if (activity != CurrentActivity || Finished) return;
             activity.OnPause();
             activity.OnStop();
             activity.OnDestroy();

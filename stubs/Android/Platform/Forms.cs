@@ -22,10 +22,9 @@ namespace Xamarin.Forms
         public static bool IsInitialized { get; private set; }
         public static Android.Content.Context Context { get; private set; }
 
-        /// <summary>Flags take effect at Init, so they are set before it.</summary>
+        /// <summary>Flags take effect at Init, so they are set before it (each time an activity starts).</summary>
         public static void SetFlags(params string[] flags)
         {
-            if (IsInitialized) throw new InvalidOperationException("SetFlags must be called before Init");
             Forms.flags = flags ?? new string[0];
         }
 
