@@ -118,7 +118,7 @@ namespace Xamarin.Forms.Platform.Android
         public IIsolatedStorageFile GetUserStoreForApplication() => new IsolatedStore(AndroidStandIn.Host.DataDir);
 
         /// <summary>The phone would open the address in its browser: the device shows it.</summary>
-        public void OpenUriAction(Uri uri) => AndroidStandIn.Host.OpenedUris.Add(uri.ToString());
+        public void OpenUriAction(Uri uri) { lock (AndroidStandIn.Host.OpenedUris) AndroidStandIn.Host.OpenedUris.Add(uri.ToString()); }
 
         public void QuitApplication() => AndroidStandIn.Host.CurrentActivity?.Finish();
 
