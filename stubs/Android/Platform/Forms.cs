@@ -22,10 +22,9 @@ namespace Xamarin.Forms
         public static bool IsInitialized { get; private set; }
         public static Android.Content.Context Context { get; private set; }
 
-        /// <summary>Flags take effect at Init, so they are set before it.</summary>
+        /// <summary>Flags take effect at Init, so they are set before it (each time an activity starts).</summary>
         public static void SetFlags(params string[] flags)
         {
-            if (IsInitialized) throw new InvalidOperationException("SetFlags must be called before Init");
             Forms.flags = flags ?? new string[0];
         }
 
@@ -119,7 +118,7 @@ namespace Xamarin.Forms.Platform.Android
         public IIsolatedStorageFile GetUserStoreForApplication() => new IsolatedStore(AndroidStandIn.Host.DataDir);
 
         /// <summary>The phone would open the address in its browser: the device shows it.</summary>
-        public void OpenUriAction(Uri uri) => AndroidStandIn.Host.OpenedUris.Add(uri.ToString());
+        public void OpenUriAction(Uri uri) { lock (AndroidStandIn.Host.OpenedUris) AndroidStandIn.Host.OpenedUris.Add(uri.ToString()); }
 
         public void QuitApplication() => AndroidStandIn.Host.CurrentActivity?.Finish();
 
