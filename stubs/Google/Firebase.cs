@@ -1,9 +1,10 @@
 // Stands in for the Firebase core (Firebase: FirebaseOptions, FirebaseApp, FirebaseException), Analytics
 // (Firebase.Analytics: events kept in memory), Instance ID (Firebase.Iid: one token for this device, kept in
-// the app data folder) and Cloud Messaging (Firebase.Messaging: the service base class and the message).
+// the app data folder; a new one goes to the app's token service) and Cloud Messaging (Firebase.Messaging: the service base class and the message).
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Google.Services;
 
 namespace Firebase
@@ -92,9 +93,24 @@ namespace Firebase.Iid
                     if (File.Exists(file)) return File.ReadAllText(file).Trim();
                     var token = Guid.NewGuid().ToString("N") + ":" + Guid.NewGuid().ToString("N");
                     DeviceServices.WriteFile(file, token);
+                    TellTokenService();
                     return token;
                 }
             }
+        }
+
+        /// A new token: Android starts the app's token service (its [Service] deriving from FirebaseInstanceIdService) and calls OnTokenRefresh on a worker thread.
+        static void TellTokenService()
+        {
+            Type service;
+            try { service = AndroidStandIn.Host.AppAssembly?.GetTypes().FirstOrDefault(t => !t.IsAbstract && typeof(FirebaseInstanceIdService).IsAssignableFrom(t) && t.IsDefined(typeof(Android.App.ServiceAttribute), false)); }
+            catch (System.Reflection.ReflectionTypeLoadException) { return; }
+            if (service == null) return;
+            System.Threading.Tasks.Task.Run(() =>
+            {
+                try { ((FirebaseInstanceIdService)AndroidStandIn.Host.CreateService(service)).OnTokenRefresh(); }
+                catch (Exception e) { lock (AndroidStandIn.Host.Crashes) AndroidStandIn.Host.Crashes.Add(e); }
+            });
         }
     }
 

@@ -358,6 +358,7 @@ namespace Xamarin.Forms.Platform.Android.AppCompat
 
             void AddViewRenderer(VisualElement v)
             {
+                if (v is WebView web) Load(web);
                 if (viewRenderers.ContainsKey(v)) return;
                 var r = platform.CreateRenderer(v, false);
                 if (r == null) return;
@@ -365,6 +366,21 @@ namespace Xamarin.Forms.Platform.Android.AppCompat
                 AndroidStandIn.Screen.Remember(v, r);
                 r.SetElement(v);
                 r.View.AttachedToWindow(true);
+            }
+
+            static readonly System.Runtime.CompilerServices.ConditionalWeakTable<WebView, object> loaded = new System.Runtime.CompilerServices.ConditionalWeakTable<WebView, object>();
+
+            // A web view put on the screen loads its address once: Navigating, then Navigated, as the phone's browser reports them (the device shows the address, not the page).
+            static void Load(WebView web)
+            {
+                if (!(web.Source is UrlWebViewSource source) || loaded.TryGetValue(web, out _)) return;
+                loaded.Add(web, source);
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    var navigating = new WebNavigatingEventArgs(WebNavigationEvent.NewPage, source, source.Url);
+                    web.SendNavigating(navigating);
+                    if (!navigating.Cancel) web.SendNavigated(new WebNavigatedEventArgs(WebNavigationEvent.NewPage, source, source.Url, WebNavigationResult.Success));
+                });
             }
 
             // A navigation page: the page pushed covers the one before; the one popped goes away.

@@ -19,12 +19,15 @@ namespace Xamarin.Forms
     public static class Forms
     {
         static string[] flags = new string[0];
+        static bool flagsSet;
         public static bool IsInitialized { get; private set; }
         public static Android.Content.Context Context { get; private set; }
 
-        /// <summary>Flags take effect at Init, so they are set before it.</summary>
+        /// <summary>Flags take effect at Init, so they are set before it; once set, a later call (an activity made again in the same process) is ignored.</summary>
         public static void SetFlags(params string[] flags)
         {
+            if (flagsSet) return;
+            flagsSet = true;
             if (IsInitialized) throw new InvalidOperationException("SetFlags must be called before Init");
             Forms.flags = flags ?? new string[0];
         }
@@ -131,7 +134,7 @@ namespace Xamarin.Forms.Platform.Android
         public IIsolatedStorageFile GetUserStoreForApplication() => new IsolatedStore(AndroidStandIn.Host.DataDir);
 
         /// <summary>The phone would open the address in its browser: the device shows it.</summary>
-        public void OpenUriAction(Uri uri) => AndroidStandIn.Host.OpenedUris.Add(uri.ToString());
+        public void OpenUriAction(Uri uri) => AndroidStandIn.Host.OpenedUris.Add(uri.OriginalString);
 
         public void QuitApplication() => AndroidStandIn.Host.CurrentActivity?.Finish();
 

@@ -1308,16 +1308,17 @@ namespace bridavel.Droid
             DateTime myDateVar;
             System.DateTime.TryParseExact(subscriptionDateString, "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out myDateVar);
 
+            // An ended subscription counts only once the store's check has renewed its date.
             if (myDateVar.Date < DateTime.Now.Date)
             {
                 if (bCheckingSubState)
                 {
-                    return true;
+                    return false;
                 }
                 else if (numSubscriptionCheckTests < 10)
                 {
                     CheckSubscriptionState();
-                    return true;
+                    return false;
                 }
 
                 return false;
