@@ -38,6 +38,7 @@ namespace bridavel.Extras
 				}
 			}
 			else {
+				if (_advertView != null) advertStack.Children.Remove(_advertView);
 				_advertView = null;
 			}
 

@@ -572,7 +572,7 @@ namespace bridavel.Premium
 
 				InAppBillingPurchase purchase;
 				if (bSubs)
-					purchase = await billing.PurchaseAsync(productId, ItemType.InAppPurchase, payload, new Verify());
+					purchase = await billing.PurchaseAsync(productId, ItemType.Subscription, payload, new Verify());
 				else
 					purchase = await billing.PurchaseAsync(productId, ItemType.InAppPurchase, payload, null);
 
