@@ -429,7 +429,7 @@ namespace bridavel
                 {
                     validItem = false;
                     MasterObtetixntDetails ing = ObtetixntsDataSource.getObtetixnt(individualRecipe.tableObtetixntID[i]);
-                    if (validObtetixnt(ing.id) && validObtetixntList[i])
+                    if (validObtetixnt(individualRecipe.tableObtetixntID[i]) && validObtetixntList[i])
                     {
                         validItem = true;
                     }
@@ -451,16 +451,16 @@ namespace bridavel
                         
                         if (amount > 15.0 || bKiloGrams)
                         {
-                            calcAmount(ing.calories, ing.per, amount);
+                            double calorie = calcAmount(ing.calories, ing.per, amount);
 
                             double protein = calcAmount(ing.protein, ing.per, amount);
                             double carbohydrates = calcAmount(ing.carbs, ing.per, amount);
                             double fat = calcAmount(ing.fat, ing.per, amount);
 
-                            if (protein > calories)
+                            if (calorie > calories)
                             {
                                 offsetCalorie = i;
-                                calories = protein;
+                                calories = calorie;
                             }
                             if (carbohydrates > carbs)
                             {
@@ -501,7 +501,8 @@ namespace bridavel
         {
             bool bKiloGrams = false;
 
-            double amount = getObtetixntAmount(offset);
+            int entry = validObtetixntList.Take(offset).Count(valid => valid);
+            double amount = getObtetixntAmount(entry);
 
             if (getObtetixntServing(offset).Equals("kg"))
             {
@@ -512,11 +513,11 @@ namespace bridavel
 
             if (amount > 1)
             {
-                entryHolders[offset].Text = string.Format("{0:0.#}", amount);
+                entryHolders[entry].Text = string.Format("{0:0.#}", amount);
             }
             else if (bKiloGrams)
             {
-                entryHolders[offset].Text = amount.ToString();
+                entryHolders[entry].Text = amount.ToString();
             }
         }
 
@@ -531,7 +532,7 @@ namespace bridavel
             {
                 validItem = false;
                 MasterObtetixntDetails ing = ObtetixntsDataSource.getObtetixnt(individualRecipe.tableObtetixntID[i]);
-                if (validObtetixnt(ing.id) && validObtetixntList[i])
+                if (validObtetixnt(individualRecipe.tableObtetixntID[i]) && validObtetixntList[i])
                 {
                     validItem = true;
                 }
@@ -558,7 +559,6 @@ namespace bridavel
         void resetObtetixnts(bool bRefresh)
         {
             bMadeChange = true;
-            recipeObtetixnts.Clear();
             recipeObtetixnts = App.ParseMethods.GetRecipeObtetixnts(individualRecipe.id, GlobalFoodUnits, individualRecipe.tableObtetixntID, individualRecipe.tableMetricValues, individualRecipe.tableUSAValues, true);
 
             int arrayCounter = 0;
@@ -875,7 +875,7 @@ namespace bridavel
             {
                 validItem = false;
                 MasterObtetixntDetails ing = ObtetixntsDataSource.getObtetixnt(individualRecipe.tableObtetixntID[i]);
-                if (validObtetixnt(ing.id) && validObtetixntList[i])
+                if (validObtetixnt(individualRecipe.tableObtetixntID[i]) && validObtetixntList[i])
                 {
                     validItem = true;
                 }
@@ -989,16 +989,17 @@ namespace bridavel
             double amount = 0;
             double.TryParse(entryHolders[offset].Text, out amount);
             double conversion = amount;
+            int row = validObtetixntList.Select((valid, r) => valid ? r : -1).Where(r => r >= 0).ElementAt(offset);
 
             if (GlobalFoodUnits == 1)
             {                
-                if (individualRecipe.tableUSAMeasurement[offset] == "oz")
+                if (individualRecipe.tableUSAMeasurement[row] == "oz")
                 {
                     conversion = conversion * 28.3495;
                 }
-                else if (individualRecipe.tableUSAMeasurement[offset] == "flOz"
-                || individualRecipe.tableUSAMeasurement[offset] == "fl Oz"
-                || individualRecipe.tableUSAMeasurement[offset] == "fl/Oz")
+                else if (individualRecipe.tableUSAMeasurement[row] == "flOz"
+                || individualRecipe.tableUSAMeasurement[row] == "fl Oz"
+                || individualRecipe.tableUSAMeasurement[row] == "fl/Oz")
                 {
                     conversion = conversion * 29.5735;
                 }

@@ -9,8 +9,9 @@ namespace bridavel
     {
         public DoneEntry()
         {
-            // Inside this class the name resolves to the hiding event declared below, not Entry's
-            // own Completed, so Goto runs only when InvokeCompleted raises it.
+            // Entry's own Completed (the keyboard's Next or Done) raises the hiding event declared below,
+            // on which Goto moves the focus to Next.
+            base.Completed += (sender, e) => InvokeCompleted();
             this.Completed += Goto;
         }
 

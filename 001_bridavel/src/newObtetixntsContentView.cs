@@ -849,6 +849,7 @@ namespace bridavel
 
                 retval.Children.Add(aGrid);
             }
+            count = this.allCheckBox.Count(cb => cb.Checked);
             this.shoppingButton.ExtraText = " Add " + count + " Items To Shopping";
             this.refreshObtetixnts();
             return (retval);

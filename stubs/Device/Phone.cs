@@ -518,6 +518,8 @@ namespace Device
             static string LabelText(Label label)
             {
                 var text = label.FormattedText != null ? string.Concat(label.FormattedText.Spans.Select(s => s.Text)) : label.Text;
+                // Struck-through text (a crossed-off step) is drawn between tildes.
+                if (label.TextDecorations.HasFlag(TextDecorations.Strikethrough) && !string.IsNullOrEmpty(text)) text = "~" + text + "~";
                 return Transform(text, label.TextTransform);
             }
 
