@@ -559,6 +559,7 @@ namespace bridavel
         void resetObtetixnts(bool bRefresh)
         {
             bMadeChange = true;
+            recipeObtetixnts.Clear();
             recipeObtetixnts = App.ParseMethods.GetRecipeObtetixnts(individualRecipe.id, GlobalFoodUnits, individualRecipe.tableObtetixntID, individualRecipe.tableMetricValues, individualRecipe.tableUSAValues, true);
 
             int arrayCounter = 0;

@@ -204,15 +204,19 @@ namespace bridavel.Tests
             using var device = OpenRecipe("Garlic Chicken");
             AcceptFreeOffer(device, "Edit Obtetixnt Amounts");
             device.Tap("Edit Obtetixnt Amounts");
+            device.Do("type " + (device.Line("Brown rice") - 2) + " 100");
+            device.Tap("Save Changes");
+            device.Tap("Edit Obtetixnt Amounts");
+            device.Do("type " + (device.Line("Brown rice") - 2) + " 50");
             device.Do("type " + (device.Line("Chicken breast") - 2) + " lots");
             device.Tap("Save Changes");
             Assert.True(device.Shows("The value entered for field Chicken breast, diced is not a number."), device.Screen);
             device.Tap("OK");
             device.Tap("tap area");
-            device.Tap("Auto Adjust Recipe");
-            device.Do("type " + (device.Line("Enter the calorie goal") + 1) + " plenty");
-            device.Do("tap " + (device.Line("Enter the calorie goal") + 2));
-            Assert.True(device.Shows("The value entered for the calorie goal is not a number."), device.Screen);
+            // Nothing of the refused save is kept: the recipe still shows the saved amounts.
+            device.Back();
+            device.Tap("Garlic Chicken");
+            Assert.Equal("200 g", Near(device, "Brown rice", -1));
         }
 
         [Fact]
@@ -221,7 +225,10 @@ namespace bridavel.Tests
             using var device = OpenRecipe("Garlic Chicken");
             AcceptFreeOffer(device, "Auto Adjust Recipe");
             device.Tap("Auto Adjust Recipe");
-            Assert.True(device.Shows("Enter the calorie goal"), device.Screen);
+            device.Do("type " + (device.Line("Enter the calorie goal") + 1) + " plenty");
+            device.Do("tap " + (device.Line("Enter the calorie goal") + 2));
+            Assert.True(device.Shows("The value entered for the calorie goal is not a number."), device.Screen);
+            device.Tap("OK");
             device.Do("type " + (device.Line("Enter the calorie goal") + 1) + " 600");
             device.Do("tap " + (device.Line("Enter the calorie goal") + 2));
             Assert.True(device.Shows("Recipe adjusted"), device.Screen);

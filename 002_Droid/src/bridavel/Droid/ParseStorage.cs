@@ -1401,7 +1401,7 @@ namespace bridavel.Droid
                 if ((servingsMetricDictionary.ContainsKey(recipeId)) && (!bForceDefault))
                 {
                     bHasEntry = true;
-                    returnDictionary = servingsMetricDictionary[recipeId].recipeValues;
+                    returnDictionary = new Dictionary<int, double>(servingsMetricDictionary[recipeId].recipeValues);
 
                     if (returnDictionary.Count == 0)
                     {
@@ -1414,7 +1414,7 @@ namespace bridavel.Droid
                 if ((servingsUSADictionary.ContainsKey(recipeId)) && (!bForceDefault))
                 {
                     bHasEntry = true;
-                    returnDictionary = servingsUSADictionary[recipeId].recipeValues;
+                    returnDictionary = new Dictionary<int, double>(servingsUSADictionary[recipeId].recipeValues);
 
                     if (returnDictionary.Count == 0)
                     {
