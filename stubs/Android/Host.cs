@@ -59,6 +59,8 @@ namespace AndroidStandIn
             if (AppAssembly == null) AppAssembly = activityType.Assembly;
             // As on Android, the app's home (its personal/documents folder) is its data folder.
             Environment.SetEnvironmentVariable("HOME", DataDir);
+            // .NET finds the personal/documents folder at $HOME/Documents only once it exists.
+            Directory.CreateDirectory(Path.Combine(DataDir, "Documents"));
             Finished = false;
             Dialogs.Clear();
             Ui.Invoke(() =>
@@ -130,7 +132,7 @@ namespace AndroidStandIn
 
         internal static void ActivityFinished(Android.App.Activity activity)
         {
-            if (activity != CurrentActivity) return;
+            if (activity != CurrentActivity || Finished) return;
             activity.OnPause();
             activity.OnStop();
             activity.OnDestroy();

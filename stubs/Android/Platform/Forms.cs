@@ -22,10 +22,9 @@ namespace Xamarin.Forms
         public static bool IsInitialized { get; private set; }
         public static Android.Content.Context Context { get; private set; }
 
-        /// <summary>Flags take effect at Init, so they are set before it.</summary>
+        /// <summary>Flags take effect at Init, so they are set before it (each time an activity starts).</summary>
         public static void SetFlags(params string[] flags)
         {
-            if (IsInitialized) throw new InvalidOperationException("SetFlags must be called before Init");
             Forms.flags = flags ?? new string[0];
         }
 
@@ -41,7 +40,7 @@ namespace Xamarin.Forms
             if (!IsInitialized)
             {
                 DependencyService.Register<ISystemResourcesProvider, ResourcesProvider>();
-                Registrar.RegisterAll(new[] { typeof(ExportRendererAttribute), typeof(ExportCellAttribute), typeof(ExportImageSourceHandlerAttribute) });
+                Registrar.RegisterAll(new[] { typeof(ExportRendererAttribute) });
             }
             IsInitialized = true;
         }
@@ -61,18 +60,6 @@ namespace Xamarin.Forms
     {
         public ExportRendererAttribute(Type handler, Type target) : base(handler, target) { }
         public ExportRendererAttribute(Type handler, Type target, Type[] supportedVisuals) : base(handler, target, supportedVisuals) { }
-    }
-
-    [AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
-    public sealed class ExportCellAttribute : HandlerAttribute
-    {
-        public ExportCellAttribute(Type handler, Type target) : base(handler, target) { }
-    }
-
-    [AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
-    public sealed class ExportImageSourceHandlerAttribute : HandlerAttribute
-    {
-        public ExportImageSourceHandlerAttribute(Type handler, Type target) : base(handler, target) { }
     }
 }
 
@@ -131,7 +118,7 @@ namespace Xamarin.Forms.Platform.Android
         public IIsolatedStorageFile GetUserStoreForApplication() => new IsolatedStore(AndroidStandIn.Host.DataDir);
 
         /// <summary>The phone would open the address in its browser: the device shows it.</summary>
-        public void OpenUriAction(Uri uri) => AndroidStandIn.Host.OpenedUris.Add(uri.ToString());
+        public void OpenUriAction(Uri uri) { lock (AndroidStandIn.Host.OpenedUris) AndroidStandIn.Host.OpenedUris.Add(uri.ToString()); }
 
         public void QuitApplication() => AndroidStandIn.Host.CurrentActivity?.Finish();
 
