@@ -77,15 +77,15 @@ namespace bridavel.Tests
                 data = device.DataDir;
                 device.Do("tap " + (device.Line("SWITCH UNITS") - 1));
                 Assert.True(device.Shows("Serves 2.5"), device.Screen);
-                Assert.Equal("375 g", Near(device, "Brown rice", -1));
+                Assert.Equal("375 g", Near(device, "Chicken breast", -1));
             }
             using (var device = OpenRecipe("Garlic Chicken", data))
             {
                 Assert.True(device.Shows("Obtetixnts for 2.5 servings"), device.Screen);
-                Assert.Equal("750 g", Near(device, "Chicken breast", -1));
+                Assert.Equal("375 g", Near(device, "Chicken breast", -1));
                 for (var i = 0; i < 5; i++) device.Do("tap " + (device.Line("SWITCH UNITS") - 2));
                 Assert.True(device.Shows("Serves 0.5"), device.Screen);
-                Assert.Equal("75 g", Near(device, "Brown rice", -1));
+                Assert.Equal("75 g", Near(device, "Chicken breast", -1));
             }
         }
 
@@ -98,8 +98,8 @@ namespace bridavel.Tests
                 data = device.DataDir;
                 device.Tap("SWITCH UNITS");
                 Assert.True(device.Shows("Units: U.S."), device.Screen);
-                Assert.Equal("10.6 oz", Near(device, "Brown rice", -1));
-                Assert.Equal("0.6 fl Oz", Near(device, "Olive oil", -1));
+                Assert.Equal("5.2 oz", Near(device, "Brown rice", -1));
+                Assert.Equal("0.4 fl Oz", Near(device, "Olive oil", -1));
                 // The edit page reads each row's own U.S. unit, so it shows the same calories.
                 var calories = Calories(device);
                 AcceptFreeOffer(device, "Edit Obtetixnt Amounts");
@@ -109,7 +109,7 @@ namespace bridavel.Tests
             using (var device = OpenRecipe("Banana", data))
             {
                 Assert.True(device.Shows("Units: U.S."), device.Screen);
-                Assert.Equal("17 fl Oz", Near(device, "Semi-skimmed milk", -1));
+                Assert.Equal("8.4 fl Oz", Near(device, "Semi-skimmed milk", -1));
             }
         }
 
@@ -171,30 +171,30 @@ namespace bridavel.Tests
                 AcceptFreeOffer(device, "Edit Obtetixnt Amounts");
                 device.Tap("Edit Obtetixnt Amounts");
                 var before = Calories(device);
-                Assert.Equal("Entry: 150", Near(device, "Brown rice", -2));
-                device.Do("type " + (device.Line("Brown rice") - 2) + " 100");
+                Assert.Equal("Entry: 75", Near(device, "Brown rice", -2));
+                device.Do("type " + (device.Line("Brown rice") - 2) + " 50");
                 Assert.True(Calories(device) < before, device.Screen);
                 device.Tap("Save Changes");
                 Assert.True(device.Shows("Obtetixnts Saved"), device.Screen);
                 Assert.True(device.Shows("(Showing your edited amounts)"), device.Screen);
-                Assert.Equal("200 g", Near(device, "Brown rice", -1));
+                Assert.Equal("100 g", Near(device, "Brown rice", -1));
             }
             using (var device = OpenRecipe("Garlic Chicken", data))
             {
-                Assert.Equal("200 g", Near(device, "Brown rice", -1));
+                Assert.Equal("100 g", Near(device, "Brown rice", -1));
                 // Reset and close without saving keeps the saved amounts.
                 device.Tap("Edit Obtetixnt Amounts");
                 device.Tap("Reset");
-                Assert.Equal("Entry: 150", Near(device, "Brown rice", -2));
+                Assert.Equal("Entry: 75", Near(device, "Brown rice", -2));
                 device.Tap("tap area");
                 device.Back();
                 device.Tap("Garlic Chicken");
-                Assert.Equal("200 g", Near(device, "Brown rice", -1));
+                Assert.Equal("100 g", Near(device, "Brown rice", -1));
                 // Reset and save brings back the recipe's own amounts.
                 device.Tap("Edit Obtetixnt Amounts");
                 device.Tap("Reset");
                 device.Tap("Save Changes");
-                Assert.Equal("300 g", Near(device, "Brown rice", -1));
+                Assert.Equal("150 g", Near(device, "Brown rice", -1));
             }
         }
 
@@ -204,10 +204,10 @@ namespace bridavel.Tests
             using var device = OpenRecipe("Garlic Chicken");
             AcceptFreeOffer(device, "Edit Obtetixnt Amounts");
             device.Tap("Edit Obtetixnt Amounts");
-            device.Do("type " + (device.Line("Brown rice") - 2) + " 100");
+            device.Do("type " + (device.Line("Brown rice") - 2) + " 50");
             device.Tap("Save Changes");
             device.Tap("Edit Obtetixnt Amounts");
-            device.Do("type " + (device.Line("Brown rice") - 2) + " 50");
+            device.Do("type " + (device.Line("Brown rice") - 2) + " 25");
             device.Do("type " + (device.Line("Chicken breast") - 2) + " lots");
             device.Tap("Save Changes");
             Assert.True(device.Shows("The value entered for field Chicken breast, diced is not a number."), device.Screen);
@@ -216,7 +216,7 @@ namespace bridavel.Tests
             // Nothing of the refused save is kept: the recipe still shows the saved amounts.
             device.Back();
             device.Tap("Garlic Chicken");
-            Assert.Equal("200 g", Near(device, "Brown rice", -1));
+            Assert.Equal("100 g", Near(device, "Brown rice", -1));
         }
 
         [Fact]
@@ -229,16 +229,16 @@ namespace bridavel.Tests
             device.Do("tap " + (device.Line("Enter the calorie goal") + 2));
             Assert.True(device.Shows("The value entered for the calorie goal is not a number."), device.Screen);
             device.Tap("OK");
-            device.Do("type " + (device.Line("Enter the calorie goal") + 1) + " 600");
+            device.Do("type " + (device.Line("Enter the calorie goal") + 1) + " 350");
             device.Do("tap " + (device.Line("Enter the calorie goal") + 2));
             Assert.True(device.Shows("Recipe adjusted"), device.Screen);
             device.Tap("OK");
             var calories = Calories(device);
-            Assert.InRange(calories, 570, 600);
+            Assert.InRange(calories, 330, 350);
             // The largest items are scaled down; the small ones keep their amounts.
-            Assert.True(double.Parse(Near(device, "Brown rice", -2).Substring(7)) < 150, device.Screen);
-            Assert.Equal("Entry: 200", Near(device, "Broccoli florets", -2));
-            Assert.Equal("Entry: 10", Near(device, "Olive oil", -2));
+            Assert.True(double.Parse(Near(device, "Brown rice", -2).Substring(7)) < 75, device.Screen);
+            Assert.Equal("Entry: 100", Near(device, "Broccoli florets", -2));
+            Assert.Equal("Entry: 5", Near(device, "Olive oil", -2));
             device.Tap("Save Changes");
             Assert.Equal(calories, Calories(device));
         }
@@ -254,8 +254,8 @@ namespace bridavel.Tests
             device.Tap("Add 4 Items To Shopping");
             device.Back();
             device.Tap("[tab] Shopping List");
-            Assert.True(device.Shows("1200 g Chicken breast"), device.Screen);
-            Assert.True(device.Shows("40 ml Olive oil"), device.Screen);
+            Assert.True(device.Shows("600 g Chicken breast"), device.Screen);
+            Assert.True(device.Shows("20 ml Olive oil"), device.Screen);
             Assert.False(device.Shows("Brown rice"), device.Screen);
             Assert.False(device.Shows("Salt"), device.Screen);
         }
@@ -301,7 +301,7 @@ namespace bridavel.Tests
                 var written = device.Log.Single(l => l.StartsWith("[Google Fit]"));
                 Assert.Contains("food_item=Garlic Chicken with Broccoli Rice", written);
                 Assert.Contains("calories=" + calories, written);
-                Assert.Contains("protein=89.4", written);
+                Assert.Contains("protein=44.7", written);
             }
             using (var device = OpenRecipe("Garlic Chicken"))
             {
