@@ -18,7 +18,7 @@ namespace bridavel.Tests
             {
                 using (var device = new DeviceSession())
                 {
-                    device.Do("tap " + (device.Line("New Users") - 1));
+                    device.Tap("New Users");
                     device.Type("(Email Address)", "cook@example.com");
                     device.Type("(Repeat Email Address)", "cook@example.com");
                     device.Type("Entry: ()", "secret123");
