@@ -9,9 +9,9 @@ namespace bridavel.Tests
     public class ShoppingTests
     {
         // A new account signed up from the welcome screen, past the first-run help, on the Recipes tab.
-        static DeviceSession SignedUp(string dataDir = null)
+        static DeviceSession SignedUp()
         {
-            var device = new DeviceSession(dataDir);
+            var device = new DeviceSession();
             device.Tap("New Users");
             device.Type("(Email Address)", "shopper@example.com");
             device.Type("(Repeat Email Address)", "shopper@example.com");
