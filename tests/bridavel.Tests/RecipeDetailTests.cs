@@ -18,14 +18,7 @@ namespace bridavel.Tests
             {
                 using (var device = new DeviceSession())
                 {
-                    device.Tap("New Users");
-                    device.Type("(Email Address)", "cook@example.com");
-                    device.Type("(Repeat Email Address)", "cook@example.com");
-                    device.Type("Entry: ()", "secret123");
-                    device.Type("Entry: ()", "secret123");
-                    device.Tap("Signup");
-                    device.Tap("OK");
-                    if (!device.Shows("[tab] Recipes")) device.Back();
+                    AccountTests.SignUp(device, "cook@example.com", "secret123", newsletter: true);
                     Assert.True(device.Shows("[tab] Recipes"), device.Screen);
                     signedUpData = device.DataDir;
                 }

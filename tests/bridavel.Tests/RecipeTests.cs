@@ -36,7 +36,7 @@ namespace bridavel.Tests
         static string Text(string line) => line.Substring(5).Trim();
 
         /// <summary>Taps the k-th line (1-based) holding the text.</summary>
-        static string TapNth(DeviceSession d, string text, int k)
+        internal static string TapNth(DeviceSession d, string text, int k)
         {
             var hits = d.Lines.Where(l => l.Contains(text)).ToList();
             Assert.True(hits.Count >= k, "No line " + k + " holding \"" + text + "\":\n" + d.Screen);

@@ -12,14 +12,7 @@ namespace bridavel.Tests
         static DeviceSession SignedUp()
         {
             var device = new DeviceSession();
-            device.Tap("New Users");
-            device.Type("(Email Address)", "shopper@example.com");
-            device.Type("(Repeat Email Address)", "shopper@example.com");
-            device.Type("Entry: ()", "secret123");
-            device.Type("Entry: ()", "secret123");
-            device.Tap("Signup");
-            device.Tap("[ OK ]");
-            device.Back();
+            AccountTests.SignUp(device, "shopper@example.com", "secret123", newsletter: true);
             return device;
         }
 
@@ -49,10 +42,8 @@ namespace bridavel.Tests
         // Each row is its check box, its text and its edit (pencil) area.
         static string TapBefore(DeviceSession d, string text) => d.Do("tap " + (d.Line(text) - 1));
         static string TapAfter(DeviceSession d, string text) => d.Do("tap " + (d.Line(text) + 1));
-        static string TapNth(DeviceSession d, string text, int n) =>
-            d.Do("tap " + d.Lines.Where(l => l.Contains(text)).Select(l => l.Substring(0, 5).Trim()).ElementAt(n - 1));
-        static string Trash(DeviceSession d) => TapNth(d, "[ image", 1);
-        static string Share(DeviceSession d) => TapNth(d, "[ image", 2);
+        static string Trash(DeviceSession d) => RecipeTests.TapNth(d, "[ image", 1);
+        static string Share(DeviceSession d) => RecipeTests.TapNth(d, "[ image", 2);
         static int Index(DeviceSession d, string text) => d.Lines.ToList().FindIndex(l => l.Contains(text));
 
         [Fact]
