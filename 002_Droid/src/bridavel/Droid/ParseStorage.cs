@@ -1078,137 +1078,76 @@ namespace bridavel.Droid
             }
         }
 
-        public class FavouritesEventChangedListener : Java.Lang.Object, IChildEventListener
+        // A child listener that hands each added or changed snapshot to Handle; a removed one to Removed.
+        public abstract class ChildEventChangedListener : Java.Lang.Object, IChildEventListener
         {
             public void OnCancelled(DatabaseError error)
             {
-                string fullString = string.Format("FavouritesEventChangedListener : OnCancelled {0}", error.Details);
+                string fullString = string.Format("{0} : OnCancelled {1}", GetType().Name, error.Details);
                 ParseStorage.Default.LogEvent(fullString);
             }
 
             public void OnChildAdded(DataSnapshot snapshot, string previousChildName)
+            {
+                Handle(snapshot);
+            }
+
+            public void OnChildChanged(DataSnapshot snapshot, string previousChildName)
+            {
+                Handle(snapshot);
+            }
+
+            public void OnChildMoved(DataSnapshot snapshot, string previousChildName)
+            {
+            }
+
+            public virtual void OnChildRemoved(DataSnapshot snapshot)
+            {
+            }
+
+            protected abstract void Handle(DataSnapshot snapshot);
+        }
+
+        public class FavouritesEventChangedListener : ChildEventChangedListener
+        {
+            protected override void Handle(DataSnapshot snapshot)
             {
                 ParseStorage.Default.HandleFavouriteSnapshot(snapshot);
             }
-
-            public void OnChildChanged(DataSnapshot snapshot, string previousChildName)
-            {
-                ParseStorage.Default.HandleFavouriteSnapshot(snapshot);
-            }
-
-            public void OnChildMoved(DataSnapshot snapshot, string previousChildName)
-            {
-            }
-
-            public void OnChildRemoved(DataSnapshot snapshot)
-            {
-            }
         }
 
-        public class ServingsEventChangedListener : Java.Lang.Object, IChildEventListener
+        public class ServingsEventChangedListener : ChildEventChangedListener
         {
-            public void OnCancelled(DatabaseError error)
-            {
-                string fullString = string.Format("ServingsEventChangedListener : OnCancelled {0}", error.Details);
-                ParseStorage.Default.LogEvent(fullString);
-            }
-
-            public void OnChildAdded(DataSnapshot snapshot, string previousChildName)
+            protected override void Handle(DataSnapshot snapshot)
             {
                 ParseStorage.Default.HandleServingSnapshot(snapshot);
             }
-
-            public void OnChildChanged(DataSnapshot snapshot, string previousChildName)
-            {
-                ParseStorage.Default.HandleServingSnapshot(snapshot);
-            }
-
-            public void OnChildMoved(DataSnapshot snapshot, string previousChildName)
-            {
-            }
-
-            public void OnChildRemoved(DataSnapshot snapshot)
-            {
-            }
         }
 
-        public class ObtetixntsMetricEventChangedListener : Java.Lang.Object, IChildEventListener
+        public class ObtetixntsMetricEventChangedListener : ChildEventChangedListener
         {
-            public void OnCancelled(DatabaseError error)
-            {
-                string fullString = string.Format("ObtetixntsMetricEventChangedListener : OnCancelled {0}", error.Details);
-                ParseStorage.Default.LogEvent(fullString);
-            }
-
-            public void OnChildAdded(DataSnapshot snapshot, string previousChildName)
+            protected override void Handle(DataSnapshot snapshot)
             {
                 ParseStorage.Default.HandleRecipeEdit(snapshot, true);
             }
-
-            public void OnChildChanged(DataSnapshot snapshot, string previousChildName)
-            {
-                ParseStorage.Default.HandleRecipeEdit(snapshot, true);
-            }
-
-            public void OnChildMoved(DataSnapshot snapshot, string previousChildName)
-            {
-            }
-
-            public void OnChildRemoved(DataSnapshot snapshot)
-            {
-            }
         }
 
-        public class ObtetixntsUSAEventChangedListener : Java.Lang.Object, IChildEventListener
+        public class ObtetixntsUSAEventChangedListener : ChildEventChangedListener
         {
-            public void OnCancelled(DatabaseError error)
-            {
-                string fullString = string.Format("ObtetixntsUSAEventChangedListener : OnCancelled {0}", error.Details);
-                ParseStorage.Default.LogEvent(fullString);
-            }
-
-            public void OnChildAdded(DataSnapshot snapshot, string previousChildName)
+            protected override void Handle(DataSnapshot snapshot)
             {
                 ParseStorage.Default.HandleRecipeEdit(snapshot, false);
             }
-
-            public void OnChildChanged(DataSnapshot snapshot, string previousChildName)
-            {
-                ParseStorage.Default.HandleRecipeEdit(snapshot, false);
-            }
-
-            public void OnChildMoved(DataSnapshot snapshot, string previousChildName)
-            {
-            }
-
-            public void OnChildRemoved(DataSnapshot snapshot)
-            {
-            }
         }
 
-        public class ShoppingEventChangedListener : Java.Lang.Object, IChildEventListener
+        public class ShoppingEventChangedListener : ChildEventChangedListener
         {
-            public void OnCancelled(DatabaseError error)
-            {
-                string fullString = string.Format("ShoppingEventChangedListener : OnCancelled {0}", error.Details);
-                ParseStorage.Default.LogEvent(fullString);
-            }
-
-            public void OnChildAdded(DataSnapshot snapshot, string previousChildName)
+            protected override void Handle(DataSnapshot snapshot)
             {
                 ParseStorage.Default.HandleShoppingEditSnapshot(snapshot);
             }
 
-            public void OnChildChanged(DataSnapshot snapshot, string previousChildName)
-            {
-                ParseStorage.Default.HandleShoppingEditSnapshot(snapshot);
-            }
-
-            public void OnChildMoved(DataSnapshot snapshot, string previousChildName)
-            {
-            }
-
-            public void OnChildRemoved(DataSnapshot snapshot)
+            public override void OnChildRemoved(DataSnapshot snapshot)
             {
                 ParseStorage.Default.HandleShoppingDeleteSnapshot(snapshot);
             }
