@@ -89,6 +89,15 @@ namespace bridavel.Tests
             d.Tap("ExtraText: Login");
         }
 
+        /// <summary>From the welcome screen: Existing Users, log in, close the welcome message, to the tabs.</summary>
+        static void LogInToTabs(DeviceSession d, string email, string password)
+        {
+            TapTile(d, "Existing Users");
+            LogIn(d, email, password);
+            Alert(d);
+            ToTabs(d);
+        }
+
         static string Stored(DeviceSession d, string file) => File.ReadAllText(Path.Combine(d.DataDir, file));
 
         // ---- 1, 2: start, skip for now ----
@@ -244,10 +253,7 @@ namespace bridavel.Tests
         public void ManageAccountChangesEmailPasswordAndNewsletter()
         {
             using var d = new DeviceSession(account.Copy());
-            TapTile(d, "Existing Users");
-            LogIn(d, SignedOutAccount.Email, SignedOutAccount.Password);
-            Alert(d);
-            ToTabs(d);
+            LogInToTabs(d, SignedOutAccount.Email, SignedOutAccount.Password);
             d.Tap("[tab] Extras");
             d.Tap("User Management");
             Assert.True(d.Shows("Switch: off"), d.Screen);
@@ -266,10 +272,7 @@ namespace bridavel.Tests
             Assert.Contains("\"emailSubscribed\": true", Stored(d, "firebase-database.json"));
             d.Tap("Logout");
             d.Tap("[ OK ]");
-            TapTile(d, "Existing Users");
-            LogIn(d, "moved@example.com", "newpass1");
-            Alert(d);
-            ToTabs(d);
+            LogInToTabs(d, "moved@example.com", "newpass1");
             d.Tap("[tab] Extras");
             d.Tap("User Management");
             Assert.True(d.Shows("Switch: on"), d.Screen);
@@ -279,10 +282,7 @@ namespace bridavel.Tests
         public void ChangeEmailAndPasswordRefuseBadInput()
         {
             using var d = new DeviceSession(account.Copy());
-            TapTile(d, "Existing Users");
-            LogIn(d, SignedOutAccount.Email, SignedOutAccount.Password);
-            Alert(d);
-            ToTabs(d);
+            LogInToTabs(d, SignedOutAccount.Email, SignedOutAccount.Password);
             d.Tap("[tab] Extras");
             d.Tap("User Management");
             d.Tap("ExtraText: Change Email}");
@@ -313,19 +313,13 @@ namespace bridavel.Tests
             ToTabs(d);
             d.Tap("[tab] Extras");
             d.Tap("Login");
-            TapTile(d, "Existing Users");
-            LogIn(d, SignedOutAccount.Email, SignedOutAccount.Password);
-            Alert(d);
-            ToTabs(d);
+            LogInToTabs(d, SignedOutAccount.Email, SignedOutAccount.Password);
             d.Tap("[tab] Extras");
             d.Tap("Logout");
             d.Tap("[ OK ]");
             Assert.True(d.Shows("Existing Users"), d.Screen);
             Assert.Contains("\"CurrentUid\": null", Stored(d, "firebase-auth.json"));
-            TapTile(d, "Existing Users");
-            LogIn(d, SignedOutAccount.Email, SignedOutAccount.Password);
-            Alert(d);
-            ToTabs(d);
+            LogInToTabs(d, SignedOutAccount.Email, SignedOutAccount.Password);
             d.Tap("[tab] Extras");
             Assert.True(d.Shows("User Management"), d.Screen);
         }

@@ -1,4 +1,3 @@
-using System.Linq;
 using Xunit;
 
 namespace bridavel.Tests
@@ -19,21 +18,6 @@ namespace bridavel.Tests
         public static void Skip(DeviceSession device)
         {
             device.Tap("Skip for now");
-            DismissHelp(device);
-        }
-
-        /// <summary>New Users on the Welcome screen: a signed-up (non-anonymous) user at the tabs.</summary>
-        public static void SignUp(DeviceSession device, string email = "cook@example.com")
-        {
-            device.Do("tap " + (device.Line("New Users") - 1));
-            device.Type("(Email Address)", email);
-            device.Type("(Repeat Email Address)", email);
-            var passwords = device.Lines.Where(l => l.Contains("Entry: ()")).Select(l => l.Substring(0, 5).Trim()).ToList();
-            device.Do("type " + passwords[0] + " secret123");
-            device.Do("type " + passwords[1] + " secret123");
-            device.Tap("ExtraText: Signup");
-            Assert.True(device.Shows("You are now signed up"), device.Screen);
-            device.Tap("OK");
             DismissHelp(device);
         }
     }
@@ -101,7 +85,7 @@ namespace bridavel.Tests
             device.Tap("Login");
             Assert.True(device.Shows("Existing Users"), device.Screen);
 
-            ToTheTabs.SignUp(device);
+            AccountTests.SignUp(device, "cook@example.com", "secret123", newsletter: true);
             device.Tap("[tab] Extras");
             Assert.True(device.Shows("Logout") && !device.Shows("Login"), device.Screen);
             Assert.False(device.Shows("Currently Subscribed"), device.Screen);

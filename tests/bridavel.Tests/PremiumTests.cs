@@ -71,7 +71,7 @@ namespace bridavel.Tests
         public void AnUnpaidPurchaseUnlocksNothingAndNothingIsRestored()
         {
             using var device = new DeviceSession();
-            ToTheTabs.SignUp(device);
+            AccountTests.SignUp(device, "cook@example.com", "secret123", newsletter: true);
             OpenPremium(device);
 
             device.Tap("Buy Yearly");
@@ -107,7 +107,7 @@ namespace bridavel.Tests
         public void ASignedInUserWithoutAPurchaseSeesAnAdvertEveryThirdRecipe()
         {
             using var device = new DeviceSession();
-            ToTheTabs.SignUp(device);
+            AccountTests.SignUp(device, "cook@example.com", "secret123", newsletter: true);
             device.Tap("Free");
             for (var view = 1; view <= 3; view++)
             {
@@ -123,7 +123,7 @@ namespace bridavel.Tests
             string dataDir;
             using (var device = new DeviceSession())
             {
-                ToTheTabs.SignUp(device);
+                AccountTests.SignUp(device, "cook@example.com", "secret123", newsletter: true);
                 dataDir = device.DataDir;
             }
             // A subscription recorded for this user as bought on another phone, with its store receipt.
