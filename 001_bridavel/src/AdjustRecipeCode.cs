@@ -23,6 +23,7 @@ namespace bridavel
     public partial class AdjustRecipeCode : ContentPage
     {
         List<DoneEntry> entryHolders;
+        List<int> entryRows; // the recipe row of each entry in entryHolders
         readonly List<bool> validObtetixntList;
         readonly int GlobalFoodUnits;
 
@@ -501,7 +502,7 @@ namespace bridavel
         {
             bool bKiloGrams = false;
 
-            int entry = validObtetixntList.Take(offset).Count(valid => valid);
+            int entry = entryRows.IndexOf(offset);
             double amount = getObtetixntAmount(entry);
 
             if (getObtetixntServing(offset).Equals("kg"))
@@ -658,6 +659,7 @@ namespace bridavel
             };
 
             entryHolders = new List<DoneEntry>();
+            entryRows = new List<int>();
 
             for (int i = 0; i < individualRecipe.tableObtetixntNames.Count(); i++)
             {
@@ -758,6 +760,7 @@ namespace bridavel
                     recipeItemGrid.Children.Add(qtyEntry, 0, 0);
                     recipeItemGrid.Children.Add(metric, 1, 0);
                     entryHolders.Add(qtyEntry);
+                    entryRows.Add(i);
                     validObtetixntList.Add(true);
                 }
                 else
@@ -990,7 +993,7 @@ namespace bridavel
             double amount = 0;
             double.TryParse(entryHolders[offset].Text, out amount);
             double conversion = amount;
-            int row = validObtetixntList.Select((valid, r) => valid ? r : -1).Where(r => r >= 0).ElementAt(offset);
+            int row = entryRows[offset];
 
             if (GlobalFoodUnits == 1)
             {                

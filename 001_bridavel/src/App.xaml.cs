@@ -190,6 +190,13 @@ namespace bridavel
 
 
         #region HELPERS
+        // BRIDAVEL_SHOP_URL, when set, points the shop's server addresses at another host.
+        public static string ShopAddress(string address)
+        {
+            string shop = System.Environment.GetEnvironmentVariable("BRIDAVEL_SHOP_URL");
+            return string.IsNullOrEmpty(shop) ? address : shop.TrimEnd('/') + new System.Uri(address).PathAndQuery;
+        }
+
         /// <summary>
         /// Returns the shared catalogue object itself, refreshing its bIsFav from ParseMethods on
         /// every call. An unknown id gives null.

@@ -442,7 +442,7 @@ namespace bridavel.Premium
 			{
 				int result = 0;
 				var client = new HttpClient();
-				var uri = new Uri(string.Format("{0}/discount/discountcode.php", System.Environment.GetEnvironmentVariable("BRIDAVEL_SHOP_URL") ?? "https://www.recipes-shop.example"));
+				var uri = new Uri(App.ShopAddress(string.Format("https://www.recipes-shop.example/discount/discountcode.php", string.Empty)));
 				HttpResponseMessage response = null;
 				var discount =
 					new Dictionary<string, string>

@@ -1250,14 +1250,9 @@ namespace bridavel.Droid
             // An ended subscription counts only once the store's check has renewed its date.
             if (myDateVar.Date < DateTime.Now.Date)
             {
-                if (bCheckingSubState)
-                {
-                    return false;
-                }
-                else if (numSubscriptionCheckTests < 10)
+                if (!bCheckingSubState && numSubscriptionCheckTests < 10)
                 {
                     CheckSubscriptionState();
-                    return false;
                 }
 
                 return false;
@@ -1931,7 +1926,7 @@ namespace bridavel.Droid
 
         public async Task<int> CheckReceiptWithGooglePlay(string receiptInfo)
         {
-            string uri = ShopAddress("https://receipts.example/verify/checkplaysub.php");
+            string uri = App.ShopAddress("https://receipts.example/verify/checkplaysub.php");
 
             var values = new Dictionary<string, string>
             {
@@ -1965,11 +1960,11 @@ namespace bridavel.Droid
 
             if (bRealEnvironment)
             {
-                uri = ShopAddress("https://receipts.example/verify/checkitunessubv2.php");
+                uri = App.ShopAddress("https://receipts.example/verify/checkitunessubv2.php");
             }
             else
             {
-                uri = ShopAddress("https://receipts.example/verify/sandboxcheckitunessub.php");
+                uri = App.ShopAddress("https://receipts.example/verify/sandboxcheckitunessub.php");
             }
 
             var values = new Dictionary<string, string>
@@ -2004,13 +1999,6 @@ namespace bridavel.Droid
 
             return 99999;
 
-        }
-
-        // BRIDAVEL_SHOP_URL, when set, points the shop's server addresses at another host.
-        private static string ShopAddress(string address)
-        {
-            string shop = System.Environment.GetEnvironmentVariable("BRIDAVEL_SHOP_URL");
-            return string.IsNullOrEmpty(shop) ? address : shop.TrimEnd('/') + new System.Uri(address).PathAndQuery;
         }
 
         private static bool IsValidJson(string strInput)
