@@ -42,15 +42,14 @@ namespace bridavel.Tests
 
         // ---- helpers: the screen as a user reads it ----
 
-        /// <summary>The welcome screen's tiles are a clear button laid over an icon and a label; tap the button.</summary>
-        static string TapTile(DeviceSession d, string label) => d.Do("tap " + (d.Line(label) - 1));
+        // The welcome screen's tiles are a clear button laid over an icon and a label: TapAt(label, -1) taps the button.
 
         /// <summary>Types into the entry under the label line that reads exactly this text.</summary>
         internal static string Fill(DeviceSession d, string label, string value)
         {
             var i = d.Lines.ToList().FindIndex(l => l.Length > 5 && l.Substring(5) == label);
             Assert.True(i >= 0, "No label \"" + label + "\":\n" + d.Screen);
-            return d.Do("type " + (int.Parse(d.Lines[i].Substring(0, 5).Trim()) + 1) + " " + value);
+            return d.Do("type " + (DeviceSession.Number(d.Lines[i]) + 1) + " " + value);
         }
 
         /// <summary>Closes the first-run help if it shows, so the tabs are on top.</summary>
@@ -71,7 +70,7 @@ namespace bridavel.Tests
 
         internal static void SignUp(DeviceSession d, string email, string password, bool newsletter)
         {
-            TapTile(d, "New Users");
+            d.TapAt("New Users", -1);
             Fill(d, "Email", email);
             Fill(d, "Repeat Email", email);
             Fill(d, "Password", password);
@@ -92,7 +91,7 @@ namespace bridavel.Tests
         /// <summary>From the welcome screen: Existing Users, log in, close the welcome message, to the tabs.</summary>
         static void LogInToTabs(DeviceSession d, string email, string password)
         {
-            TapTile(d, "Existing Users");
+            d.TapAt("Existing Users", -1);
             LogIn(d, email, password);
             Alert(d);
             ToTabs(d);
@@ -144,7 +143,7 @@ namespace bridavel.Tests
         public void SignUpRefusesBadInputWithThePagesMessages()
         {
             using var d = new DeviceSession(account.Copy());
-            TapTile(d, "New Users");
+            d.TapAt("New Users", -1);
             d.Tap("Signup");
             Assert.Equal("Your email addresses do not match", Alert(d));
             Fill(d, "Email", "a@example.com");
@@ -177,7 +176,7 @@ namespace bridavel.Tests
         public void LogInRefusesAWrongPasswordThenSignsIn()
         {
             using var d = new DeviceSession(account.Copy());
-            TapTile(d, "Existing Users");
+            d.TapAt("Existing Users", -1);
             LogIn(d, SignedOutAccount.Email, "wrong-pw");
             Assert.True(d.Shows("Login failed : The password is invalid"), d.Screen);
             LogIn(d, SignedOutAccount.Email, SignedOutAccount.Password);
@@ -189,7 +188,7 @@ namespace bridavel.Tests
         public void LogInChecksTheFieldsAndUnknownAccounts()
         {
             using var d = new DeviceSession(account.Copy());
-            TapTile(d, "Existing Users");
+            d.TapAt("Existing Users", -1);
             d.Tap("ExtraText: Login");
             Assert.Equal("Please Enter a Valid Email Address Format", Alert(d));
             LogIn(d, SignedOutAccount.Email, "abc");
@@ -202,7 +201,7 @@ namespace bridavel.Tests
         public void ForgotPasswordSendsTheResetEmail()
         {
             using var d = new DeviceSession(account.Copy());
-            TapTile(d, "Existing Users");
+            d.TapAt("Existing Users", -1);
             d.Tap("Forgot Password");
             Assert.Equal("Please Enter a Valid Email Address Format", Alert(d));
             Fill(d, "Email", SignedOutAccount.Email);
@@ -219,7 +218,7 @@ namespace bridavel.Tests
             var env = new Dictionary<string, string> { ["BRIDAVEL_GOOGLE_ACCOUNT"] = "g@example.com", ["BRIDAVEL_FACEBOOK_ACCOUNT"] = "f@example.com" };
             using (var d = new DeviceSession(env: env))
             {
-                TapTile(d, "Existing Users");
+                d.TapAt("Existing Users", -1);
                 d.Tap("Sign In With Google");
                 Assert.Equal("You are now logged in, all your old data will shortly synchronize in the app.", Alert(d));
                 ToTabs(d);
@@ -227,7 +226,7 @@ namespace bridavel.Tests
             }
             using (var d = new DeviceSession(env: env))
             {
-                TapTile(d, "New Users");
+                d.TapAt("New Users", -1);
                 d.Tap("Sign Up With Facebook");
                 Assert.Equal("You are now signed up to the app, we hope you enjoy it !", Alert(d));
                 ToTabs(d);
@@ -239,7 +238,7 @@ namespace bridavel.Tests
         public void WithoutDeviceAccountsSocialSignInReportsCancelled()
         {
             using var d = new DeviceSession(env: new Dictionary<string, string> { ["BRIDAVEL_GOOGLE_ACCOUNT"] = "", ["BRIDAVEL_FACEBOOK_ACCOUNT"] = "" });
-            TapTile(d, "Existing Users");
+            d.TapAt("Existing Users", -1);
             d.Tap("Sign In With Google");
             Assert.True(d.Shows("Login failed : User cancelled Sign in process. Please try again."), d.Screen);
             d.Tap("Sign In With Facebook");

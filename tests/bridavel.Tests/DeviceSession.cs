@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -71,13 +72,31 @@ namespace bridavel.Tests
         {
             var i = Lines.ToList().FindIndex(l => l.Contains(text));
             Assert.True(i >= 0, "No line holds \"" + text + "\" on the screen:\n" + Screen);
-            return int.Parse(Lines[i].Substring(0, 5).Trim());
+            return Number(Lines[i]);
         }
+
+        /// <summary>A screen line's number.</summary>
+        public static int Number(string line) => int.Parse(line.Substring(0, 5).Trim());
+        /// <summary>A screen line's text, without its number.</summary>
+        public static string Text(string line) => line.Substring(5).Trim();
 
         public bool Shows(string text) => Lines.Any(l => l.Contains(text));
         public string Tap(string text) => Do("tap " + Line(text));
         public string Type(string text, string value) => Do("type " + Line(text) + " " + value);
+        /// <summary>Taps the line "offset" lines from the first line holding the text.</summary>
+        public string TapAt(string text, int offset) => Do("tap " + (Line(text) + offset));
+        /// <summary>Types into the line "offset" lines from the first line holding the text.</summary>
+        public string TypeAt(string text, int offset, string value) => Do("type " + (Line(text) + offset) + " " + value);
         public string Back() => Do("back");
+
+        /// <summary>Reads a JSON file of a data folder, lets the caller change it and writes it back.</summary>
+        public static void EditJson(string dataDir, string file, Action<JsonNode> edit)
+        {
+            var path = Path.Combine(dataDir, file);
+            var json = JsonNode.Parse(File.ReadAllText(path));
+            edit(json);
+            File.WriteAllText(path, json.ToJsonString());
+        }
 
         public void Dispose()
         {

@@ -127,13 +127,13 @@ namespace bridavel.Tests
                 dataDir = device.DataDir;
             }
             // A subscription recorded for this user as bought on another phone, with its store receipt.
-            var dbFile = Path.Combine(dataDir, "firebase-database.json");
-            var db = JsonNode.Parse(File.ReadAllText(dbFile));
-            var user = db["users"].AsObject().Single().Value;
-            user["subscriptionDate"] = "2099-01-01";
-            user["storePurchasedFrom"] = "PLAY";
-            user["playSignedData"] = "{\"orderId\":\"GPA.1234\",\"productId\":\"zennovex_12month\"}";
-            File.WriteAllText(dbFile, db.ToJsonString());
+            DeviceSession.EditJson(dataDir, "firebase-database.json", db =>
+            {
+                var user = db["users"].AsObject().Single().Value;
+                user["subscriptionDate"] = "2099-01-01";
+                user["storePurchasedFrom"] = "PLAY";
+                user["playSignedData"] = "{\"orderId\":\"GPA.1234\",\"productId\":\"zennovex_12month\"}";
+            });
 
             using (var device = new DeviceSession(dataDir))
             {
@@ -146,7 +146,7 @@ namespace bridavel.Tests
                 }
                 Assert.False(device.Shows("Currently Subscribed"), device.Screen);
             }
-            var stored = JsonNode.Parse(File.ReadAllText(dbFile))["users"].AsObject().Single().Value;
+            var stored = JsonNode.Parse(File.ReadAllText(Path.Combine(dataDir, "firebase-database.json")))["users"].AsObject().Single().Value;
             Assert.Equal("", (string)stored["subscriptionDate"]);
         }
     }

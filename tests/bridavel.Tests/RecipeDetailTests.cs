@@ -40,18 +40,18 @@ namespace bridavel.Tests
 
         static int ExactLine(DeviceSession device, string text)
         {
-            var line = device.Lines.First(l => l.Length > 5 && l.Substring(5).Trim() == text);
-            return int.Parse(line.Substring(0, 5).Trim());
+            var line = device.Lines.First(l => l.Length > 5 && DeviceSession.Text(l) == text);
+            return DeviceSession.Number(line);
         }
 
         /// <summary>The text of the line "offset" lines from the first line holding the text (amounts and check boxes sit above their name).</summary>
         static string Near(DeviceSession device, string text, int offset)
         {
             var n = device.Line(text) + offset;
-            return device.Lines.First(l => int.Parse(l.Substring(0, 5).Trim()) == n).Substring(5).Trim();
+            return DeviceSession.Text(device.Lines.First(l => DeviceSession.Number(l) == n));
         }
 
-        static void AcceptFreeOffer(DeviceSession device, string button)
+        internal static void AcceptFreeOffer(DeviceSession device, string button)
         {
             device.Tap(button);
             Assert.True(device.Shows("offer you the chance"), device.Screen);
@@ -68,7 +68,7 @@ namespace bridavel.Tests
             using (var device = OpenRecipe("Garlic Chicken"))
             {
                 data = device.DataDir;
-                device.Do("tap " + (device.Line("SWITCH UNITS") - 1));
+                device.TapAt("SWITCH UNITS", -1);
                 Assert.True(device.Shows("Serves 2.5"), device.Screen);
                 Assert.Equal("375 g", Near(device, "Chicken breast", -1));
             }
@@ -76,7 +76,7 @@ namespace bridavel.Tests
             {
                 Assert.True(device.Shows("Obtetixnts for 2.5 servings"), device.Screen);
                 Assert.Equal("375 g", Near(device, "Chicken breast", -1));
-                for (var i = 0; i < 5; i++) device.Do("tap " + (device.Line("SWITCH UNITS") - 2));
+                for (var i = 0; i < 5; i++) device.TapAt("SWITCH UNITS", -2);
                 Assert.True(device.Shows("Serves 0.5"), device.Screen);
                 Assert.Equal("75 g", Near(device, "Chicken breast", -1));
             }
@@ -115,7 +115,7 @@ namespace bridavel.Tests
             {
                 data = device.DataDir;
                 before = Calories(device);
-                device.Do("tap " + (device.Line("Brown rice") - 2));
+                device.TapAt("Brown rice", -2);
                 Assert.Equal("[ ]", Near(device, "Brown rice", -2));
                 Assert.True(device.Shows("Add 4 Items To Shopping"), device.Screen);
                 after = Calories(device);
@@ -165,7 +165,7 @@ namespace bridavel.Tests
                 device.Tap("Edit Obtetixnt Amounts");
                 var before = Calories(device);
                 Assert.Equal("Entry: 75", Near(device, "Brown rice", -2));
-                device.Do("type " + (device.Line("Brown rice") - 2) + " 50");
+                device.TypeAt("Brown rice", -2, "50");
                 Assert.True(Calories(device) < before, device.Screen);
                 device.Tap("Save Changes");
                 Assert.True(device.Shows("Obtetixnts Saved"), device.Screen);
@@ -197,11 +197,11 @@ namespace bridavel.Tests
             using var device = OpenRecipe("Garlic Chicken");
             AcceptFreeOffer(device, "Edit Obtetixnt Amounts");
             device.Tap("Edit Obtetixnt Amounts");
-            device.Do("type " + (device.Line("Brown rice") - 2) + " 50");
+            device.TypeAt("Brown rice", -2, "50");
             device.Tap("Save Changes");
             device.Tap("Edit Obtetixnt Amounts");
-            device.Do("type " + (device.Line("Brown rice") - 2) + " 25");
-            device.Do("type " + (device.Line("Chicken breast") - 2) + " lots");
+            device.TypeAt("Brown rice", -2, "25");
+            device.TypeAt("Chicken breast", -2, "lots");
             device.Tap("Save Changes");
             Assert.True(device.Shows("The value entered for field Chicken breast, diced is not a number."), device.Screen);
             device.Tap("OK");
@@ -218,12 +218,12 @@ namespace bridavel.Tests
             using var device = OpenRecipe("Garlic Chicken");
             AcceptFreeOffer(device, "Auto Adjust Recipe");
             device.Tap("Auto Adjust Recipe");
-            device.Do("type " + (device.Line("Enter the calorie goal") + 1) + " plenty");
-            device.Do("tap " + (device.Line("Enter the calorie goal") + 2));
+            device.TypeAt("Enter the calorie goal", 1, "plenty");
+            device.TapAt("Enter the calorie goal", 2);
             Assert.True(device.Shows("The value entered for the calorie goal is not a number."), device.Screen);
             device.Tap("OK");
-            device.Do("type " + (device.Line("Enter the calorie goal") + 1) + " 350");
-            device.Do("tap " + (device.Line("Enter the calorie goal") + 2));
+            device.TypeAt("Enter the calorie goal", 1, "350");
+            device.TapAt("Enter the calorie goal", 2);
             Assert.True(device.Shows("Recipe adjusted"), device.Screen);
             device.Tap("OK");
             var calories = Calories(device);
@@ -241,7 +241,7 @@ namespace bridavel.Tests
         {
             using var device = OpenRecipe("Garlic Chicken");
             AcceptFreeOffer(device, "Add 5 Items To Shopping");
-            device.Do("tap " + (device.Line("Brown rice") - 2));
+            device.TapAt("Brown rice", -2);
             device.Tap("Add 4 Items To Shopping");
             Assert.True(device.Shows("Added To Shopping List"), device.Screen);
             device.Tap("Add 4 Items To Shopping");

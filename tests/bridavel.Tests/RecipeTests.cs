@@ -1,7 +1,6 @@
-using System.IO;
 using System.Linq;
-using System.Text.Json.Nodes;
 using Xunit;
+using static bridavel.Tests.DeviceSession;
 
 namespace bridavel.Tests
 {
@@ -28,12 +27,8 @@ namespace bridavel.Tests
         {
             var d = new DeviceSession();
             AccountTests.SignUp(d, "cook@example.com", "secret1", newsletter: false);
-            AccountTests.ToTabs(d);
             return d;
         }
-
-        static int Number(string line) => int.Parse(line.Substring(0, 5).Trim());
-        static string Text(string line) => line.Substring(5).Trim();
 
         /// <summary>Taps the k-th line (1-based) holding the text.</summary>
         internal static string TapNth(DeviceSession d, string text, int k)
@@ -72,14 +67,6 @@ namespace bridavel.Tests
             var i = d.Lines.ToList().FindIndex(l => Text(l) == tile);
             Assert.True(i >= 0, "No tile \"" + tile + "\":\n" + d.Screen);
             return Text(d.Lines[i + 1]);
-        }
-
-        static void Settings(string dataDir, System.Action<JsonObject> change)
-        {
-            var path = Path.Combine(dataDir, "settings.json");
-            var json = JsonNode.Parse(File.ReadAllText(path)).AsObject();
-            change(json);
-            File.WriteAllText(path, json.ToJsonString());
         }
 
         // ---- job 9: the Recipes tab home ----
@@ -135,7 +122,11 @@ namespace bridavel.Tests
                 Assert.True(d.Shows("[tab] Recipes (selected)") && !d.Shows("Whats New"), d.Screen);
 
             // A new version of the app: its what's-new flag is not yet stored.
-            Settings(dir, s => { foreach (var k in s.Select(kv => kv.Key).Where(k => k.StartsWith("whatsnew-")).ToList()) s.Remove(k); });
+            EditJson(dir, "settings.json", json =>
+            {
+                var s = json.AsObject();
+                foreach (var k in s.Select(kv => kv.Key).Where(k => k.StartsWith("whatsnew-")).ToList()) s.Remove(k);
+            });
             using (var d = new DeviceSession(dir))
             {
                 Assert.True(d.Shows("Whats New"), d.Screen);
@@ -271,17 +262,17 @@ namespace bridavel.Tests
             d.Tap("All Recipes");
             d.Tap("Tap + to add filter");
             Assert.True(d.Shows("Total Filtered Recipes : 6"), d.Screen);
-            d.Do("tap " + (d.Line("Vegan") - 1));
+            d.TapAt("Vegan", -1);
             Assert.True(d.Shows("Total Filtered Recipes : 2"), d.Screen);
-            d.Do("tap " + (d.Line("Breakfast") - 1));
+            d.TapAt("Breakfast", -1);
             Assert.True(d.Shows("Total Filtered Recipes : 0"), d.Screen);
 
             // No recipe has both: applying asks first.
             d.Tap("Apply Filter");
             Assert.True(d.Shows("Are You Sure?"), d.Screen);
             d.Tap("[ Cancel ]");
-            d.Do("tap " + (d.Line("Breakfast") - 1));
-            d.Do("tap " + (d.Line("Dinner") - 1));
+            d.TapAt("Breakfast", -1);
+            d.TapAt("Dinner", -1);
             Assert.True(d.Shows("Total Filtered Recipes : 2"), d.Screen);
             d.Tap("Apply Filter");
             Assert.True(d.Shows("== Filtered Recipes (back) =="), d.Screen);
@@ -322,7 +313,7 @@ namespace bridavel.Tests
             d.Back();
 
             Assert.True(d.Shows("Recently Viewed"), d.Screen);
-            d.Do("tap " + (d.Line("Recently Viewed") + 1));
+            d.TapAt("Recently Viewed", 1);
             Assert.True(d.Shows("A quick one-pan dinner"), d.Screen);
         }
 

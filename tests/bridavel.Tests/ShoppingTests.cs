@@ -1,7 +1,4 @@
 // The shopping list jobs (JOBS.md 21-23), driven through the stand-in device as a user does.
-using System.IO;
-using System.Linq;
-using System.Text.Json.Nodes;
 using Xunit;
 
 namespace bridavel.Tests
@@ -22,13 +19,8 @@ namespace bridavel.Tests
             device.Tap("[tab] Recipes");
             device.Tap("Dinner");
             device.Tap(recipe);
+            if (freeTry) RecipeDetailTests.AcceptFreeOffer(device, "Items To Shopping");
             device.Tap("Items To Shopping");
-            if (freeTry)
-            {
-                device.Tap("Yes Please!");
-                device.Tap("[ OK ]");
-                device.Tap("Items To Shopping");
-            }
             Assert.Contains("Added To Shopping List", device.Screen);
             device.Back();
         }
@@ -39,12 +31,9 @@ namespace bridavel.Tests
             device.Type("(Enter your list item)", name);
         }
 
-        // Each row is its check box, its text and its edit (pencil) area.
-        static string TapBefore(DeviceSession d, string text) => d.Do("tap " + (d.Line(text) - 1));
-        static string TapAfter(DeviceSession d, string text) => d.Do("tap " + (d.Line(text) + 1));
+        // Each row is its check box (TapAt(text, -1)), its text and its edit (pencil) area (TapAt(text, 1)).
         static string Trash(DeviceSession d) => RecipeTests.TapNth(d, "[ image", 1);
         static string Share(DeviceSession d) => RecipeTests.TapNth(d, "[ image", 2);
-        static int Index(DeviceSession d, string text) => d.Lines.ToList().FindIndex(l => l.Contains(text));
 
         [Fact]
         public void ListShowsRecipeAndPersonalItemsTogetherOrByRecipe()
@@ -54,14 +43,14 @@ namespace bridavel.Tests
             device.Tap("[tab] Shopping List");
             AddPersonal(device, "Milk");
 
-            Assert.True(Index(device, "Obtetixnts") < Index(device, "150 g Brown rice"), device.Screen);
-            Assert.True(Index(device, "10 ml Olive oil") < Index(device, "Personal Items"), device.Screen);
-            Assert.True(Index(device, "Personal Items") < Index(device, "Milk"), device.Screen);
+            Assert.True(device.Line("Obtetixnts") < device.Line("150 g Brown rice"), device.Screen);
+            Assert.True(device.Line("10 ml Olive oil") < device.Line("Personal Items"), device.Screen);
+            Assert.True(device.Line("Personal Items") < device.Line("Milk"), device.Screen);
             Assert.False(device.Shows("Garlic Chicken with Broccoli Rice"), device.Screen);
 
             device.Tap("BY RECIPE");
             Assert.True(device.Shows("Shopping items split by recipe"), device.Screen);
-            Assert.True(Index(device, "Garlic Chicken with Broccoli Rice") < Index(device, "150 g Brown rice"), device.Screen);
+            Assert.True(device.Line("Garlic Chicken with Broccoli Rice") < device.Line("150 g Brown rice"), device.Screen);
             Assert.True(device.Shows("Milk"), device.Screen);
         }
 
@@ -95,11 +84,11 @@ namespace bridavel.Tests
                 AddPersonal(device, "Bread");
                 Assert.False(device.Shows("No personal items added."), device.Screen);
 
-                TapAfter(device, "Milk");
+                device.TapAt("Milk", 1);
                 device.Type("Entry: Milk", "Oat milk");
                 Assert.True(device.Shows("Oat milk"), device.Screen);
 
-                TapBefore(device, "Bread");
+                device.TapAt("Bread", -1);
                 Assert.Contains("[x]", device.Lines[device.Line("Bread") - 2]);
                 Assert.Contains("[ ]", device.Lines[device.Line("Oat milk") - 2]);
 
@@ -125,17 +114,17 @@ namespace bridavel.Tests
                 dir = device.DataDir;
                 AddFromRecipe(device, "Garlic Chicken", true);
                 device.Tap("[tab] Shopping List");
-                TapAfter(device, "150 g Brown rice");
+                device.TapAt("150 g Brown rice", 1);
                 Assert.True(device.Shows("Obtetixnt :"), device.Screen);
                 device.Type("Entry: 150", "120");
                 Assert.True(device.Shows("120 g Brown rice"), device.Screen);
             }
 
             // An account whose subscription the server holds may add a second recipe with the same obtetixnt.
-            var file = Path.Combine(dir, "firebase-database.json");
-            var db = JsonNode.Parse(File.ReadAllText(file));
-            foreach (var user in db["users"].AsObject()) user.Value["subscriptionDate"] = "2099-01-01";
-            File.WriteAllText(file, db.ToJsonString());
+            DeviceSession.EditJson(dir, "firebase-database.json", db =>
+            {
+                foreach (var user in db["users"].AsObject()) user.Value["subscriptionDate"] = "2099-01-01";
+            });
 
             using (var device = new DeviceSession(dir))
             {
@@ -143,16 +132,16 @@ namespace bridavel.Tests
                 device.Tap("[tab] Shopping List");
                 Assert.True(device.Shows("270 g Brown rice"), device.Screen);
 
-                TapAfter(device, "270 g Brown rice");
+                device.TapAt("270 g Brown rice", 1);
                 Assert.True(device.Shows("Edit Obtetixnts"), device.Screen);
                 device.Type("Entry: 120", "90");
                 device.Type("Entry: 150", "45");
                 device.Tap("Save Changes");
                 Assert.True(device.Shows("135 g Brown rice"), device.Screen);
                 device.Tap("BY RECIPE");
-                Assert.True(Index(device, "Chickpea and Spinach Curry") < Index(device, "45 g Brown rice"), device.Screen);
-                Assert.True(Index(device, "45 g Brown rice") < Index(device, "Garlic Chicken with Broccoli Rice"), device.Screen);
-                Assert.True(Index(device, "Garlic Chicken with Broccoli Rice") < Index(device, "90 g Brown rice"), device.Screen);
+                Assert.True(device.Line("Chickpea and Spinach Curry") < device.Line("45 g Brown rice"), device.Screen);
+                Assert.True(device.Line("45 g Brown rice") < device.Line("Garlic Chicken with Broccoli Rice"), device.Screen);
+                Assert.True(device.Line("Garlic Chicken with Broccoli Rice") < device.Line("90 g Brown rice"), device.Screen);
 
                 Trash(device);
                 device.Tap("Clear entire shopping list");
@@ -174,7 +163,7 @@ namespace bridavel.Tests
             AddFromRecipe(device, "Garlic Chicken", true);
             device.Tap("[tab] Shopping List");
             AddPersonal(device, "Milk");
-            TapBefore(device, "Milk");
+            device.TapAt("Milk", -1);
 
             Share(device);
             device.Tap("Share Per Recipe");
@@ -192,16 +181,16 @@ namespace bridavel.Tests
             {
                 AddFromRecipe(device, "Garlic Chicken", true);
                 device.Tap("[tab] Shopping List");
-                TapAfter(device, "150 g Brown rice");
+                device.TapAt("150 g Brown rice", 1);
                 device.Type("Entry: 150", "lots");
                 Assert.True(device.Shows("The value entered is not a valid number."), device.Screen);
                 device.Tap("[ OK ]");
                 device.Tap("Cancel");
                 Assert.True(device.Shows("150 g Brown rice"), device.Screen);
 
-                TapAfter(device, "150 g Brown rice");
+                device.TapAt("150 g Brown rice", 1);
                 device.Type("Entry: 150", "0");
-                Assert.Equal("Brown rice", device.Lines[device.Line("Brown rice") - 1].Substring(5).Trim());
+                Assert.Equal("Brown rice", DeviceSession.Text(device.Lines[device.Line("Brown rice") - 1]));
             }
         }
 
