@@ -1,7 +1,5 @@
 // Stands in for Fabric and Crashlytics crash reporting (IO.Fabric.Sdk.Android, Com.Crashlytics.Android):
-// the kits started and the user identifier given are kept; no report leaves the device.
-using System.Collections.Generic;
-
+// starting kits and giving the user identifier do nothing; no report leaves the device.
 namespace IO.Fabric.Sdk.Android
 {
     public abstract class Kit : Java.Lang.Object
@@ -10,11 +8,7 @@ namespace IO.Fabric.Sdk.Android
 
     public static class Fabric
     {
-        static readonly List<Kit> kits = new List<Kit>();
-
-        public static IReadOnlyList<Kit> Kits => kits;
-
-        public static void With(global::Android.Content.Context context, params Kit[] kitsToStart) => kits.AddRange(kitsToStart);
+        public static void With(global::Android.Content.Context context, params Kit[] kitsToStart) { }
     }
 }
 
@@ -22,9 +16,6 @@ namespace Com.Crashlytics.Android
 {
     public class Crashlytics : IO.Fabric.Sdk.Android.Kit
     {
-        /// The user that crash reports would be tagged with.
-        public static string UserIdentifier { get; private set; }
-
-        public static void SetUserIdentifier(string identifier) => UserIdentifier = identifier;
+        public static void SetUserIdentifier(string identifier) { }
     }
 }

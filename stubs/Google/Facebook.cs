@@ -143,14 +143,12 @@ namespace Xamarin.Facebook.Login
 {
     public class LoginResult : Java.Lang.Object
     {
-        internal LoginResult(AccessToken accessToken, ICollection<string> grantedPermissions)
+        internal LoginResult(AccessToken accessToken)
         {
             AccessToken = accessToken;
-            RecentlyGrantedPermissions = grantedPermissions;
         }
 
         public AccessToken AccessToken { get; }
-        public ICollection<string> RecentlyGrantedPermissions { get; }
     }
 
     public class LoginManager : Java.Lang.Object
@@ -160,7 +158,7 @@ namespace Xamarin.Facebook.Login
 
         static LoginManager()
         {
-            // The login screen: the device's one Facebook account grants what was asked, or the login is cancelled.
+            // The login screen: the device's one Facebook account logs in, or the login is cancelled.
             DeviceServices.ProvideActivity(LoginAction, intent =>
             {
                 var email = DeviceServices.FacebookAccount;
@@ -170,7 +168,6 @@ namespace Xamarin.Facebook.Login
                 data.PutExtra("email", email);
                 data.PutExtra("userId", ((uint)email.ToLowerInvariant().GetHashCode()).ToString());
                 data.PutExtra("token", IssuedCredentials.Issue(Firebase.Auth.FacebookAuthProvider.ProviderId, email));
-                data.PutExtra("permissions", intent.GetStringExtra("permissions"));
                 return Tuple.Create(Android.App.Result.Ok, data);
             });
         }
@@ -187,18 +184,14 @@ namespace Xamarin.Facebook.Login
         /// Starts the login screen for a result, which MainActivity hands to the callback manager.
         public void LogInWithReadPermissions(Android.App.Activity activity, ICollection<string> permissions)
         {
-            var intent = new Android.Content.Intent(LoginAction);
-            intent.PutExtra("permissions", string.Join(",", permissions));
-            activity.StartActivityForResult(intent, Internal.CallbackManagerImpl.LoginRequestCode);
+            activity.StartActivityForResult(new Android.Content.Intent(LoginAction), Internal.CallbackManagerImpl.LoginRequestCode);
         }
 
         internal LoginResult ResultFrom(int resultCode, Android.Content.Intent data)
         {
             var token = data?.GetStringExtra("token");
             if (resultCode != (int)Android.App.Result.Ok || token == null) return null;
-            var email = data.GetStringExtra("email");
-            var permissions = (data.GetStringExtra("permissions") ?? string.Empty).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
-            return new LoginResult(new AccessToken(token, data.GetStringExtra("userId"), email), new List<string>(permissions));
+            return new LoginResult(new AccessToken(token, data.GetStringExtra("userId"), data.GetStringExtra("email")));
         }
     }
 }

@@ -1,8 +1,7 @@
-// Stands in for the Firebase core (Firebase: FirebaseOptions, FirebaseApp, FirebaseException), Analytics
-// (Firebase.Analytics: events kept in memory), Instance ID (Firebase.Iid: one token for this device, kept in
+// Stands in for the Firebase core (Firebase: FirebaseOptions, FirebaseException), Analytics
+// (Firebase.Analytics: logged events are dropped), Instance ID (Firebase.Iid: one token for this device, kept in
 // the app data folder; a new one goes to the app's token service) and Cloud Messaging (Firebase.Messaging: the service base class and the message).
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Google.Services;
@@ -18,35 +17,14 @@ namespace Firebase
     {
         FirebaseOptions() { }
 
-        public string ApplicationId { get; private set; }
-        public string ApiKey { get; private set; }
-        public string DatabaseUrl { get; private set; }
-        public string GcmSenderId { get; private set; }
-
         public sealed class Builder : Java.Lang.Object
         {
-            readonly FirebaseOptions options = new FirebaseOptions();
-
-            public Builder SetApplicationId(string applicationId) { options.ApplicationId = applicationId; return this; }
-            public Builder SetApiKey(string apiKey) { options.ApiKey = apiKey; return this; }
-            public Builder SetDatabaseUrl(string databaseUrl) { options.DatabaseUrl = databaseUrl; return this; }
-            public Builder SetGcmSenderId(string gcmSenderId) { options.GcmSenderId = gcmSenderId; return this; }
-            public FirebaseOptions Build() => options;
+            public Builder SetApplicationId(string applicationId) => this;
+            public Builder SetApiKey(string apiKey) => this;
+            public Builder SetDatabaseUrl(string databaseUrl) => this;
+            public Builder SetGcmSenderId(string gcmSenderId) => this;
+            public FirebaseOptions Build() => new FirebaseOptions();
         }
-    }
-
-    public class FirebaseApp : Java.Lang.Object
-    {
-        static FirebaseApp instance;
-
-        FirebaseApp(FirebaseOptions options) { Options = options; }
-
-        public FirebaseOptions Options { get; }
-
-        public static FirebaseApp Instance => instance;
-
-        public static FirebaseApp InitializeApp(Android.Content.Context context, FirebaseOptions options) =>
-            instance = new FirebaseApp(options);
     }
 }
 
@@ -55,22 +33,12 @@ namespace Firebase.Analytics
     public sealed class FirebaseAnalytics : Java.Lang.Object
     {
         static readonly FirebaseAnalytics instance = new FirebaseAnalytics();
-        readonly List<string> events = new List<string>();
 
         FirebaseAnalytics() { }
 
         public static FirebaseAnalytics GetInstance(Android.Content.Context context) => instance;
 
-        /// The names of the events logged in this run, oldest first.
-        public IReadOnlyList<string> LoggedEvents
-        {
-            get { lock (events) return events.ToArray(); }
-        }
-
-        public void LogEvent(string name, Android.OS.Bundle parameters)
-        {
-            lock (events) events.Add(name);
-        }
+        public void LogEvent(string name, Android.OS.Bundle parameters) { }
     }
 }
 
@@ -133,14 +101,11 @@ namespace Firebase.Messaging
     {
         readonly Notification notification;
 
-        /// A message as the device delivers it: a notification with title and body, and optional data.
-        public RemoteMessage(string title, string body, IDictionary<string, string> data = null)
+        /// A message as the device delivers it: a notification with title and body.
+        public RemoteMessage(string title, string body)
         {
             notification = new Notification(title, body);
-            Data = data ?? new Dictionary<string, string>();
         }
-
-        public IDictionary<string, string> Data { get; }
 
         public Notification GetNotification() => notification;
 

@@ -73,7 +73,7 @@ namespace Firebase.Auth
                 CheckEmail(email);
                 CheckPassword(password);
                 if (FindByEmail(email) != null)
-                    throw new FirebaseAuthUserCollisionException("ERROR_EMAIL_ALREADY_IN_USE", "The email address is already in use by another account.");
+                    throw EmailInUse();
                 var account = NewAccount("password", email);
                 SetPassword(account, password);
                 return SignIn(account);
@@ -87,7 +87,7 @@ namespace Firebase.Auth
                 CheckEmail(email);
                 var account = FindByEmail(email);
                 if (account == null)
-                    throw new FirebaseAuthInvalidUserException("ERROR_USER_NOT_FOUND", "There is no user record corresponding to this identifier. The user may have been deleted.");
+                    throw UserNotFound();
                 if (account.PasswordHash == null || !PasswordMatches(account, password))
                     throw new FirebaseAuthInvalidCredentialsException("ERROR_WRONG_PASSWORD", "The password is invalid or the user does not have a password.");
                 return SignIn(account);
@@ -123,7 +123,7 @@ namespace Firebase.Auth
             {
                 CheckEmail(email);
                 if (FindByEmail(email) == null)
-                    throw new FirebaseAuthInvalidUserException("ERROR_USER_NOT_FOUND", "There is no user record corresponding to this identifier. The user may have been deleted.");
+                    throw UserNotFound();
                 Console.WriteLine("[Firebase Auth] password reset email sent to " + email);
                 return (IAuthResult)null;
             });
@@ -154,7 +154,7 @@ namespace Firebase.Auth
                 CheckEmail(email);
                 var other = FindByEmail(email);
                 if (other != null && other != account)
-                    throw new FirebaseAuthUserCollisionException("ERROR_EMAIL_ALREADY_IN_USE", "The email address is already in use by another account.");
+                    throw EmailInUse();
                 account.Email = email;
                 Save();
                 return (IAuthResult)null;
@@ -177,12 +177,9 @@ namespace Firebase.Auth
         {
             return Run(() =>
             {
-                lock (gate)
-                {
-                    if (File.Exists(file)) store = JsonConvert.DeserializeObject<AccountStore>(File.ReadAllText(file));
-                }
+                if (File.Exists(file)) store = JsonConvert.DeserializeObject<AccountStore>(File.ReadAllText(file));
                 if (Find(uid) == null)
-                    throw new FirebaseAuthInvalidUserException("ERROR_USER_NOT_FOUND", "There is no user record corresponding to this identifier. The user may have been deleted.");
+                    throw UserNotFound();
                 return (IAuthResult)null;
             });
         }
@@ -203,9 +200,15 @@ namespace Firebase.Auth
         {
             var account = Find(uid);
             if (account == null || store.CurrentUid != uid)
-                throw new FirebaseAuthInvalidUserException("ERROR_USER_NOT_FOUND", "There is no user record corresponding to this identifier. The user may have been deleted.");
+                throw UserNotFound();
             return account;
         }
+
+        static FirebaseAuthInvalidUserException UserNotFound() =>
+            new FirebaseAuthInvalidUserException("ERROR_USER_NOT_FOUND", "There is no user record corresponding to this identifier. The user may have been deleted.");
+
+        static FirebaseAuthUserCollisionException EmailInUse() =>
+            new FirebaseAuthUserCollisionException("ERROR_EMAIL_ALREADY_IN_USE", "The email address is already in use by another account.");
 
         static System.Threading.Tasks.Task<IAuthResult> Run(Func<IAuthResult> work)
         {
@@ -262,7 +265,7 @@ namespace Firebase.Auth
         static void CheckPassword(string password)
         {
             if (password == null || password.Length < 6)
-                throw new FirebaseAuthWeakPasswordException("ERROR_WEAK_PASSWORD", "The given password is invalid. [ Password should be at least 6 characters ]", "Password should be at least 6 characters");
+                throw new FirebaseAuthWeakPasswordException("ERROR_WEAK_PASSWORD", "The given password is invalid. [ Password should be at least 6 characters ]");
         }
 
         static void SetPassword(Account account, string password)
@@ -374,8 +377,6 @@ namespace Firebase.Auth
 
         internal string Provider { get; }
         internal string Token { get; }
-
-        public string SignInMethod => Provider;
     }
 
     public static class GoogleAuthProvider
@@ -415,8 +416,7 @@ namespace Firebase.Auth
 
     public class FirebaseAuthWeakPasswordException : FirebaseAuthInvalidCredentialsException
     {
-        public FirebaseAuthWeakPasswordException(string code, string message, string reason) : base(code, message) { Reason = reason; }
-        public string Reason { get; }
+        public FirebaseAuthWeakPasswordException(string code, string message) : base(code, message) { }
     }
 }
 

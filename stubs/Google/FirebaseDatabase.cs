@@ -125,17 +125,11 @@ namespace Firebase.Database
             }
         }
 
-        internal void Remove(Registration registration)
-        {
-            lock (gate) registrations.Remove(registration);
-        }
-
         /// A listener on one path, with the last state it was told of.
         internal class Registration
         {
             public string[] Path;
             public Java.Lang.Object Listener;
-            public bool Single;
             JToken last;
             bool started;
 
@@ -147,7 +141,6 @@ namespace Firebase.Database
                 if (Listener is IValueEventListener value)
                 {
                     var snapshot = new DataSnapshot(path, current);
-                    if (Single) Instance.Remove(this);
                     DeviceServices.Post(() => value.OnDataChange(snapshot));
                 }
                 else if (Listener is IChildEventListener child)
@@ -215,9 +208,6 @@ namespace Firebase.Database
         public void AddValueEventListener(IValueEventListener listener) =>
             database.Add(new FirebaseDatabase.Registration { Path = path, Listener = (Java.Lang.Object)listener });
 
-        public void AddListenerForSingleValueEvent(IValueEventListener listener) =>
-            database.Add(new FirebaseDatabase.Registration { Path = path, Listener = (Java.Lang.Object)listener, Single = true });
-
         public void AddChildEventListener(IChildEventListener listener) =>
             database.Add(new FirebaseDatabase.Registration { Path = path, Listener = (Java.Lang.Object)listener });
 
@@ -241,20 +231,10 @@ namespace Firebase.Database
 
         public string Key => path.Length == 0 ? null : path[path.Length - 1];
 
-        public bool Exists() => Token != null;
-
         public long ChildrenCount => Token is JObject o ? o.Count : 0;
 
         /// Children in Firebase's key order: keys that are integers first, by value, then the rest by ordinal order.
         public Java.Lang.IIterable Children => new SnapshotIterable(ChildList().ToList());
-
-        public DataSnapshot Child(string pathString)
-        {
-            var sub = FirebaseDatabase.Split(pathString);
-            JToken node = Token;
-            foreach (var key in sub) node = (node as JObject)?[key];
-            return new DataSnapshot(path.Concat(sub).ToArray(), node);
-        }
 
         public Java.Lang.Object Value => ToJava(Token);
 
@@ -280,7 +260,6 @@ namespace Firebase.Database
                 case Java.Lang.Integer i: return new JValue((long)i.IntValue());
                 case Java.Lang.Long l: return new JValue(l.LongValue());
                 case Java.Lang.Double d: return new JValue(d.DoubleValue());
-                case DataSnapshot s: return s.Token?.DeepClone();
                 default: return new JValue(value.ToString());
             }
         }

@@ -41,7 +41,7 @@ namespace Firebase.Storage
                     if (Path.Length > 0 && File.Exists(file))
                         return Android.Gms.Tasks.Task.FromResult(new Java.Lang.String(new Uri(file).AbsoluteUri));
                 }
-                return Android.Gms.Tasks.Task.FromException(new StorageException("Object does not exist at location.", -13010));
+                return Android.Gms.Tasks.Task.FromException(new StorageException("Object does not exist at location."));
             }
         }
 
@@ -50,7 +50,6 @@ namespace Firebase.Storage
 
     public class StorageException : FirebaseException
     {
-        public StorageException(string message, int errorCode) : base(message) { ErrorCode = errorCode; }
-        public int ErrorCode { get; }
+        public StorageException(string message) : base(message) { }
     }
 }

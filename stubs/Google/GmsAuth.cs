@@ -11,7 +11,7 @@ namespace Android.Gms.Auth.Api
 {
     public static class Auth
     {
-        public static readonly Common.Apis.Api GOOGLE_SIGN_IN_API = new Common.Apis.Api("Auth.GOOGLE_SIGN_IN_API", false);
+        public static readonly Common.Apis.Api GOOGLE_SIGN_IN_API = new Common.Apis.Api(false);
 
         public static readonly IGoogleSignInApi GoogleSignInApi = new GoogleSignInApiImpl();
     }
@@ -56,7 +56,7 @@ namespace Android.Gms.Auth.Api
         {
             var email = data?.GetStringExtra(AccountExtra);
             if (email == null)
-                return new GoogleSignInResult(null, new Statuses(GoogleSignInStatusCodes.SignInCancelled, "Sign in cancelled"));
+                return new GoogleSignInResult(null, new Statuses(GoogleSignInStatusCodes.SignInCancelled));
             return new GoogleSignInResult(new GoogleSignInAccount(email, data.GetStringExtra(TokenExtra)), new Statuses(CommonStatusCodes.Success));
         }
     }

@@ -12,21 +12,18 @@ namespace Android.Gms.Common
         public const int Success = 0;
         public const int SignInRequired = 4;
 
-        public ConnectionResult(int errorCode, string errorMessage = null)
+        public ConnectionResult(int errorCode)
         {
             ErrorCode = errorCode;
-            ErrorMessage = errorMessage;
         }
 
         public int ErrorCode { get; }
-        public string ErrorMessage { get; }
 
         /// The stand-in device has no account chooser to offer, so no failure has a resolution.
         public bool HasResolution => false;
 
-        /// Starts the screen that resolves the failure; the caller's activity gets its answer with the request code.
-        public void StartResolutionForResult(Android.App.Activity activity, int requestCode) =>
-            activity.StartActivityForResult(new Android.Content.Intent("com.google.android.gms.common.RESOLVE_CONNECTION"), requestCode);
+        /// Never reached: no failure has a resolution to start.
+        public void StartResolutionForResult(Android.App.Activity activity, int requestCode) { }
     }
 
     public class GoogleApiAvailability : Java.Lang.Object
@@ -52,13 +49,11 @@ namespace Android.Gms.Common.Apis
     /// An API a client can be built for; one that needs the user's Google account says so.
     public class Api : Java.Lang.Object
     {
-        public Api(string name, bool needsAccount)
+        public Api(bool needsAccount)
         {
-            Name = name;
             NeedsAccount = needsAccount;
         }
 
-        public string Name { get; }
         internal bool NeedsAccount { get; }
     }
 
@@ -80,14 +75,12 @@ namespace Android.Gms.Common.Apis
 
     public class Statuses : Java.Lang.Object, IResult
     {
-        public Statuses(int statusCode, string statusMessage = null)
+        public Statuses(int statusCode)
         {
             StatusCode = statusCode;
-            StatusMessage = statusMessage;
         }
 
         public int StatusCode { get; }
-        public string StatusMessage { get; }
         public bool IsSuccess => StatusCode <= 0;
         public Statuses Status => this;
 
@@ -121,13 +114,11 @@ namespace Android.Gms.Common.Apis
             apis = builder.Apis;
             callbacks = builder.Callbacks;
             failedListeners = builder.FailedListeners;
-            Scopes = builder.Scopes;
             SignInOptions = builder.SignInOptions;
         }
 
         internal Android.Gms.Auth.Api.SignIn.GoogleSignInOptions SignInOptions { get; }
 
-        internal List<Scope> Scopes { get; }
         internal bool Has(Api api) => apis.Contains(api);
 
         public bool IsConnected { get; private set; }
@@ -143,7 +134,7 @@ namespace Android.Gms.Common.Apis
                 IsConnecting = false;
                 if (apis.Exists(a => a.NeedsAccount) && DeviceServices.GoogleAccount == null)
                 {
-                    var failure = new ConnectionResult(ConnectionResult.SignInRequired, "No Google account on this device");
+                    var failure = new ConnectionResult(ConnectionResult.SignInRequired);
                     foreach (var listener in failedListeners) listener.OnConnectionFailed(failure);
                     return;
                 }
@@ -174,7 +165,6 @@ namespace Android.Gms.Common.Apis
         public class Builder : Java.Lang.Object
         {
             internal readonly List<Api> Apis = new List<Api>();
-            internal readonly List<Scope> Scopes = new List<Scope>();
             internal readonly List<IConnectionCallbacks> Callbacks = new List<IConnectionCallbacks>();
             internal readonly List<IOnConnectionFailedListener> FailedListeners = new List<IOnConnectionFailedListener>();
             internal Android.Gms.Auth.Api.SignIn.GoogleSignInOptions SignInOptions;
@@ -199,7 +189,7 @@ namespace Android.Gms.Common.Apis
                 return this;
             }
 
-            public Builder AddScope(Scope scope) { Scopes.Add(scope); return this; }
+            public Builder AddScope(Scope scope) => this;
 
             public Builder AddConnectionCallbacks(IConnectionCallbacks callbacks) { Callbacks.Add(callbacks); return this; }
 
@@ -259,14 +249,8 @@ namespace Android.Gms.Tasks
 
 namespace Android.Gms.Extensions
 {
+    /// The extensions' namespace, which MainActivity imports; the app calls none of them.
     public static class TasksExtensions
     {
-        /// Awaits a Play services task: its result, or its failure thrown.
-        public static System.Threading.Tasks.Task<TResult> AsAsync<TResult>(this Android.Gms.Tasks.Task task) where TResult : Java.Lang.Object
-        {
-            return task.IsSuccessful
-                ? System.Threading.Tasks.Task.FromResult((TResult)task.Result)
-                : System.Threading.Tasks.Task.FromException<TResult>(task.Exception);
-        }
     }
 }

@@ -1,5 +1,5 @@
-// Stands in for Google Fit (Android.Gms.Fitness, Android.Gms.Fitness.Data): the History API records each
-// data set written to it and prints it on the device. Its client needs the device's Google account to connect.
+// Stands in for Google Fit (Android.Gms.Fitness, Android.Gms.Fitness.Data): the History API prints each
+// data set written to it on the device. Its client needs the device's Google account to connect.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -11,7 +11,7 @@ namespace Android.Gms.Fitness
 {
     public static class FitnessClass
     {
-        public static readonly Api HISTORY_API = new Api("Fitness.HISTORY_API", true);
+        public static readonly Api HISTORY_API = new Api(true);
 
         public static readonly IHistoryApi HistoryApi = new HistoryApiImpl();
     }
@@ -23,25 +23,13 @@ namespace Android.Gms.Fitness
 
     class HistoryApiImpl : IHistoryApi
     {
-        static readonly List<DataSet> written = new List<DataSet>();
-
-        /// The data sets written in this run, oldest first.
-        internal static IReadOnlyList<DataSet> Written
-        {
-            get { lock (written) return written.ToArray(); }
-        }
-
         public PendingResult InsertData(GoogleApiClient client, DataSet dataSet)
         {
             if (client == null || !client.IsConnected || !client.Has(FitnessClass.HISTORY_API))
-                return new PendingResult(new Statuses(CommonStatusCodes.SignInRequired, "The client is not connected to the History API"));
+                return new PendingResult(new Statuses(CommonStatusCodes.SignInRequired));
             var stamp = DateTime.Now;
-            lock (written) written.Add(dataSet);
             foreach (var point in dataSet.DataPoints)
-            {
-                point.Timestamp = stamp;
                 Console.WriteLine("[Google Fit] " + dataSet.DataType.Name + " " + stamp.ToString("yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture) + ": " + point);
-            }
             return new PendingResult(new Statuses(CommonStatusCodes.Success));
         }
     }
@@ -106,9 +94,6 @@ namespace Android.Gms.Fitness.Data
         internal DataPoint(DataSource source) { DataSource = source; }
 
         public DataSource DataSource { get; }
-
-        /// Stamped when the point is written.
-        public DateTime Timestamp { get; internal set; }
 
         public Value GetValue(Field field)
         {
