@@ -1,19 +1,16 @@
-// Stand-in for DeviceOrientation.Forms.Plugin (Xam.Plugin.DeviceOrientation): the Android side records the
-// orientation the activity is told about.
+// Stand-in for DeviceOrientation.Forms.Plugin (Xam.Plugin.DeviceOrientation): the Android side is told when
+// the activity turns; nothing on the device reads the orientation.
 namespace DeviceOrientation.Forms.Plugin.Droid
 {
     public static class DeviceOrientationImplementation
     {
-        static global::Android.Content.Res.Orientation orientation = global::Android.Content.Res.Orientation.Portrait;
-
         public static void Init()
         {
         }
 
-        /// <summary>The activity's configuration changed (it turned): keeps the new orientation.</summary>
+        /// <summary>The activity's configuration changed (it turned).</summary>
         public static void NotifyOrientationChange(global::Android.Content.Res.Configuration newConfig)
         {
-            if (newConfig != null) orientation = newConfig.Orientation;
         }
     }
 }

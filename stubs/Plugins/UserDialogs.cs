@@ -1,9 +1,9 @@
-// Stand-in for Acr.UserDialogs: alerts are dialogs on the phone's screen (as the app's own alerts are);
-// loading and progress dialogs are small popups shown on top of the app's pages.
+// Stand-in for Acr.UserDialogs: progress dialogs are small popups shown on top of the app's pages.
 using System;
 using System.Linq;
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
+using Xamarin.Essentials;
 using Xamarin.Forms;
 
 namespace Acr.UserDialogs
@@ -40,9 +40,6 @@ namespace Acr.UserDialogs
 
     public interface IUserDialogs
     {
-        IDisposable Alert(string message, string title = null, string okText = null);
-        void ShowLoading(string title = null, MaskType? maskType = null);
-        void HideLoading();
         IProgressDialog Progress(ProgressDialogConfig config);
     }
 
@@ -69,43 +66,7 @@ namespace Acr.UserDialogs
 
     public class UserDialogsImpl : IUserDialogs
     {
-        IProgressDialog loading;
-
-        public IDisposable Alert(string message, string title = null, string okText = null)
-        {
-            var ok = okText ?? "OK";
-            var dialog = new AndroidStandIn.Dialog(title, message, new[] { ok }, button => { }, ok);
-            AndroidStandIn.Dialogs.Show(dialog);
-            return new Disposable(() => AndroidStandIn.Dialogs.Dismiss(dialog));
-        }
-
-        public void ShowLoading(string title = null, MaskType? maskType = null)
-        {
-            if (loading != null) loading.Hide();
-            loading = Progress(new ProgressDialogConfig { Title = title ?? "Loading", MaskType = maskType });
-            loading.Show();
-        }
-
-        public void HideLoading()
-        {
-            loading?.Hide();
-            loading = null;
-        }
-
         public IProgressDialog Progress(ProgressDialogConfig config) => new ProgressDialog(config);
-
-        internal static void OnUiThread(Action action)
-        {
-            if (Device.IsInvokeRequired) Device.BeginInvokeOnMainThread(action);
-            else action();
-        }
-
-        class Disposable : IDisposable
-        {
-            Action dispose;
-            public Disposable(Action dispose) { this.dispose = dispose; }
-            public void Dispose() { dispose?.Invoke(); dispose = null; }
-        }
     }
 
     /// <summary>A progress dialog: a popup holding its title, a busy indicator and, when cancellable, a cancel button.</summary>
@@ -132,7 +93,7 @@ namespace Acr.UserDialogs
         {
             if (IsShowing) return;
             IsShowing = true;
-            UserDialogsImpl.OnUiThread(() =>
+            MainThread.BeginInvokeOnMainThread(() =>
             {
                 if (IsShowing && !PopupNavigation.Instance.PopupStack.Contains(page))
                     PopupNavigation.Instance.PushAsync(page, false);
@@ -143,7 +104,7 @@ namespace Acr.UserDialogs
         {
             if (!IsShowing) return;
             IsShowing = false;
-            UserDialogsImpl.OnUiThread(() =>
+            MainThread.BeginInvokeOnMainThread(() =>
             {
                 if (!IsShowing && PopupNavigation.Instance.PopupStack.Contains(page))
                     PopupNavigation.Instance.RemovePageAsync(page, false);
