@@ -2,7 +2,6 @@
 // itself when it is a view, else its realized ItemTemplate) with arrows to move between items.
 using System;
 using System.Collections;
-using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Linq;
 using System.Windows.Input;
@@ -39,13 +38,13 @@ namespace CarouselView.FormsPlugin.Abstractions
         public static readonly BindableProperty PositionSelectedCommandProperty =
             BindableProperty.Create(nameof(PositionSelectedCommand), typeof(ICommand), typeof(CarouselViewControl), null);
         public static readonly BindableProperty ShowArrowsProperty =
-            BindableProperty.Create(nameof(ShowArrows), typeof(bool), typeof(CarouselViewControl), false, propertyChanged: (b, o, n) => ((CarouselViewControl)b).ShowCurrent());
+            BindableProperty.Create(nameof(ShowArrows), typeof(bool), typeof(CarouselViewControl), false, propertyChanged: (b, o, n) => ((CarouselViewControl)b).UpdateControls());
         public static readonly BindableProperty ShowIndicatorsProperty =
-            BindableProperty.Create(nameof(ShowIndicators), typeof(bool), typeof(CarouselViewControl), false, propertyChanged: (b, o, n) => ((CarouselViewControl)b).ShowCurrent());
+            BindableProperty.Create(nameof(ShowIndicators), typeof(bool), typeof(CarouselViewControl), false, propertyChanged: (b, o, n) => ((CarouselViewControl)b).UpdateControls());
         public static readonly BindableProperty IsSwipeEnabledProperty =
-            BindableProperty.Create(nameof(IsSwipeEnabled), typeof(bool), typeof(CarouselViewControl), true, propertyChanged: (b, o, n) => ((CarouselViewControl)b).ShowCurrent());
+            BindableProperty.Create(nameof(IsSwipeEnabled), typeof(bool), typeof(CarouselViewControl), true, propertyChanged: (b, o, n) => ((CarouselViewControl)b).UpdateControls());
         public static readonly BindableProperty OrientationProperty =
-            BindableProperty.Create(nameof(Orientation), typeof(CarouselViewOrientation), typeof(CarouselViewControl), CarouselViewOrientation.Horizontal, propertyChanged: (b, o, n) => ((CarouselViewControl)b).ShowCurrent());
+            BindableProperty.Create(nameof(Orientation), typeof(CarouselViewOrientation), typeof(CarouselViewControl), CarouselViewOrientation.Horizontal, propertyChanged: (b, o, n) => ((CarouselViewControl)b).UpdateControls());
         public static readonly BindableProperty IndicatorsTintColorProperty =
             BindableProperty.Create(nameof(IndicatorsTintColor), typeof(Color), typeof(CarouselViewControl), Color.Silver);
         public static readonly BindableProperty CurrentPageIndicatorTintColorProperty =
@@ -86,8 +85,7 @@ namespace CarouselView.FormsPlugin.Abstractions
             ShowCurrent();
         }
 
-        List<object> Items => ItemsSource?.Cast<object>().ToList() ?? new List<object>();
-        int Count => Items.Count;
+        int Count => ItemsSource?.Cast<object>().Count() ?? 0;
 
         int Clamp(int position) => Math.Max(0, Math.Min(position, Count - 1));
 
@@ -120,20 +118,26 @@ namespace CarouselView.FormsPlugin.Abstractions
         void ShowCurrent()
         {
             if (controls == null) return;
-            var items = Items;
-            var position = Clamp(Position);
-            itemHost.Content = items.Count == 0 ? null : Realize(items[position]);
+            itemHost.Content = Count == 0 ? null : Realize(ItemsSource.Cast<object>().ElementAt(Clamp(Position)));
+            UpdateControls();
+        }
 
+        /// <summary>Shows the arrows and indicators for moving from the item at Position to the others.</summary>
+        void UpdateControls()
+        {
+            if (controls == null) return;
+            var count = Count;
+            var position = Clamp(Position);
             var vertical = Orientation == CarouselViewOrientation.Vertical;
             previous.Text = vertical ? "^" : "<";
             next.Text = vertical ? "v" : ">";
             // Swiping between items has no gesture on the text device: the arrows stand for it.
-            var arrows = (ShowArrows || IsSwipeEnabled) && items.Count > 1;
+            var arrows = (ShowArrows || IsSwipeEnabled) && count > 1;
             previous.IsVisible = next.IsVisible = arrows;
             previous.IsEnabled = position > 0;
-            next.IsEnabled = position < items.Count - 1;
-            indicators.IsVisible = ShowIndicators && items.Count > 1;
-            indicators.Text = string.Join(" ", Enumerable.Range(0, items.Count).Select(i => i == position ? "●" : "○"));
+            next.IsEnabled = position < count - 1;
+            indicators.IsVisible = ShowIndicators && count > 1;
+            indicators.Text = string.Join(" ", Enumerable.Range(0, count).Select(i => i == position ? "●" : "○"));
             controls.IsVisible = arrows || indicators.IsVisible;
         }
 
