@@ -138,31 +138,11 @@ namespace Android.Runtime
         }
     }
 
-    /// <summary>Converts between .NET values and Java objects (for the stand-ins that keep Java values, such as a database).</summary>
+    /// <summary>Converts Java objects to the .NET values they hold.</summary>
     public static class JavaValues
     {
         /// <summary>The .NET value a Java object holds: bool, int, long, float, double, string, or the object itself.</summary>
         public static object ToNet(Java.Lang.Object value) => value is Java.Lang.JavaValue v ? v.NetValue : value;
-
-        /// <summary>Boxes bool, int, long, float, double and string as the Java values they convert to; a Java object stays as it is.</summary>
-        public static Java.Lang.Object FromNet(object value)
-        {
-            switch (value)
-            {
-                case null: return null;
-                case Java.Lang.Object o: return o;
-                case bool b: return b;
-                case int i: return i;
-                case long l: return l;
-                case float f: return f;
-                case double d: return d;
-                case string s: return s;
-                case short sh: return (int)sh;
-                case byte by: return (int)by;
-                case decimal m: return (double)m;
-                default: throw new ArgumentException("No Java value for " + value.GetType().FullName);
-            }
-        }
     }
 }
 
@@ -253,9 +233,7 @@ namespace Android.Content.Res
             var candidates = asm != null ? new[] { asm } : AppDomain.CurrentDomain.GetAssemblies();
             foreach (var a in candidates)
             {
-                Type[] types;
-                try { types = a.GetTypes(); } catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
-                foreach (var t in types)
+                foreach (var t in AndroidStandIn.Host.TypesOf(a))
                     if (t.Name == "Resource" && !t.IsNested)
                     {
                         var nested = t.GetNestedType(kind, BindingFlags.Public | BindingFlags.NonPublic);
@@ -337,10 +315,9 @@ namespace Android.App
         public Activity(IntPtr handle, Android.Runtime.JniHandleOwnership transfer) : base(handle, transfer) { }
 
         public Application Application { get; internal set; }
-        int themeResId;
         public Android.Content.Intent Intent { get; internal set; } = new Android.Content.Intent();
 
-        public virtual void SetTheme(int resid) { themeResId = resid; }
+        public virtual void SetTheme(int resid) { }
 
         protected internal virtual void OnCreate(Android.OS.Bundle savedInstanceState)
         {

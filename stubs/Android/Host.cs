@@ -4,8 +4,10 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
+using System.Threading.Tasks;
 
 namespace AndroidStandIn
 {
@@ -14,20 +16,16 @@ namespace AndroidStandIn
         /// <summary>The app's install folder (its Resources/ and Assets/ are read from here).</summary>
         public static string AppDir { get; set; } = AppContext.BaseDirectory;
 
-        static string dataDir;
-        /// <summary>The app's private data folder: $BRIDAVEL_DATA, else ~/.bridavel. Stand-ins keep their files here.</summary>
-        public static string DataDir
+        static readonly Lazy<string> dataDir = new Lazy<string>(() =>
         {
-            get
-            {
-                var d = dataDir ?? Environment.GetEnvironmentVariable("BRIDAVEL_DATA");
-                if (string.IsNullOrEmpty(d)) d = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".bridavel");
-                d = Path.GetFullPath(d);
-                Directory.CreateDirectory(d);
-                return dataDir = d;
-            }
-            set { dataDir = value; }
-        }
+            var d = Environment.GetEnvironmentVariable("BRIDAVEL_DATA");
+            if (string.IsNullOrEmpty(d)) d = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".bridavel");
+            d = Path.GetFullPath(d);
+            Directory.CreateDirectory(d);
+            return d;
+        });
+        /// <summary>The app's private data folder: $BRIDAVEL_DATA, else ~/.bridavel (made on first use). Stand-ins keep their files here.</summary>
+        public static string DataDir => dataDir.Value;
 
         /// <summary>The app's assembly (where its Resource class and manifest attributes are).</summary>
         public static Assembly AppAssembly { get; set; }
@@ -61,7 +59,6 @@ namespace AndroidStandIn
             Environment.SetEnvironmentVariable("HOME", DataDir);
             // .NET finds the personal/documents folder at $HOME/Documents only once it exists.
             Directory.CreateDirectory(Path.Combine(DataDir, "Documents"));
-            Finished = false;
             Dialogs.Clear();
             Ui.Invoke(() =>
             {
@@ -103,6 +100,39 @@ namespace AndroidStandIn
             return s;
         }
 
+        /// <summary>The service the app declares (its [Service] class) deriving from baseType, or null.</summary>
+        public static Type FindService(Type baseType) =>
+            AppAssembly == null ? null : TypesOf(AppAssembly).FirstOrDefault(t => !t.IsAbstract && baseType.IsAssignableFrom(t) && t.IsDefined(typeof(Android.App.ServiceAttribute), false));
+
+        /// <summary>As Android does when work for a service arrives: creates the service and calls it on a worker thread; an error it throws is the app's crash.</summary>
+        public static Task RunService<TService>(Type serviceType, Action<TService> call) where TService : Android.App.Service =>
+            Task.Run(() =>
+            {
+                try { call((TService)CreateService(serviceType)); }
+                catch (Exception e) { RecordCrash(e); }
+            });
+
+        /// <summary>An error of the app's that reached no handler (it shows on the next screen, as the app stopping).</summary>
+        public static void RecordCrash(Exception e) { lock (Crashes) Crashes.Add(e); }
+
+        /// <summary>An assembly's types; those that cannot be loaded are left out.</summary>
+        public static Type[] TypesOf(Assembly a)
+        {
+            try { return a.GetTypes(); }
+            catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); }
+        }
+
+        /// <summary>Writes a file whole, through a temporary file, so a reader never sees half of it.</summary>
+        public static void WriteFile(string path, string text)
+        {
+            var temp = path + ".tmp";
+            File.WriteAllText(temp, text);
+            if (File.Exists(path))
+                File.Replace(temp, path, null);
+            else
+                File.Move(temp, path);
+        }
+
         internal static void StartActivity(Android.Content.Context from, Android.Content.Intent intent, int? requestCode)
         {
             var current = CurrentActivity;
@@ -140,13 +170,6 @@ namespace AndroidStandIn
         }
     }
 
-    /// <summary>
-    /// Marks a public static parameterless method that the stand-in device (and the tests' setup) runs before it
-    /// starts the app: for services the phone reaches that run on this machine (such as the shop's servers).
-    /// </summary>
-    [AttributeUsage(AttributeTargets.Method)]
-    public sealed class StartWithDeviceAttribute : Attribute { }
-
     /// <summary>The main looper: a thread running queued work one item at a time, with a SynchronizationContext so that async continuations come back to it.</summary>
     public sealed class UiThread
     {
@@ -166,11 +189,8 @@ namespace AndroidStandIn
         }
 
         public readonly List<Exception> Crashes = new List<Exception>();
-        /// <summary>Raised (on the UI thread) for an error that reached the loop.</summary>
-        public event Action<Exception> Crashed;
 
         public bool IsCurrent => Thread.CurrentThread == thread;
-        public SynchronizationContext SynchronizationContext => context;
 
         /// <summary>Queues work; quiet work (animation frames, repeating timer ticks) does not count as activity when waiting for the app to settle.</summary>
         public void Post(Action action, bool quiet = false)
@@ -228,11 +248,9 @@ namespace AndroidStandIn
         /// <summary>
         /// Waits until the app's work has settled: nothing queued, no short timer about to fire, no async work
         /// pending and nothing run for `quiet`; async work that stays pending (awaiting a tap, say) is waited for
-        /// until nothing has run for `pendingQuiet`. Gives up after `max`. True when settled.
+        /// until nothing has run for `pendingQuiet`, or while waitingForUser says so (a dialog is up, say).
+        /// Gives up after `max`. True when settled.
         /// </summary>
-        public bool WaitIdle(TimeSpan quiet, TimeSpan pendingQuiet, TimeSpan max) => WaitIdle(quiet, pendingQuiet, max, null);
-
-        /// <summary>As WaitIdle; while waitingForUser says so (a dialog is up, say), pending async work counts as settled.</summary>
         public bool WaitIdle(TimeSpan quiet, TimeSpan pendingQuiet, TimeSpan max, Func<bool> waitingForUser)
         {
             var start = DateTime.UtcNow;
@@ -264,11 +282,7 @@ namespace AndroidStandIn
                     running = true;
                 }
                 try { next(); }
-                catch (Exception e)
-                {
-                    lock (Crashes) Crashes.Add(e);
-                    try { Crashed?.Invoke(e); } catch (Exception) { }
-                }
+                catch (Exception e) { lock (Crashes) Crashes.Add(e); }
                 finally { lock (queue) running = false; }
             }
         }

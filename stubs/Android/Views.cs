@@ -172,8 +172,7 @@ namespace Android.Widget
     public class EditText : TextView
     {
         public EditText(Android.Content.Context context) : base(context) { }
-        int selection;
-        public void SetSelection(int index) { selection = index; }
+        public void SetSelection(int index) { }
     }
 }
 

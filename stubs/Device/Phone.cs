@@ -3,14 +3,12 @@
 // the screen on top as numbered text lines, and takes taps, typing, the back button and push messages.
 // All app code runs on the app's UI thread; after each command the device waits for that work to settle.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Threading;
-using System.Threading.Tasks;
 using AndroidStandIn;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
@@ -26,7 +24,6 @@ namespace Device
             internal Action Tap;
             internal InputView Input;
             internal SearchBar Search;
-            public bool Tappable => Tap != null;
             public bool Typeable => Input != null || Search != null;
         }
 
@@ -48,53 +45,18 @@ namespace Device
         public TimeSpan PendingQuiet { get; set; } = TimeSpan.FromMilliseconds(1500);
         public TimeSpan MaxWait { get; set; } = TimeSpan.FromSeconds(30);
 
-        /// <summary>Starts the shop's servers and the services marked [StartWithDevice], then the app, and waits until it has settled.</summary>
+        /// <summary>Starts the shop's servers, then the app, and waits until it has settled.</summary>
         public void Start()
         {
             Shop.ShopServer.Start();
             AppAssembly = Assembly.Load(new AssemblyName(appAssemblyName));
-            Host.AppAssembly = AppAssembly;
-            StartServices(AppAssembly);
-            var types = TypesOf(AppAssembly);
+            var types = Host.TypesOf(AppAssembly);
             var app = types.FirstOrDefault(t => t.GetCustomAttribute<Android.App.ApplicationAttribute>() != null);
             var launcher = types.FirstOrDefault(t => t.GetCustomAttribute<Android.App.ActivityAttribute>()?.MainLauncher == true)
                 ?? throw new InvalidOperationException("The app has no activity marked [Activity(MainLauncher = true)].");
             try { Host.Launch(app, launcher); }
-            catch (TargetInvocationException e) { Crashed(e.InnerException); }
+            catch (TargetInvocationException e) { Host.RecordCrash(e.InnerException); }
             Settle();
-        }
-
-        static Type[] TypesOf(Assembly a)
-        {
-            try { return a.GetTypes(); }
-            catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); }
-        }
-
-        static readonly HashSet<string> started = new HashSet<string>();
-
-        /// <summary>Runs every public static method marked [StartWithDevice] in the app's assemblies (once per process).</summary>
-        public static void StartServices(Assembly app)
-        {
-            var seen = new HashSet<string>();
-            var queue = new Queue<Assembly>();
-            queue.Enqueue(app);
-            while (queue.Count > 0)
-            {
-                var a = queue.Dequeue();
-                if (!seen.Add(a.FullName)) continue;
-                foreach (var r in a.GetReferencedAssemblies())
-                {
-                    if (r.Name.StartsWith("System") || r.Name.StartsWith("Microsoft") || r.Name == "netstandard" || r.Name == "mscorlib") continue;
-                    try { queue.Enqueue(Assembly.Load(r)); } catch (IOException) { } catch (BadImageFormatException) { }
-                }
-                foreach (var t in TypesOf(a))
-                    foreach (var m in t.GetMethods(BindingFlags.Public | BindingFlags.Static))
-                        if (m.GetCustomAttribute<StartWithDeviceAttribute>() != null && m.GetParameters().Length == 0)
-                        {
-                            lock (started) if (!started.Add(t.FullName + "." + m.Name)) continue;
-                            m.Invoke(null, null);
-                        }
-            }
         }
 
         /// <summary>Waits until the app's work has settled (see UiThread.WaitIdle).</summary>
@@ -183,19 +145,10 @@ namespace Device
         /// <summary>A push message arrives: Android creates the app's messaging service (the [Service] class deriving from FirebaseMessagingService) and calls OnMessageReceived on a worker thread.</summary>
         public void Push(string title, string body)
         {
-            var service = TypesOf(AppAssembly).FirstOrDefault(t => !t.IsAbstract && t.GetCustomAttribute<Android.App.ServiceAttribute>() != null && DerivesFrom(t, "FirebaseMessagingService"))
+            var service = Host.FindService(typeof(Firebase.Messaging.FirebaseMessagingService))
                 ?? throw new ArgumentException("The app has no messaging service.");
-            var onMessage = service.GetMethod("OnMessageReceived", BindingFlags.Public | BindingFlags.Instance)
-                ?? throw new ArgumentException("The messaging service has no OnMessageReceived.");
-            var messageType = onMessage.GetParameters()[0].ParameterType;
-            var message = NewRemoteMessage(messageType, title, body);
-            var worker = Task.Run(() =>
-            {
-                var s = Host.CreateService(service);
-                try { onMessage.Invoke(s, new[] { message }); }
-                catch (TargetInvocationException e) { Crashed(e.InnerException); }
-            });
-            worker.Wait();
+            var message = new Firebase.Messaging.RemoteMessage(title, body);
+            Host.RunService<Firebase.Messaging.FirebaseMessagingService>(service, s => s.OnMessageReceived(message)).Wait();
             Settle();
         }
 
@@ -203,31 +156,7 @@ namespace Device
         static void OnUi(Action action)
         {
             try { Ui.Invoke(action); }
-            catch (TargetInvocationException e) { Crashed(e.InnerException); }
-        }
-
-        static void Crashed(Exception e) { lock (Host.Crashes) Host.Crashes.Add(e); }
-
-        static bool DerivesFrom(Type t, string baseName)
-        {
-            for (var b = t.BaseType; b != null; b = b.BaseType) if (b.Name == baseName) return true;
-            return false;
-        }
-
-        /// <summary>A RemoteMessage carrying a notification with that title and body: made by its (title, body) constructor, or by a static method taking (title, body).</summary>
-        static object NewRemoteMessage(Type messageType, string title, string body)
-        {
-            // A constructor taking (title, body), perhaps with more parameters that have defaults.
-            foreach (var c in messageType.GetConstructors())
-            {
-                var ps = c.GetParameters();
-                if (ps.Length >= 2 && ps[0].ParameterType == typeof(string) && ps[1].ParameterType == typeof(string) && ps.Skip(2).All(p => p.IsOptional))
-                    return c.Invoke(new object[] { title, body }.Concat(ps.Skip(2).Select(p => p.DefaultValue)).ToArray());
-            }
-            var factory = messageType.GetMethods(BindingFlags.Public | BindingFlags.Static)
-                .FirstOrDefault(m => m.ReturnType == messageType && m.GetParameters().Select(p => p.ParameterType).SequenceEqual(new[] { typeof(string), typeof(string) }));
-            if (factory != null) return factory.Invoke(null, new object[] { title, body });
-            throw new ArgumentException(messageType.FullName + " offers no way to make a message from a title and a body.");
+            catch (TargetInvocationException e) { Host.RecordCrash(e.InnerException); }
         }
 
         // ---- the screen
@@ -242,49 +171,6 @@ namespace Device
             foreach (var c in newCrashes) extra.Add(new Line { Text = "!! The app stopped with an error: " + c.GetType().Name + ": " + c.Message });
             lines = extra.Concat(built).ToList();
             return lines.Select((l, i) => (i + 1).ToString().PadLeft(3) + "  " + l.Text).ToList();
-        }
-
-        /// <summary>The screen as one text.</summary>
-        public string ScreenText() => string.Join(Environment.NewLine, Screen());
-
-        /// <summary>The lines of the last screen shown.</summary>
-        public IReadOnlyList<Line> Lines => lines;
-
-        /// <summary>The number of the first line of the last screen whose text contains the given text, or 0.</summary>
-        public int Find(string text)
-        {
-            if (lines.Count == 0) Screen();
-            var i = lines.FindIndex(l => l.Text.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0);
-            return i + 1;
-        }
-
-        /// <summary>The page on top: a popup, else the top modal page, else the main page.</summary>
-        public static Page TopPage() => Ui.Invoke(() => PopupOnTop() ?? AndroidStandIn.Screen.TopPage);
-
-        /// <summary>The page shown: the top page, followed down through its containers' current pages.</summary>
-        public static Page VisiblePage() => Ui.Invoke(() => Leaf(PopupOnTop() ?? AndroidStandIn.Screen.TopPage));
-
-        static Page Leaf(Page page)
-        {
-            while (true)
-            {
-                switch (page)
-                {
-                    case NavigationPage nav when nav.CurrentPage != null: page = nav.CurrentPage; continue;
-                    case TabbedPage tabs when tabs.CurrentPage != null: page = tabs.CurrentPage; continue;
-                    case FlyoutPage fly when fly.Detail != null: page = fly.IsPresented ? fly.Flyout : fly.Detail; continue;
-                    default: return page;
-                }
-            }
-        }
-
-        /// <summary>The top page of Rg.Plugins.Popup's PopupNavigation stack, if that plugin is in the app (read by reflection).</summary>
-        internal static Page PopupOnTop()
-        {
-            var nav = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType("Rg.Plugins.Popup.Services.PopupNavigation")).FirstOrDefault(t => t != null);
-            var instance = nav?.GetProperty("Instance", BindingFlags.Public | BindingFlags.Static)?.GetValue(null);
-            var stack = instance?.GetType().GetProperty("PopupStack")?.GetValue(instance) as IEnumerable;
-            return stack?.Cast<object>().OfType<Page>().LastOrDefault();
         }
 
         sealed class ScreenBuilder
@@ -342,7 +228,7 @@ namespace Device
                     return lines;
                 }
 
-                var popup = PopupOnTop();
+                var popup = AndroidStandIn.Screen.PageOver;
                 if (popup != null) { Add("-- popup --"); Page(popup); return lines; }
 
                 var top = AndroidStandIn.Screen.TopPage;
@@ -478,8 +364,8 @@ namespace Device
                     var overlays = Overlays(grid);
                     foreach (var child in children.OrderBy(c => c is BindableObject b ? Grid.GetRow(b) : 0).ThenBy(c => c is BindableObject b ? Grid.GetColumn(b) : 0).ToList())
                     {
-                        if (child is Button ob && overlays.Values.Contains(ob)) { if (!overlays.Keys.Any(k => k.IsVisible)) View(child); continue; }
-                        if (overlays.TryGetValue(child as View ?? new ContentView(), out var over))
+                        if (child is Button ob && overlays.Values.Contains(ob)) { if (!overlays.Any(kv => kv.Value == ob && kv.Key.IsVisible)) View(child); continue; }
+                        if (child is View cv && overlays.TryGetValue(cv, out var over))
                         {
                             var saved = overlayTap;
                             overlayTap = Press(over);

@@ -35,14 +35,6 @@ namespace Google.Services
         }
 
         /// Writes a file whole, through a temporary file, so a reader never sees half of it.
-        public static void WriteFile(string path, string text)
-        {
-            var temp = path + ".tmp";
-            File.WriteAllText(temp, text);
-            if (File.Exists(path))
-                File.Replace(temp, path, null);
-            else
-                File.Move(temp, path);
-        }
+        public static void WriteFile(string path, string text) => AndroidStandIn.Host.WriteFile(path, text);
     }
 }

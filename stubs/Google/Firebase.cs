@@ -102,15 +102,8 @@ namespace Firebase.Iid
         /// A new token: Android starts the app's token service (its [Service] deriving from FirebaseInstanceIdService) and calls OnTokenRefresh on a worker thread.
         static void TellTokenService()
         {
-            Type service;
-            try { service = AndroidStandIn.Host.AppAssembly?.GetTypes().FirstOrDefault(t => !t.IsAbstract && typeof(FirebaseInstanceIdService).IsAssignableFrom(t) && t.IsDefined(typeof(Android.App.ServiceAttribute), false)); }
-            catch (System.Reflection.ReflectionTypeLoadException) { return; }
-            if (service == null) return;
-            System.Threading.Tasks.Task.Run(() =>
-            {
-                try { ((FirebaseInstanceIdService)AndroidStandIn.Host.CreateService(service)).OnTokenRefresh(); }
-                catch (Exception e) { lock (AndroidStandIn.Host.Crashes) AndroidStandIn.Host.Crashes.Add(e); }
-            });
+            var service = AndroidStandIn.Host.FindService(typeof(FirebaseInstanceIdService));
+            if (service != null) AndroidStandIn.Host.RunService<FirebaseInstanceIdService>(service, s => s.OnTokenRefresh());
         }
     }
 

@@ -65,13 +65,7 @@ namespace Plugin.Settings
             return values;
         }
 
-        static void Save(string path, JObject values)
-        {
-            var tmp = path + ".tmp";
-            File.WriteAllText(tmp, values.ToString());
-            if (File.Exists(path)) File.Delete(path);
-            File.Move(tmp, path);
-        }
+        static void Save(string path, JObject values) => AndroidStandIn.Host.WriteFile(path, values.ToString());
 
         public static T Get<T>(string fileName, string key, T defaultValue)
         {

@@ -2,7 +2,7 @@
 // working replacement answering from discount-codes.txt) and the receipt check for store purchases (a
 // licence check: a stand-in that refuses every receipt). Both listen on 127.0.0.1; Start() puts the
 // address in BRIDAVEL_SHOP_URL, which the app's shop addresses follow. The stand-in device runs Start()
-// before the app ([StartWithDevice]); tests call it in their setup.
+// before it starts the app.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -37,7 +37,6 @@ namespace Shop
         public static string BaseAddress { get; private set; }
 
         /// Starts both servers on a free port of 127.0.0.1 (once; later calls return the same address) and sets BRIDAVEL_SHOP_URL.
-        [AndroidStandIn.StartWithDevice]
         public static string Start()
         {
             lock (gate)

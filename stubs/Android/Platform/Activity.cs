@@ -133,7 +133,6 @@ namespace Xamarin.Forms.Platform.Android.AppCompat
 
         /// <summary>The page on top: the top modal page, else the main page.</summary>
         public Page CurrentRoot => navModel.Roots.LastOrDefault();
-        public IReadOnlyList<Page> Modals => navModel.Modals.ToList();
 
         public bool SendBackButtonPressed() => CurrentRoot?.SendBackButtonPressed() ?? false;
 
@@ -256,14 +255,16 @@ namespace Xamarin.Forms.Platform.Android.AppCompat
 
             public void Attach()
             {
-                EnableTree(page);
+                var views = Descendants(page).ToList();
+                Enable(page);
+                foreach (var v in views) Enable(v);
                 renderer = platform.CreateRenderer(page, true);
                 AndroidStandIn.Screen.Remember(page, renderer);
                 renderer.SetElement(page);
                 renderer.View.AttachedToWindow(true);
                 page.DescendantAdded += OnDescendantAdded;
                 page.DescendantRemoved += OnDescendantRemoved;
-                foreach (var v in Descendants(page)) AddViewRenderer(v);
+                foreach (var v in views) AddViewRenderer(v);
                 if (page is NavigationPage nav)
                 {
                     lastCurrent = nav.CurrentPage;
@@ -313,15 +314,11 @@ namespace Xamarin.Forms.Platform.Android.AppCompat
                 }
             }
 
-            static void EnableTree(Element e)
+            static void Enable(VisualElement ve)
             {
-                if (e is VisualElement ve)
-                {
-                    ve.IsPlatformEnabled = true;
-                    ve.FocusChangeRequested -= OnFocusChangeRequested;
-                    ve.FocusChangeRequested += OnFocusChangeRequested;
-                }
-                foreach (var c in ((IElementController)e).LogicalChildren) if (!(c is Page)) EnableTree(c);
+                ve.IsPlatformEnabled = true;
+                ve.FocusChangeRequested -= OnFocusChangeRequested;
+                ve.FocusChangeRequested += OnFocusChangeRequested;
             }
 
             // Focus() and Unfocus() on a view: its native view takes or gives up the focus.
@@ -338,12 +335,12 @@ namespace Xamarin.Forms.Platform.Android.AppCompat
                 return false;
             }
 
+            // Forms raises DescendantAdded for each element of an added subtree.
             void OnDescendantAdded(object sender, ElementEventArgs e)
             {
-                if (e.Element is Page || !IsMine(e.Element)) return;
-                EnableTree(e.Element);
-                if (e.Element is VisualElement ve) AddViewRenderer(ve);
-                foreach (var d in Descendants(e.Element)) AddViewRenderer(d);
+                if (!(e.Element is VisualElement ve) || ve is Page || !IsMine(ve)) return;
+                Enable(ve);
+                AddViewRenderer(ve);
             }
 
             void OnDescendantRemoved(object sender, ElementEventArgs e)
@@ -401,7 +398,7 @@ namespace Xamarin.Forms.Platform.Android.AppCompat
                 lastCurrent = nav.CurrentPage;
                 e.Page.SendDisappearing();
                 platform.Destroy(e.Page);
-                if (platform.IsOnScreen(nav)) { platform.Show(nav.CurrentPage); nav.CurrentPage.SendAppearing(); }
+                ShowCurrentIfOnScreen(nav);
             }
 
             void OnPoppedToRoot(object sender, NavigationEventArgs e)
@@ -411,7 +408,15 @@ namespace Xamarin.Forms.Platform.Android.AppCompat
                 lastCurrent = nav.CurrentPage;
                 top?.SendDisappearing();
                 if (e is PoppedToRootEventArgs popped) foreach (var p in popped.PoppedPages) platform.Destroy(p);
-                if (platform.IsOnScreen(nav)) { platform.Show(nav.CurrentPage); nav.CurrentPage.SendAppearing(); }
+                ShowCurrentIfOnScreen(nav);
+            }
+
+            // After a pop, the page now on top of a navigation page on the screen is shown and appears.
+            void ShowCurrentIfOnScreen(NavigationPage nav)
+            {
+                if (!platform.IsOnScreen(nav)) return;
+                platform.Show(nav.CurrentPage);
+                nav.CurrentPage.SendAppearing();
             }
 
             void OnRemovePage(object sender, NavigationRequestedEventArgs e) => platform.Destroy(e.Page);

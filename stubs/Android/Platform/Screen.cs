@@ -16,19 +16,26 @@ namespace AndroidStandIn
         internal static FormsAppCompatActivity Activity { get; set; }
         static Xamarin.Forms.Platform.Android.AppCompat.Platform Platform => Activity?.Platform;
 
-        /// <summary>The application's main page as shown.</summary>
-        public static Page MainPage => Platform?.Page;
-        /// <summary>The app's modal pages, bottom first.</summary>
-        public static IReadOnlyList<Page> ModalStack => Platform?.Modals ?? new List<Page>();
         /// <summary>The top modal page, else the main page.</summary>
         public static Page TopPage => Platform?.CurrentRoot;
-        /// <summary>Whether a page is on the screen (on top, and current in each container above it).</summary>
-        public static bool IsOnScreen(Page page) => Platform?.IsOnScreen(page) ?? false;
+
+        static readonly List<Page> pagesOver = new List<Page>();
+        /// <summary>The page put over the app's window last (a popup), or null.</summary>
+        public static Page PageOver { get { lock (pagesOver) return pagesOver.LastOrDefault(); } }
 
         /// <summary>A page put over the app's window (as a popup plugin adds it to the activity's content): its renderers are made and it is laid out.</summary>
-        public static void ShowOver(Page page) => Platform?.Show(page);
+        public static void ShowOver(Page page)
+        {
+            lock (pagesOver) pagesOver.Add(page);
+            Platform?.Show(page);
+        }
+
         /// <summary>A page put over the window goes away: its renderers are disposed.</summary>
-        public static void RemoveOver(Page page) => Platform?.Destroy(page);
+        public static void RemoveOver(Page page)
+        {
+            lock (pagesOver) pagesOver.Remove(page);
+            Platform?.Destroy(page);
+        }
 
         static readonly ConditionalWeakTable<Element, IVisualElementRenderer> renderers = new ConditionalWeakTable<Element, IVisualElementRenderer>();
         internal static void Remember(Element e, IVisualElementRenderer r) { renderers.Remove(e); renderers.Add(e, r); }
@@ -49,7 +56,6 @@ namespace AndroidStandIn
             Focus(input);
             if (RendererOf(input) is EntryRenderer er && er.Control != null && input is Entry)
             {
-                er.Control.RequestFocus();
                 er.Control.Text = text;
                 if (!er.Control.OnEditorAction(er.Control.ImeOptions)) ((Entry)input).SendCompleted();
             }
@@ -109,8 +115,7 @@ namespace AndroidStandIn
         static readonly List<Dialog> shown = new List<Dialog>();
         static readonly List<string> toasts = new List<string>();
 
-        /// <summary>Shown dialogs, the top one last.</summary>
-        public static IReadOnlyList<Dialog> Shown { get { lock (shown) return shown.ToList(); } }
+        /// <summary>The dialog on top, or null.</summary>
         public static Dialog Top { get { lock (shown) return shown.LastOrDefault(); } }
 
         public static void Show(Dialog dialog) { lock (shown) shown.Add(dialog); }
