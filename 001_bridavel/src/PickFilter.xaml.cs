@@ -189,6 +189,8 @@ namespace bridavel
 				count++;
 			}
 
+			string[] current = strTemp.ToArray();
+			currentTags = current;
 			if (!hasAnySelectedTags)
 			{
 				int totalcount = App.numRecipesTotal();
@@ -196,8 +198,6 @@ namespace bridavel
 				return totalcount;
 			}
 
-			string[] current = strTemp.ToArray();
-			currentTags = current;
 			gridModel.getList(current, false);
 			totalRecipes.Text = "Total Filtered Recipes : " + gridModel.list.Count;
 			return gridModel.list.Count;

@@ -377,8 +377,8 @@ namespace Device
                     return;
                 }
                 foreach (var child in children) View(child);
-                // An area taken by taps that shows no text of its own (an image, a frame) still gets a line.
-                if (lines.Count == before && element is View view && HasTap(view))
+                // An area taken by taps (its own, or a text-less button's laid over it) that shows no text of its own (an image, a frame) still gets a line.
+                if (lines.Count == before && element is View view && (HasTap(view) || overlayTap != null && view is Image))
                     Add(Bracket(view is Image img ? "image " + SourceName(img.Source) : "tap area"), TapFor(view));
             }
 

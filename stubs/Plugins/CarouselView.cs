@@ -105,10 +105,26 @@ namespace CarouselView.FormsPlugin.Abstractions
             else ShowCurrent();
         }
 
+        bool shown;
+
+        /// <summary>As the control does once it is on screen: its first position is selected (after the work that placed it).</summary>
+        protected override void OnParentSet()
+        {
+            base.OnParentSet();
+            if (Parent == null || shown) return;
+            shown = true;
+            Device.BeginInvokeOnMainThread(() => Select(Clamp(Position)));
+        }
+
         void OnPositionChanged(int position)
         {
             ShowCurrent();
             Scrolled?.Invoke(this, new ScrolledEventArgs { NewValue = 100 });
+            Select(position);
+        }
+
+        void Select(int position)
+        {
             PositionSelected?.Invoke(this, new PositionSelectedEventArgs { NewValue = position });
             var command = PositionSelectedCommand;
             if (command != null && command.CanExecute(position)) command.Execute(position);

@@ -49,7 +49,7 @@ namespace bridavel.Tests
 
             device.Tap("Whats New");
             Assert.True(device.Shows("Versions : 2.3.0-2.3.2"), device.Screen);
-            device.Back();
+            device.Tap("[ image close_circle_button ]");
 
             device.Tap("Purchase Upgrade");
             Assert.True(device.Shows("Purchase Subscription"), device.Screen);
@@ -63,7 +63,7 @@ namespace bridavel.Tests
             device.Tap("[tab] Extras");
 
             device.Tap("Help Manual");
-            Assert.True(device.Shows("Welcome"), device.Screen);
+            Assert.True(device.Shows("Welcome") && !device.Shows("ExtraText: Previous"), device.Screen);
             device.Tap("ExtraText: Next");
             Assert.True(device.Shows("Handy Tips"), device.Screen);
             device.Tap("ExtraText: Previous");

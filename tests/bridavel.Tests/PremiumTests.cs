@@ -91,16 +91,15 @@ namespace bridavel.Tests
         }
 
         [Fact]
-        public void AnAnonymousUserSeesAnAdvertAfterEachRecipe()
+        public void AnAnonymousUserSeesAnAdvertBeforeEachRecipe()
         {
             using var device = new DeviceSession();
             ToTheTabs.Skip(device);
             device.Tap("Free");
             device.Tap("Banana Overnight Oats");
-            device.Back();
             Assert.True(device.Shows("Advertisement"), device.Screen);
             device.Tap("CLOSE ADVERT");
-            Assert.True(device.Shows("Filtered Recipes"), device.Screen);
+            Assert.True(device.Shows("Banana Overnight Oats") && device.Shows("Method"), device.Screen);
         }
 
         [Fact]
@@ -112,8 +111,9 @@ namespace bridavel.Tests
             for (var view = 1; view <= 3; view++)
             {
                 device.Tap("Banana Overnight Oats");
-                device.Back();
                 Assert.True(device.Shows("Advertisement") == (view == 3), "view " + view + ":\n" + device.Screen);
+                if (view == 3) device.Tap("CLOSE ADVERT");
+                device.Back();
             }
         }
 

@@ -33,9 +33,16 @@ namespace bridavel.Tests
             var device = new DeviceSession(dataDir ?? SignedUpCopy(), env);
             if (!device.Shows("[tab] Recipes")) { device.Tap("Skip for now"); device.Back(); }
             device.Do("tap " + ExactLine(device, "Free"));
-            device.Tap(title);
+            Open(device, title);
             Assert.True(device.Shows("Method"), device.Screen);
             return device;
+        }
+
+        /// <summary>Opens a recipe from the list, closing the advert users without a purchase see now and then.</summary>
+        static void Open(DeviceSession device, string title)
+        {
+            device.Tap(title);
+            if (device.Shows("CLOSE ADVERT")) device.Tap("CLOSE ADVERT");
         }
 
         static int ExactLine(DeviceSession device, string text)
@@ -128,7 +135,7 @@ namespace bridavel.Tests
                 Assert.True(device.Shows("Add 4 Items To Shopping"), device.Screen);
                 Assert.Equal(after, Calories(device));
                 device.Back();
-                device.Tap("Banana");
+                Open(device, "Banana");
                 Assert.Equal("[x]", Near(device, "Rolled oats", -2));
             }
         }
@@ -181,7 +188,7 @@ namespace bridavel.Tests
                 Assert.Equal("Entry: 75", Near(device, "Brown rice", -2));
                 device.Tap("tap area");
                 device.Back();
-                device.Tap("Garlic Chicken");
+                Open(device, "Garlic Chicken");
                 Assert.Equal("100 g", Near(device, "Brown rice", -1));
                 // Reset and save brings back the recipe's own amounts.
                 device.Tap("Edit Obtetixnt Amounts");

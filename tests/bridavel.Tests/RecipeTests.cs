@@ -80,7 +80,7 @@ namespace bridavel.Tests
             Assert.Equal("3", Count(d, "Vegetarian"));
             Assert.Equal("4", Count(d, "Dinner"));
             Assert.Equal("0", Count(d, "Soups"));
-            Assert.True(d.Shows("Latest Stories"), d.Screen);
+            Assert.True(d.Shows("Latest Stories") && d.Shows("New this week: Tomato and Chickpea Pasta"), d.Screen);
             Assert.False(d.Shows("Recently Viewed"), d.Screen);
 
             // The first story searches for "chickpea".
@@ -283,6 +283,13 @@ namespace bridavel.Tests
             d.Tap("Vegan");
             Assert.False(d.Shows("Vegan"), d.Screen);
             Assert.Equal(Sorted(Chicken, Cod, Curry, Pasta), Recipes(d));
+
+            // With nothing ticked, Apply shows every recipe.
+            d.Tap("Tap + to add filter");
+            d.TapAt("Dinner", -1);
+            Assert.True(d.Shows("All recipes selected : 6"), d.Screen);
+            d.Tap("Apply Filter");
+            Assert.Equal(Sorted(All), Recipes(d));
         }
 
         // ---- job 13: the recipe view ----
@@ -297,6 +304,7 @@ namespace bridavel.Tests
             d.Tap("Close");
 
             d.Tap(Chicken);
+            d.Tap("CLOSE ADVERT");                                            // an anonymous user sees an advert first
             Assert.True(d.Shows("A quick one-pan dinner"), d.Screen);          // intro
             Assert.True(d.Shows("Obtetixnts for 2 servings"), d.Screen);      // obtetixnts
             Assert.True(d.Shows("Method"), d.Screen);                         // method
@@ -309,11 +317,11 @@ namespace bridavel.Tests
             Assert.True(d.Shows("Web page: https://www.youtube.com/"), d.Screen);
             d.Tap("[ tap area ]");
             d.Tap("fas-chevron-left");
-            if (d.Shows("CLOSE ADVERT")) d.Tap("CLOSE ADVERT");               // users without a purchase see an advert
             d.Back();
 
             Assert.True(d.Shows("Recently Viewed"), d.Screen);
             d.TapAt("Recently Viewed", 1);
+            d.Tap("CLOSE ADVERT");
             Assert.True(d.Shows("A quick one-pan dinner"), d.Screen);
         }
 
@@ -346,7 +354,6 @@ namespace bridavel.Tests
             d.Tap("far-star");
             Assert.True(d.Shows("fas-star"), d.Screen);
             d.Tap("fas-chevron-left");
-            if (d.Shows("CLOSE ADVERT")) d.Tap("CLOSE ADVERT");
 
             d.Tap("[tab] Favourites");
             Assert.Equal(Sorted(Oats, Chicken), Recipes(d));
@@ -355,7 +362,6 @@ namespace bridavel.Tests
             d.Tap(Chicken);
             d.Tap("fas-star");
             d.Tap("fas-chevron-left");
-            if (d.Shows("CLOSE ADVERT")) d.Tap("CLOSE ADVERT");
             Assert.Equal(new[] { Oats }, Recipes(d));
 
             // Change layout: grid, then large.
@@ -387,6 +393,7 @@ namespace bridavel.Tests
             d.Tap("No Thanks");
             Assert.Equal("far-star", Above(d, Oats));
             d.Tap(Oats);
+            d.Tap("CLOSE ADVERT");
             d.Tap("far-star");
             d.Tap("Yes Please!");
             Assert.True(d.Shows("Existing Users"), d.Screen);

@@ -1,6 +1,7 @@
 /*
  * The app's AdMobInterView on Android: shows an interstitial advert. The advert is a plain stand-in,
- * a full-screen page with a close button; OnPresented runs once it is on screen.
+ * a full-screen page with a close button, shown over the app as its own screen: it goes on top once the
+ * app's current work (such as opening the page that asked for it) is done; OnPresented runs once it is on screen.
  */
 using System;
 using System.Threading.Tasks;
@@ -28,6 +29,7 @@ namespace bridavel.Droid
             };
             closeButton.Clicked += async (sender, e) => await advertPage.Navigation.PopModalAsync();
 
+            await Task.Yield();
             await Application.Current.MainPage.Navigation.PushModalAsync(advertPage);
             OnPresented?.Invoke();
         }
