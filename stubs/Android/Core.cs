@@ -69,7 +69,6 @@ namespace Java.Lang
         public int IntValue() => Convert.ToInt32(NetValue);
         public long LongValue() => Convert.ToInt64(NetValue);
         public double DoubleValue() => Convert.ToDouble(NetValue);
-        public float FloatValue() => Convert.ToSingle(NetValue);
     }
     public sealed class Integer : Number { public Integer(int value) : base(value) { } }
     public sealed class Long : Number { public Long(long value) : base(value) { } }

@@ -12,11 +12,10 @@ namespace Android.Views
 
     public sealed class MotionEvent : Java.Lang.Object
     {
-        readonly float x, y;
-        public MotionEvent(MotionEventActions action, float x, float y) { Action = action; this.x = x; this.y = y; }
+        readonly float x;
+        public MotionEvent(MotionEventActions action, float x) { Action = action; this.x = x; }
         public MotionEventActions Action { get; }
         public float GetX() => x;
-        public float GetY() => y;
     }
 
     public interface IMenuItem : Android.Runtime.IJavaObject
@@ -31,18 +30,14 @@ namespace Android.Views
         public ViewGroup Parent { get; internal set; }
         public int Width { get; set; } = 1080;
         public int Height { get; set; } = 120;
-        public int PaddingLeft { get; set; }
         public int PaddingRight { get; set; }
         public Android.Graphics.Drawables.Drawable Background { get; set; } = new Android.Graphics.Drawables.Drawable();
         public Android.OS.IBinder WindowToken => null;
         public bool HasFocus { get; private set; }
 
         public event EventHandler<FocusChangeEventArgs> FocusChange;
-        IOnTouchListener touchListener;
-        public void SetOnTouchListener(IOnTouchListener l) { touchListener = l; }
-
-        /// <summary>A touch on the view: the touch listener sees it first and may consume it.</summary>
-        public virtual bool DispatchTouchEvent(MotionEvent e) => touchListener != null && touchListener.OnTouch(this, e);
+        /// <summary>The text device sends views no touches, so the listener is never called.</summary>
+        public void SetOnTouchListener(IOnTouchListener l) { }
 
         public bool RequestFocus() { SetFocus(true); return true; }
         public void ClearFocus() { SetFocus(false); }
@@ -78,7 +73,6 @@ namespace Android.Views
         internal IList<View> Children => children;
         public virtual void AddView(View child) { child.Parent?.RemoveView(child); children.Add(child); child.Parent = this; }
         public virtual void RemoveView(View child) { if (children.Remove(child)) child.Parent = null; }
-        public virtual void RemoveAllViews() { foreach (var c in children) c.Parent = null; children.Clear(); }
     }
 }
 

@@ -23,8 +23,7 @@ namespace Device
             public string Text { get; internal set; }
             internal Action Tap;
             internal InputView Input;
-            internal SearchBar Search;
-            public bool Typeable => Input != null || Search != null;
+            public bool Typeable => Input != null;
         }
 
         readonly string appAssemblyName;
@@ -122,11 +121,7 @@ namespace Device
             if (lines.Count == 0) Screen();
             var line = LineAt(n);
             if (!line.Typeable) throw new ArgumentException("Line " + n + " takes no typing.");
-            OnUi(() =>
-            {
-                if (line.Input != null) AndroidStandIn.Screen.Type(line.Input, text);
-                else { line.Search.Text = text; line.Search.OnSearchButtonPressed(); }
-            });
+            OnUi(() => AndroidStandIn.Screen.Type(line.Input, text));
             Settle();
         }
 
@@ -176,7 +171,6 @@ namespace Device
         sealed class ScreenBuilder
         {
             readonly List<Line> lines = new List<Line>();
-            int depth;
 
             Action overlayTap;
 
@@ -198,13 +192,13 @@ namespace Device
                 return result;
             }
 
-            void Add(string text, Action tap = null, InputView input = null, SearchBar search = null)
+            void Add(string text, Action tap = null, InputView input = null)
             {
-                if (tap == null && input == null && search == null) tap = overlayTap;
+                if (tap == null && input == null) tap = overlayTap;
                 if (text == null) return;
                 text = text.Replace("\r", "").Replace("\n", " / ").Trim();
                 if (text.Length == 0 && input == null) return;
-                lines.Add(new Line { Text = new string(' ', depth * 2) + text, Tap = tap, Input = input, Search = search });
+                lines.Add(new Line { Text = text, Tap = tap, Input = input });
             }
 
             public List<Line> Build()
@@ -247,7 +241,6 @@ namespace Device
                             var current = nav.CurrentPage;
                             if (Xamarin.Forms.NavigationPage.GetHasNavigationBar(current) && !(current is NavigationPage) && !(current is TabbedPage) && (!string.IsNullOrEmpty(current.Title) || nav.StackDepth > 1))
                                 Add("== " + (current.Title ?? "") + (nav.StackDepth > 1 ? " (back)" : "") + " ==");
-                            Toolbar(current);
                             if (Xamarin.Forms.NavigationPage.GetTitleView(current) is View titleView) View(titleView);
                             Page(current);
                         }
@@ -260,27 +253,13 @@ namespace Device
                             Add("[tab] " + (tabs.Children[i].Title ?? "") + (tabs.Children[i] == tabs.CurrentPage ? " (selected)" : ""), () => AndroidStandIn.Screen.TapTab(tabs, index));
                         }
                         return;
-                    case FlyoutPage fly:
-                        Page(fly.IsPresented ? fly.Flyout : fly.Detail);
-                        return;
                     case ContentPage content:
-                        if (!(content.Parent is NavigationPage)) Toolbar(content);
                         if (content.IsBusy) Add("(busy)");
                         View(content.Content);
                         return;
                     default:
                         foreach (var c in ((IElementController)page).LogicalChildren) if (c is View v) View(v);
                         return;
-                }
-            }
-
-            void Toolbar(Page page)
-            {
-                foreach (var item in page.ToolbarItems)
-                {
-                    var ti = item;
-                    if (!ti.IsEnabled) continue;
-                    Add("[toolbar] " + (ti.Text ?? ti.IconImageSource?.ToString() ?? "item"), () => ((IMenuItemController)ti).Activate());
                 }
             }
 
@@ -302,58 +281,20 @@ namespace Device
                     case ImageButton imageButton:
                         Add(Bracket("image " + SourceName(imageButton.Source)), imageButton.IsEnabled ? (Action)(() => { imageButton.SendPressed(); imageButton.SendReleased(); imageButton.SendClicked(); }) : null);
                         return;
-                    case SearchBar search:
-                        Add("Search: " + (string.IsNullOrEmpty(search.Text) ? "(" + (search.Placeholder ?? "") + ")" : search.Text), null, null, search);
-                        return;
                     case Entry entry:
                         Add("Entry: " + InputText(entry.Text, entry.Placeholder, entry.IsPassword), TapFor(entry) ?? (() => AndroidStandIn.Screen.Focus(entry)), entry);
-                        return;
-                    case Editor editor:
-                        Add("Editor: " + InputText(editor.Text, editor.Placeholder, false), TapFor(editor) ?? (() => AndroidStandIn.Screen.Focus(editor)), editor);
                         return;
                     case Switch sw:
                         Add("Switch: " + (sw.IsToggled ? "on" : "off"), sw.IsEnabled ? (Action)(() => sw.IsToggled = !sw.IsToggled) : null);
                         return;
-                    case CheckBox cb:
-                        Add("[" + (cb.IsChecked ? "x" : " ") + "] check box", cb.IsEnabled ? (Action)(() => cb.IsChecked = !cb.IsChecked) : null);
-                        return;
-                    case RadioButton rb:
-                        Add("(" + (rb.IsChecked ? "*" : " ") + ") " + (rb.Content?.ToString() ?? ""), () => rb.IsChecked = true);
-                        return;
-                    case Picker picker:
-                        Add("Picker: " + (picker.SelectedIndex >= 0 && picker.SelectedIndex < picker.Items.Count ? picker.Items[picker.SelectedIndex] : "(" + (picker.Title ?? "choose") + ")"),
-                            () => Dialogs.Show(new Dialog(picker.Title, null, picker.Items.Concat(new[] { "Cancel" }), b => { var i = picker.Items.IndexOf(b); if (i >= 0) picker.SelectedIndex = i; }, "Cancel")));
-                        return;
-                    case DatePicker dp:
-                        Add("Date: " + dp.Date.ToString(dp.Format ?? "d"));
-                        return;
-                    case TimePicker tp:
-                        Add("Time: " + tp.Time);
-                        return;
-                    case Stepper stepper:
-                        Add("Stepper: " + stepper.Value + " [-]", () => stepper.Value = Math.Max(stepper.Minimum, stepper.Value - stepper.Increment));
-                        Add("Stepper: " + stepper.Value + " [+]", () => stepper.Value = Math.Min(stepper.Maximum, stepper.Value + stepper.Increment));
-                        return;
-                    case Slider slider:
-                        Add("Slider: " + slider.Value);
-                        return;
                     case ActivityIndicator ai:
                         if (ai.IsRunning) Add("(loading...)");
-                        return;
-                    case ProgressBar pb:
-                        Add("Progress: " + Math.Round(pb.Progress * 100) + "%");
                         return;
                     case WebView web:
                         Add("Web page: " + (web.Source is UrlWebViewSource u ? u.Url : web.Source is HtmlWebViewSource h ? "(html)" : ""));
                         return;
                     case ListView list:
                         ListItems(list);
-                        return;
-                    case Xamarin.Forms.CarouselView carousel:
-                        ItemsViewItems(carousel, carousel.CurrentItem);
-                        return;
-                    case ItemsView items:
-                        ItemsViewItems(items, null);
                         return;
                 }
                 IEnumerable<Element> children = ((IElementController)element).LogicalChildren;
@@ -447,7 +388,7 @@ namespace Device
                     if (e is View v && HasTap(v))
                         return () => { foreach (var g in v.GestureRecognizers.OfType<TapGestureRecognizer>().ToList()) g.SendTapped(v); };
                     if (e is Button b && e != element) return Press(b);
-                    if (e is Cell || e.Parent is ItemsView || e.Parent is ListView) return RowTap(e);
+                    if (e is Cell || e.Parent is ListView) return RowTap(e);
                 }
                 return null;
             }
@@ -493,81 +434,9 @@ namespace Device
                 switch (cell)
                 {
                     case ViewCell vc: if (vc.View != null) { if (tap != null) { rowTaps.Remove(vc.View); rowTaps.Add(vc.View, tap); } View(vc.View); } break;
-                    case SwitchCell sc: Add("Switch: " + sc.Text + " " + (sc.On ? "on" : "off"), () => sc.On = !sc.On); break;
-                    case EntryCell ec: Add((ec.Label ?? "") + " Entry: " + InputText(ec.Text, ec.Placeholder, false)); break;
                     case TextCell tc: Add(tc.Text + (string.IsNullOrEmpty(tc.Detail) ? "" : " - " + tc.Detail), tap); break;
                 }
                 if (lines.Count == before && tap != null) Add("(row)", tap);
-                depth++;
-                foreach (var m in cell.ContextActions)
-                {
-                    var item = m;
-                    Add("[menu] " + item.Text, () => ((IMenuItemController)item).Activate());
-                }
-                depth--;
-            }
-
-            static readonly ConditionalWeakTable<ItemsView, Dictionary<object, View>> realized = new ConditionalWeakTable<ItemsView, Dictionary<object, View>>();
-
-            void ItemsViewItems(ItemsView view, object current)
-            {
-                var items = view.ItemsSource?.Cast<object>().ToList() ?? new List<object>();
-                var cache = realized.GetOrCreateValue(view);
-                // Views of items no longer in the list go away.
-                foreach (var gone in cache.Keys.Where(k => !items.Contains(k is string str && str.Length == 0 ? null : k) && !items.Contains(k)).ToList())
-                {
-                    if (cache[gone] != null) view.RemoveLogicalChild(cache[gone]);
-                    cache.Remove(gone);
-                }
-                if (items.Count == 0)
-                {
-                    if (view.EmptyView is View ev) View(ev); else if (view.EmptyView != null) Add(view.EmptyView.ToString());
-                    return;
-                }
-                var selectable = view as SelectableItemsView;
-                const int max = 60;
-                foreach (var item in items.Take(max))
-                {
-                    if (!cache.TryGetValue(item ?? "", out var content))
-                    {
-                        var template = view.ItemTemplate;
-                        if (template is DataTemplateSelector selector) template = selector.SelectTemplate(item, view);
-                        content = template?.CreateContent() as View;
-                        if (content != null)
-                        {
-                            content.BindingContext = item;
-                            view.AddLogicalChild(content);
-                            EnableTree(content);
-                        }
-                        cache[item ?? ""] = content;
-                    }
-                    var it = item;
-                    Action tap = null;
-                    if (selectable != null && selectable.SelectionMode != SelectionMode.None)
-                        tap = () =>
-                        {
-                            if (selectable.SelectionMode == SelectionMode.Single) selectable.SelectedItem = it;
-                            else if (selectable.SelectedItems.Contains(it)) selectable.SelectedItems.Remove(it); else selectable.SelectedItems.Add(it);
-                        };
-                    else if (view is Xamarin.Forms.CarouselView cv) tap = () => cv.CurrentItem = it;
-                    var before = lines.Count;
-                    if (content == null) Add(item?.ToString(), tap);
-                    else
-                    {
-                        if (tap != null) { rowTaps.Remove(content); rowTaps.Add(content, tap); }
-                        View(content);
-                    }
-                    if (current != null && Equals(item, current) && lines.Count > before) lines[before].Text += "  (current)";
-                    else if (selectable != null && lines.Count > before && (Equals(selectable.SelectedItem, item) || (selectable.SelectionMode == SelectionMode.Multiple && selectable.SelectedItems.Contains(item)))) lines[before].Text += "  (selected)";
-                    if (lines.Count == before && tap != null) Add("(item)", tap);
-                }
-                if (items.Count > max) Add("(" + (items.Count - max) + " more)");
-            }
-
-            static void EnableTree(Element e)
-            {
-                if (e is VisualElement ve) ve.IsPlatformEnabled = true;
-                foreach (var c in ((IElementController)e).LogicalChildren) EnableTree(c);
             }
         }
     }

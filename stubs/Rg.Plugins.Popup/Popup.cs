@@ -1,5 +1,5 @@
 // Stand-in for Rg.Plugins.Popup: popup pages kept on a stack of their own and shown on top of the app's
-// page (the device prints the top popup; the platform makes their renderers, as the plugin adds them to the window), with the back-button and background-click rules the pages rely on.
+// page (the device prints the top popup; the platform makes their renderers, as the plugin adds them to the window), with the back-button rule the pages rely on (the text device has no background around a popup to tap).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -110,13 +110,6 @@ namespace Rg.Plugins.Popup.Pages
 
         /// <summary>Called once the popup has been pushed and shown.</summary>
         protected virtual Task OnAppearingAnimationEndAsync() => Task.CompletedTask;
-
-        /// <summary>A tap on the background around the popup; closes it if OnBackgroundClicked agrees.</summary>
-        public async Task SendBackgroundClick()
-        {
-            if (OnBackgroundClicked())
-                await PopupNavigation.Instance.RemovePageAsync(this);
-        }
 
         internal Task AppearingAnimationEnd() => OnAppearingAnimationEndAsync();
     }

@@ -117,11 +117,6 @@ namespace Shop
                 {
                     body = new { result = ReceiptRefused, message = "The receipt could not be authenticated." };
                 }
-                else if (path == "/verify/checkitunessubv2.php" || path == "/verify/sandboxcheckitunessub.php")
-                {
-                    form.TryGetValue("receiptInfo", out var receipt);
-                    body = new { result = ReceiptRefused, latest_code = receipt ?? string.Empty, message = "The receipt could not be authenticated." };
-                }
                 else
                 {
                     status = 404;

@@ -120,7 +120,6 @@ namespace AndroidStandIn
 
         public static void Show(Dialog dialog) { lock (shown) shown.Add(dialog); }
         internal static void Clear() { lock (shown) shown.Clear(); lock (toasts) toasts.Clear(); }
-        public static void Dismiss(Dialog dialog) { lock (shown) shown.Remove(dialog); }
 
         /// <summary>A tap on a dialog's button: the dialog closes and gives that answer.</summary>
         public static void Answer(Dialog dialog, string button)
@@ -156,10 +155,6 @@ namespace AndroidStandIn
                 buttons.AddRange(args.Buttons ?? Enumerable.Empty<string>());
                 if (args.Cancel != null) buttons.Add(args.Cancel);
                 Show(new Dialog(args.Title, null, buttons, b => args.SetResult(b), args.Cancel));
-            });
-            MessagingCenter.Subscribe<Page, PromptArguments>(owner, Page.PromptSignalName, (page, args) =>
-            {
-                Show(new Dialog(args.Title, args.Message, new[] { args.Accept, args.Cancel }, b => args.SetResult(b == args.Accept ? (args.InitialValue ?? "") : null), args.Cancel));
             });
         }
     }

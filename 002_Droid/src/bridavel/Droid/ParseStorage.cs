@@ -1078,7 +1078,7 @@ namespace bridavel.Droid
             }
         }
 
-        // A child listener that hands each added or changed snapshot to Handle; a removed one to Removed.
+        // A child listener that hands each added or changed snapshot to Handle; subclasses may override OnChildRemoved.
         public abstract class ChildEventChangedListener : Java.Lang.Object, IChildEventListener
         {
             public void OnCancelled(DatabaseError error)
