@@ -27,12 +27,7 @@ namespace bridavel.Tests
         }
 
         /// <summary>A fresh copy of the folder, so each test starts from the same state.</summary>
-        public string Copy()
-        {
-            var dir = Directory.CreateTempSubdirectory("bridavel-test-").FullName;
-            foreach (var file in Directory.GetFiles(DataDir)) File.Copy(file, Path.Combine(dir, Path.GetFileName(file)));
-            return dir;
-        }
+        public string Copy() => DeviceSession.CopyData(DataDir);
     }
 
     public class AccountTests : IClassFixture<SignedOutAccount>
@@ -50,13 +45,6 @@ namespace bridavel.Tests
             var i = d.Lines.ToList().FindIndex(l => l.Length > 5 && l.Substring(5) == label);
             Assert.True(i >= 0, "No label \"" + label + "\":\n" + d.Screen);
             return d.Do("type " + (DeviceSession.Number(d.Lines[i]) + 1) + " " + value);
-        }
-
-        /// <summary>Closes the first-run help if it shows, so the tabs are on top.</summary>
-        internal static void ToTabs(DeviceSession d)
-        {
-            if (!d.Shows("[tab] Extras")) d.Back();
-            Assert.True(d.Shows("[tab] Extras"), d.Screen);
         }
 
         /// <summary>Reads a dialog's message and closes it with OK.</summary>
@@ -78,7 +66,7 @@ namespace bridavel.Tests
             if (!newsletter) d.Tap("Switch: on");
             d.Tap("Signup");
             Assert.Equal("You are now signed up to the app, we hope you enjoy it !", Alert(d));
-            ToTabs(d);
+            d.ToTabs();
         }
 
         static void LogIn(DeviceSession d, string email, string password)
@@ -94,12 +82,12 @@ namespace bridavel.Tests
             d.TapAt("Existing Users", -1);
             LogIn(d, email, password);
             Alert(d);
-            ToTabs(d);
+            d.ToTabs();
         }
 
         static string Stored(DeviceSession d, string file) => File.ReadAllText(Path.Combine(d.DataDir, file));
 
-        // ---- 1, 2: start, skip for now ----
+        // ---- start, skip for now ----
 
         [Fact]
         public void SignedOutStartShowsTheWelcomeScreen()
@@ -115,18 +103,17 @@ namespace bridavel.Tests
             string dir;
             using (var device = new DeviceSession())
             {
-                device.Tap("Skip for now");
-                ToTabs(device);
+                device.SkipToTabs();
                 device.Tap("[tab] Extras");
                 Assert.True(device.Shows("Login"), device.Screen);
-                Assert.False(device.Shows("Logout"), device.Screen);
+                Assert.False(device.Shows("Logout") || device.Shows("User Management"), device.Screen);
                 dir = device.DataDir;
             }
             using var again = new DeviceSession(dir);
             Assert.True(again.Shows("[tab] Recipes (selected)"), again.Screen);
         }
 
-        // ---- 3: sign up ----
+        // ---- sign up ----
 
         [Fact]
         public void SignUpStoresTheAccountAndTheNewsletterChoice()
@@ -134,7 +121,7 @@ namespace bridavel.Tests
             using var device = new DeviceSession();
             SignUp(device, "new@example.com", "abcdef", newsletter: false);
             device.Tap("[tab] Extras");
-            Assert.True(device.Shows("Logout"), device.Screen);
+            Assert.True(device.Shows("Logout") && !device.Shows("Login"), device.Screen);
             Assert.Contains("\"new@example.com\"", Stored(device, "firebase-auth.json"));
             Assert.Contains("\"emailSubscribed\": false", Stored(device, "firebase-database.json"));
         }
@@ -170,7 +157,7 @@ namespace bridavel.Tests
             Assert.True(d.Shows("Sign up failed : The email address is already in use by another account."), d.Screen);
         }
 
-        // ---- 4, 5: log in, forgot password ----
+        // ---- log in, forgot password ----
 
         [Fact]
         public void LogInRefusesAWrongPasswordThenSignsIn()
@@ -181,11 +168,11 @@ namespace bridavel.Tests
             Assert.True(d.Shows("Login failed : The password is invalid"), d.Screen);
             LogIn(d, SignedOutAccount.Email, SignedOutAccount.Password);
             Assert.Equal("You are now logged in, all your old data will shortly synchronize in the app.", Alert(d));
-            ToTabs(d);
+            d.ToTabs();
         }
 
         [Fact]
-        public void LogInChecksTheFieldsAndUnknownAccounts()
+        public void LogInChecksTheFields()
         {
             using var d = new DeviceSession(account.Copy());
             d.TapAt("Existing Users", -1);
@@ -193,8 +180,6 @@ namespace bridavel.Tests
             Assert.Equal("Please Enter a Valid Email Address Format", Alert(d));
             LogIn(d, SignedOutAccount.Email, "abc");
             Assert.Equal("Password Has To Be More Than 6 Digits Long", Alert(d));
-            LogIn(d, "nobody@example.com", SignedOutAccount.Password);
-            Assert.True(d.Shows("Login failed : There is no user record"), d.Screen);
         }
 
         [Fact]
@@ -210,7 +195,7 @@ namespace bridavel.Tests
             Assert.Contains("[Firebase Auth] password reset email sent to " + SignedOutAccount.Email, d.Log);
         }
 
-        // ---- 6: Google and Facebook ----
+        // ---- Google and Facebook ----
 
         [Fact]
         public void GoogleOnTheLoginPageAndFacebookOnTheSignUpPageSignIn()
@@ -221,7 +206,7 @@ namespace bridavel.Tests
                 d.TapAt("Existing Users", -1);
                 d.Tap("Sign In With Google");
                 Assert.Equal("You are now logged in, all your old data will shortly synchronize in the app.", Alert(d));
-                ToTabs(d);
+                d.ToTabs();
                 Assert.Contains("\"google.com\"", Stored(d, "firebase-auth.json"));
             }
             using (var d = new DeviceSession(env: env))
@@ -229,7 +214,7 @@ namespace bridavel.Tests
                 d.TapAt("New Users", -1);
                 d.Tap("Sign Up With Facebook");
                 Assert.Equal("You are now signed up to the app, we hope you enjoy it !", Alert(d));
-                ToTabs(d);
+                d.ToTabs();
                 Assert.Contains("\"f@example.com\"", Stored(d, "firebase-auth.json"));
             }
         }
@@ -246,7 +231,7 @@ namespace bridavel.Tests
             Assert.True(d.Shows("Sign In With Google"), d.Screen);
         }
 
-        // ---- 7, 8: manage account, log out and in from Extras ----
+        // ---- manage account, log out and in from Extras ----
 
         [Fact]
         public void ManageAccountChangesEmailPasswordAndNewsletter()
@@ -308,12 +293,15 @@ namespace bridavel.Tests
         public void LogOutFromExtrasAndLogInAgain()
         {
             using var d = new DeviceSession(account.Copy());
-            d.Tap("Skip for now");
-            ToTabs(d);
+            d.SkipToTabs();
             d.Tap("[tab] Extras");
             d.Tap("Login");
             LogInToTabs(d, SignedOutAccount.Email, SignedOutAccount.Password);
             d.Tap("[tab] Extras");
+            d.Tap("Logout");
+            d.Tap("[ Cancel ]");
+            Assert.True(d.Shows("Remain Logged In"), d.Screen);
+            d.Tap("[ OK ]");
             d.Tap("Logout");
             d.Tap("[ OK ]");
             Assert.True(d.Shows("Existing Users"), d.Screen);

@@ -89,6 +89,37 @@ namespace bridavel.Tests
         public string TypeAt(string text, int offset, string value) => Do("type " + (Line(text) + offset) + " " + value);
         public string Back() => Do("back");
 
+        /// <summary>Closes the first-run help if it shows, so the tabs are on top.</summary>
+        public void ToTabs()
+        {
+            if (!Shows("[tab] Extras")) Back();
+            Assert.True(Shows("[tab] Extras"), Screen);
+        }
+
+        /// <summary>"Skip for now" on the welcome screen (anonymous sign-in), first-run help closed, the Recipes tab on top.</summary>
+        public DeviceSession SkipToTabs()
+        {
+            Tap("Skip for now");
+            ToTabs();
+            return this;
+        }
+
+        /// <summary>A new device with an email account signed up from the welcome screen, the Recipes tab on top.</summary>
+        public static DeviceSession SignedUp()
+        {
+            var device = new DeviceSession();
+            AccountTests.SignUp(device, "cook@example.com", "secret123", newsletter: true);
+            return device;
+        }
+
+        /// <summary>A fresh copy of a data folder, so each test starts from the same state.</summary>
+        public static string CopyData(string dataDir)
+        {
+            var dir = Directory.CreateTempSubdirectory("bridavel-test-").FullName;
+            foreach (var file in Directory.GetFiles(dataDir)) File.Copy(file, Path.Combine(dir, Path.GetFileName(file)));
+            return dir;
+        }
+
         /// <summary>Reads a JSON file of a data folder, lets the caller change it and writes it back.</summary>
         public static void EditJson(string dataDir, string file, Action<JsonNode> edit)
         {

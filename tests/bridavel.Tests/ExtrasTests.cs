@@ -2,33 +2,12 @@ using Xunit;
 
 namespace bridavel.Tests
 {
-    /// <summary>Steps from the device start to the tabs, shared by the Extras, premium and push tests.</summary>
-    static class ToTheTabs
-    {
-        /// <summary>The help slides, when shown (once per settings): Next, Next, Done.</summary>
-        public static void DismissHelp(DeviceSession device)
-        {
-            if (!device.Shows("ExtraText: Next")) return;
-            device.Tap("ExtraText: Next");
-            device.Tap("ExtraText: Next");
-            device.Tap("ExtraText: Done");
-        }
-
-        /// <summary>"Skip for now" on the Welcome screen: an anonymous user at the tabs.</summary>
-        public static void Skip(DeviceSession device)
-        {
-            device.Tap("Skip for now");
-            DismissHelp(device);
-        }
-    }
-
     public class ExtrasTests
     {
         [Fact]
         public void WebPagesAndOutsideLinksOpenFromTheMenu()
         {
-            using var device = new DeviceSession();
-            ToTheTabs.Skip(device);
+            using var device = new DeviceSession().SkipToTabs();
             device.Tap("[tab] Extras");
 
             device.Tap("Credits");
@@ -58,8 +37,7 @@ namespace bridavel.Tests
         [Fact]
         public void HelpSlidesGoForwardBackAndCloseOnDone()
         {
-            using var device = new DeviceSession();
-            ToTheTabs.Skip(device);
+            using var device = new DeviceSession().SkipToTabs();
             device.Tap("[tab] Extras");
 
             device.Tap("Help Manual");
@@ -73,36 +51,6 @@ namespace bridavel.Tests
             Assert.True(device.Shows("More Tips & Enjoy") && device.Shows("ExtraText: Done"), device.Screen);
             device.Tap("ExtraText: Done");
             Assert.True(device.Shows("[tab] Extras (selected)"), device.Screen);
-        }
-
-        [Fact]
-        public void TheMenuFollowsWhoIsSignedIn()
-        {
-            using var device = new DeviceSession();
-            ToTheTabs.Skip(device);
-            device.Tap("[tab] Extras");
-            Assert.True(device.Shows("Login") && !device.Shows("Logout") && !device.Shows("User Management"), device.Screen);
-            device.Tap("Login");
-            Assert.True(device.Shows("Existing Users"), device.Screen);
-
-            AccountTests.SignUp(device, "cook@example.com", "secret123", newsletter: true);
-            device.Tap("[tab] Extras");
-            Assert.True(device.Shows("Logout") && !device.Shows("Login"), device.Screen);
-            Assert.False(device.Shows("Currently Subscribed"), device.Screen);
-            device.Tap("User Management");
-            Assert.True(device.Shows("Manage Account"), device.Screen);
-            device.Tap("[ tap area ]");
-
-            device.Tap("Logout");
-            device.Tap("Cancel");
-            Assert.True(device.Shows("Remain Logged In"), device.Screen);
-            device.Tap("OK");
-            device.Tap("Logout");
-            device.Tap("OK");
-            Assert.True(device.Shows("Existing Users"), device.Screen);
-            device.Tap("Skip for now");
-            device.Tap("[tab] Extras");
-            Assert.True(device.Shows("Login") && !device.Shows("Logout"), device.Screen);
         }
     }
 }

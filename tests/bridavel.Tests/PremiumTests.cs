@@ -17,8 +17,7 @@ namespace bridavel.Tests
         [Fact]
         public void DiscountCodesChangeThePricesTheStoreGives()
         {
-            using var device = new DeviceSession();
-            ToTheTabs.Skip(device);
+            using var device = new DeviceSession().SkipToTabs();
             OpenPremium(device);
             Assert.True(device.Shows("29.99/year") && device.Shows("3.99/month"), device.Screen);
 
@@ -48,8 +47,7 @@ namespace bridavel.Tests
         [Fact]
         public void AnAnonymousUserIsSentToLogInAndTheLinksOpen()
         {
-            using var device = new DeviceSession();
-            ToTheTabs.Skip(device);
+            using var device = new DeviceSession().SkipToTabs();
             OpenPremium(device);
 
             device.Tap("MANAGE EXISITING SUBSCRIPTION");
@@ -70,8 +68,7 @@ namespace bridavel.Tests
         [Fact]
         public void AnUnpaidPurchaseUnlocksNothingAndNothingIsRestored()
         {
-            using var device = new DeviceSession();
-            AccountTests.SignUp(device, "cook@example.com", "secret123", newsletter: true);
+            using var device = DeviceSession.SignedUp();
             OpenPremium(device);
 
             device.Tap("Buy Yearly");
@@ -93,8 +90,7 @@ namespace bridavel.Tests
         [Fact]
         public void AnAnonymousUserSeesAnAdvertBeforeEachRecipe()
         {
-            using var device = new DeviceSession();
-            ToTheTabs.Skip(device);
+            using var device = new DeviceSession().SkipToTabs();
             device.Tap("Free");
             device.Tap("Banana Overnight Oats");
             Assert.True(device.Shows("Advertisement"), device.Screen);
@@ -105,8 +101,7 @@ namespace bridavel.Tests
         [Fact]
         public void ASignedInUserWithoutAPurchaseSeesAnAdvertEveryThirdRecipe()
         {
-            using var device = new DeviceSession();
-            AccountTests.SignUp(device, "cook@example.com", "secret123", newsletter: true);
+            using var device = DeviceSession.SignedUp();
             device.Tap("Free");
             for (var view = 1; view <= 3; view++)
             {
@@ -121,11 +116,8 @@ namespace bridavel.Tests
         public void TheDailyCheckEndsASubscriptionWhoseReceiptTheStoreRefuses()
         {
             string dataDir;
-            using (var device = new DeviceSession())
-            {
-                AccountTests.SignUp(device, "cook@example.com", "secret123", newsletter: true);
+            using (var device = DeviceSession.SignedUp())
                 dataDir = device.DataDir;
-            }
             // A subscription recorded for this user as bought on another phone, with its store receipt.
             DeviceSession.EditJson(dataDir, "firebase-database.json", db =>
             {

@@ -9,8 +9,7 @@ namespace bridavel.Tests
         [Fact]
         public void APushMessageShowsANotificationThatOpensTheApp()
         {
-            using var device = new DeviceSession();
-            ToTheTabs.Skip(device);
+            using var device = new DeviceSession().SkipToTabs();
             device.Back();
             Assert.True(device.Shows("(the app is closed)"), device.Screen);
 
@@ -22,7 +21,7 @@ namespace bridavel.Tests
         }
 
         [Fact]
-        public void ANewTokenGoesToTheTokenService()
+        public void TheRefreshedTokenIsWrittenToTheLog()
         {
             using var device = new DeviceSession();
             var logcat = Path.Combine(device.DataDir, "logcat.txt");

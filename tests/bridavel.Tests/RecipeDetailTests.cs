@@ -15,23 +15,15 @@ namespace bridavel.Tests
         static string SignedUpCopy()
         {
             if (signedUpData == null)
-            {
-                using (var device = new DeviceSession())
-                {
-                    AccountTests.SignUp(device, "cook@example.com", "secret123", newsletter: true);
-                    Assert.True(device.Shows("[tab] Recipes"), device.Screen);
+                using (var device = DeviceSession.SignedUp())
                     signedUpData = device.DataDir;
-                }
-            }
-            var copy = Directory.CreateTempSubdirectory("bridavel-test-").FullName;
-            foreach (var file in Directory.GetFiles(signedUpData)) File.Copy(file, Path.Combine(copy, Path.GetFileName(file)));
-            return copy;
+            return DeviceSession.CopyData(signedUpData);
         }
 
         static DeviceSession OpenRecipe(string title, string dataDir = null, IDictionary<string, string> env = null)
         {
             var device = new DeviceSession(dataDir ?? SignedUpCopy(), env);
-            if (!device.Shows("[tab] Recipes")) { device.Tap("Skip for now"); device.Back(); }
+            if (!device.Shows("[tab] Recipes")) device.SkipToTabs();
             device.Do("tap " + ExactLine(device, "Free"));
             Open(device, title);
             Assert.True(device.Shows("Method"), device.Screen);

@@ -4,7 +4,7 @@ using static bridavel.Tests.DeviceSession;
 
 namespace bridavel.Tests
 {
-    /// <summary>The Recipes tab, categories, search, filters, the recipe view and favourites (jobs 9-14), driven through the device.</summary>
+    /// <summary>The Recipes tab, categories, search, filters, the recipe view and favourites, driven through the device.</summary>
     public class RecipeTests
     {
         const string Oats = "Banana Overnight Oats", Curry = "Chickpea and Spinach Curry", Chicken = "Garlic Chicken with Broccoli Rice",
@@ -12,23 +12,6 @@ namespace bridavel.Tests
         static readonly string[] All = { Oats, Curry, Chicken, Pasta, Cod, Scramble };
 
         // ---- helpers: the screen as a user reads it ----
-
-        /// <summary>A new device: "Skip for now" (anonymous sign-in), first-run help closed, the Recipes tab on top.</summary>
-        static DeviceSession SkipToRecipes()
-        {
-            var d = new DeviceSession();
-            d.Tap("Skip for now");
-            AccountTests.ToTabs(d);
-            return d;
-        }
-
-        /// <summary>A new device with an email account signed up (favourites need one), the Recipes tab on top.</summary>
-        static DeviceSession SignedUp()
-        {
-            var d = new DeviceSession();
-            AccountTests.SignUp(d, "cook@example.com", "secret1", newsletter: false);
-            return d;
-        }
 
         /// <summary>Taps the k-th line (1-based) holding the text.</summary>
         internal static string TapNth(DeviceSession d, string text, int k)
@@ -69,12 +52,12 @@ namespace bridavel.Tests
             return Text(d.Lines[i + 1]);
         }
 
-        // ---- job 9: the Recipes tab home ----
+        // ---- the Recipes tab home ----
 
         [Fact]
         public void RecipesTabShowsCategoryCountsAndStoriesThatOpenWhatTheyPoint()
         {
-            using var d = SkipToRecipes();
+            using var d = new DeviceSession().SkipToTabs();
             Assert.Equal("6", Count(d, "All Recipes"));
             Assert.Equal("2", Count(d, "Free"));
             Assert.Equal("3", Count(d, "Vegetarian"));
@@ -140,7 +123,7 @@ namespace bridavel.Tests
         [Fact]
         public void PremiumBannerEveryThirdVisitAndPaceBannerUntilDismissed()
         {
-            using var d = SkipToRecipes();
+            using var d = new DeviceSession().SkipToTabs();
             void Visit()
             {
                 d.Tap("[tab] Favourites");
@@ -178,13 +161,13 @@ namespace bridavel.Tests
             }
         }
 
-        // ---- job 10: a category and its layouts ----
+        // ---- a category and its layouts ----
 
         [Fact]
         public void CategoryListsItsRecipesAndKeepsTheChosenLayout()
         {
             string dir;
-            using (var d = SkipToRecipes())
+            using (var d = new DeviceSession().SkipToTabs())
             {
                 d.Tap("Vegetarian");
                 Assert.True(d.Shows("== Filtered Recipes (back) =="), d.Screen);
@@ -207,12 +190,12 @@ namespace bridavel.Tests
             }
         }
 
-        // ---- job 11: search ----
+        // ---- search ----
 
         [Fact]
         public void SearchByKeyboardAndButtonThenClear()
         {
-            using var d = SkipToRecipes();
+            using var d = new DeviceSession().SkipToTabs();
             TapNth(d, "[ tap area ]", 1);
             Assert.True(d.Shows("-- popup --"), d.Screen);
             d.Type("Entry: (Search)", "spinach");   // the keyboard's search key
@@ -235,7 +218,7 @@ namespace bridavel.Tests
         [Fact]
         public void SearchMatchesEveryWordAndAlternativeWords()
         {
-            using var d = SkipToRecipes();
+            using var d = new DeviceSession().SkipToTabs();
             TapNth(d, "[ tap area ]", 1);
             d.Type("Entry: (Search)", "fish");      // no title says fish; cod is one
             Assert.Equal(new[] { Cod }, Recipes(d));
@@ -253,12 +236,12 @@ namespace bridavel.Tests
             Assert.True(d.Shows("== Search : zzz (back) =="), d.Screen);
         }
 
-        // ---- job 12: filters ----
+        // ---- filters ----
 
         [Fact]
         public void FilterCountsLiveAndAChipTapRemovesItsTag()
         {
-            using var d = SkipToRecipes();
+            using var d = new DeviceSession().SkipToTabs();
             d.Tap("All Recipes");
             d.Tap("Tap + to add filter");
             Assert.True(d.Shows("Total Filtered Recipes : 6"), d.Screen);
@@ -292,12 +275,12 @@ namespace bridavel.Tests
             Assert.Equal(Sorted(All), Recipes(d));
         }
 
-        // ---- job 13: the recipe view ----
+        // ---- the recipe view ----
 
         [Fact]
         public void RecipeOpensWithItsSectionsImageVideoAndTagsAndJoinsRecents()
         {
-            using var d = SkipToRecipes();
+            using var d = new DeviceSession().SkipToTabs();
             d.Tap("All Recipes");
             TapIconOf(d, Oats, "fas-info-circle");
             Assert.True(d.Shows("-- popup --") && d.Shows("Recipe Categories") && d.Shows("Breakfast") && d.Shows("Snacks"), d.Screen);
@@ -328,7 +311,7 @@ namespace bridavel.Tests
         [Fact]
         public void LockedRecipeAsksToGoPremium()
         {
-            using var d = SkipToRecipes();
+            using var d = new DeviceSession().SkipToTabs();
             d.Tap("All Recipes");
             Assert.Equal("fas-lock", Above(d, Curry));
             Assert.NotEqual("fas-lock", Above(d, Oats));
@@ -341,12 +324,12 @@ namespace bridavel.Tests
             Assert.True(d.Shows("Buy Monthly"), d.Screen);
         }
 
-        // ---- job 14: favourites ----
+        // ---- favourites ----
 
         [Fact]
         public void FavouritesStarredFromListAndRecipeShowInTheirTab()
         {
-            using var d = SignedUp();
+            using var d = SignedUp();   // favourites need an account
             d.Tap("All Recipes");
             TapIconOf(d, Oats, "far-star");
             Assert.Equal("fas-star", Above(d, Oats));
@@ -386,7 +369,7 @@ namespace bridavel.Tests
         [Fact]
         public void AnonymousUserIsAskedToLogInToStar()
         {
-            using var d = SkipToRecipes();
+            using var d = new DeviceSession().SkipToTabs();
             d.Tap("All Recipes");
             TapIconOf(d, Oats, "far-star");
             Assert.True(d.Shows("Not Logged In"), d.Screen);

@@ -1,18 +1,10 @@
-// The shopping list jobs (JOBS.md 21-23), driven through the stand-in device as a user does.
+// The shopping list (recipe and personal items, amounts, clearing, sharing), driven through the stand-in device as a user does.
 using Xunit;
 
 namespace bridavel.Tests
 {
     public class ShoppingTests
     {
-        // A new account signed up from the welcome screen, past the first-run help, on the Recipes tab.
-        static DeviceSession SignedUp()
-        {
-            var device = new DeviceSession();
-            AccountTests.SignUp(device, "shopper@example.com", "secret123", newsletter: true);
-            return device;
-        }
-
         // The Free recipe's add-to-shopping button (taking the one free try it offers first, when it does).
         static void AddFromRecipe(DeviceSession device, string recipe, bool freeTry)
         {
@@ -38,7 +30,7 @@ namespace bridavel.Tests
         [Fact]
         public void ListShowsRecipeAndPersonalItemsTogetherOrByRecipe()
         {
-            using var device = SignedUp();
+            using var device = DeviceSession.SignedUp();
             AddFromRecipe(device, "Garlic Chicken", true);
             device.Tap("[tab] Shopping List");
             AddPersonal(device, "Milk");
@@ -58,7 +50,7 @@ namespace bridavel.Tests
         public void RecipeAddedAgainAfterARestartAddsToItsAmounts()
         {
             string dir;
-            using (var device = SignedUp())
+            using (var device = DeviceSession.SignedUp())
             {
                 dir = device.DataDir;
                 AddFromRecipe(device, "Garlic Chicken", true);
@@ -76,7 +68,7 @@ namespace bridavel.Tests
         public void PersonalItemIsAddedRenamedTickedAndClearedAndTheListIsKept()
         {
             string dir;
-            using (var device = SignedUp())
+            using (var device = DeviceSession.SignedUp())
             {
                 dir = device.DataDir;
                 device.Tap("[tab] Shopping List");
@@ -109,7 +101,7 @@ namespace bridavel.Tests
         public void AmountsAreEditedPerRecipeOrTogetherAndTheWholeListCleared()
         {
             string dir;
-            using (var device = SignedUp())
+            using (var device = DeviceSession.SignedUp())
             {
                 dir = device.DataDir;
                 AddFromRecipe(device, "Garlic Chicken", true);
@@ -153,7 +145,7 @@ namespace bridavel.Tests
         [Fact]
         public void ListIsSharedByEmailCombinedOrPerRecipe()
         {
-            using var device = SignedUp();
+            using var device = DeviceSession.SignedUp();
             device.Tap("[tab] Shopping List");
             Share(device);
             device.Tap("Share Combined List");
@@ -177,7 +169,7 @@ namespace bridavel.Tests
         [Fact]
         public void AmountThatIsNotANumberIsRefusedAndZeroLeavesTheName()
         {
-            using (var device = SignedUp())
+            using (var device = DeviceSession.SignedUp())
             {
                 AddFromRecipe(device, "Garlic Chicken", true);
                 device.Tap("[tab] Shopping List");
@@ -197,10 +189,8 @@ namespace bridavel.Tests
         [Fact]
         public void AnonymousUserIsAskedToLogInToAddAnItem()
         {
-            using (var anon = new DeviceSession())
+            using (var anon = new DeviceSession().SkipToTabs())
             {
-                anon.Tap("Skip for now");
-                anon.Back();
                 anon.Tap("[tab] Shopping List");
                 anon.Tap("Add Item");
                 Assert.True(anon.Shows("Not Logged In"), anon.Screen);
