@@ -33,8 +33,5 @@ namespace Google.Services
         {
             lock (AndroidStandIn.Host.ExternalActivities) AndroidStandIn.Host.ExternalActivities[action] = answer;
         }
-
-        /// Writes a file whole, through a temporary file, so a reader never sees half of it.
-        public static void WriteFile(string path, string text) => AndroidStandIn.Host.WriteFile(path, text);
     }
 }

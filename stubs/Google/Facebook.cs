@@ -1,8 +1,8 @@
 // Stands in for the Facebook SDK (Xamarin.Facebook, Xamarin.Facebook.Login, Xamarin.Facebook.Internal).
 // The device has at most one Facebook account, named by BRIDAVEL_FACEBOOK_ACCOUNT (an email). Logging in
 // starts the device's Facebook login screen for a result; the callback manager reads that result and calls
-// the registered callback: OnSuccess with an access token for the account, or, with none, OnCancel. Graph
-// requests for "/<user id>" answer with that account's profile.
+// the registered callback: OnSuccess with an access token (the account's email), or, with none,
+// OnCancel. Graph requests for "/<user id>" answer with that account's profile.
 using System;
 using System.Collections.Generic;
 using Google.Services;
@@ -167,7 +167,7 @@ namespace Xamarin.Facebook.Login
                 var data = new Android.Content.Intent();
                 data.PutExtra("email", email);
                 data.PutExtra("userId", ((uint)email.ToLowerInvariant().GetHashCode()).ToString());
-                data.PutExtra("token", IssuedCredentials.Issue(Firebase.Auth.FacebookAuthProvider.ProviderId, email));
+                data.PutExtra("token", email);
                 return Tuple.Create(Android.App.Result.Ok, data);
             });
         }

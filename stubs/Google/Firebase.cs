@@ -60,7 +60,7 @@ namespace Firebase.Iid
                     var file = DeviceServices.DataFile("instance-id.txt");
                     if (File.Exists(file)) return File.ReadAllText(file).Trim();
                     var token = Guid.NewGuid().ToString("N") + ":" + Guid.NewGuid().ToString("N");
-                    DeviceServices.WriteFile(file, token);
+                    AndroidStandIn.Host.WriteFile(file, token);
                     TellTokenService();
                     return token;
                 }

@@ -1,7 +1,8 @@
 // Stands in for Firebase Authentication (Firebase.Auth): a plain sign-in service on this device. It keeps
 // the accounts (email/password, anonymous, Google and Facebook) and the signed-in user in a file in the app
-// data folder; refusals throw the FirebaseAuth*Exception types with the service's messages. Emails it would
-// send (verification, password reset) are printed.
+// data folder, passwords as given; a Google or Facebook credential carries its account's email. Refusals
+// throw FirebaseAuthException with the service's messages. Emails it would send (verification, password
+// reset) are printed.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -75,7 +76,7 @@ namespace Firebase.Auth
                 if (FindByEmail(email) != null)
                     throw EmailInUse();
                 var account = NewAccount("password", email);
-                SetPassword(account, password);
+                account.Password = password;
                 return SignIn(account);
             });
         }
@@ -88,8 +89,8 @@ namespace Firebase.Auth
                 var account = FindByEmail(email);
                 if (account == null)
                     throw UserNotFound();
-                if (account.PasswordHash == null || !PasswordMatches(account, password))
-                    throw new FirebaseAuthInvalidCredentialsException("ERROR_WRONG_PASSWORD", "The password is invalid or the user does not have a password.");
+                if (account.Password == null || account.Password != password)
+                    throw new FirebaseAuthException("The password is invalid or the user does not have a password.");
                 return SignIn(account);
             });
         }
@@ -103,13 +104,14 @@ namespace Firebase.Auth
         {
             return Run(() =>
             {
-                if (credential == null || !IssuedCredentials.TryRedeem(credential.Provider, credential.Token, out var email))
-                    throw new FirebaseAuthInvalidCredentialsException("ERROR_INVALID_CREDENTIAL", "The supplied auth credential is malformed or has expired.");
+                if (string.IsNullOrEmpty(credential?.Token))
+                    throw new FirebaseAuthException("The supplied auth credential is malformed or has expired.");
+                var email = credential.Token;
                 var account = store.Accounts.FirstOrDefault(a => a.Provider == credential.Provider && Same(a.Email, email));
                 if (account == null)
                 {
                     if (FindByEmail(email) != null)
-                        throw new FirebaseAuthUserCollisionException("ERROR_ACCOUNT_EXISTS_WITH_DIFFERENT_CREDENTIAL", "An account already exists with the same email address but different sign-in credentials. Sign in using a provider associated with this email address.");
+                        throw new FirebaseAuthException("An account already exists with the same email address but different sign-in credentials. Sign in using a provider associated with this email address.");
                     account = NewAccount(credential.Provider, email);
                 }
                 return SignIn(account);
@@ -167,7 +169,7 @@ namespace Firebase.Auth
             {
                 var account = Signed(uid);
                 CheckPassword(password);
-                SetPassword(account, password);
+                account.Password = password;
                 Save();
                 return (IAuthResult)null;
             });
@@ -204,11 +206,11 @@ namespace Firebase.Auth
             return account;
         }
 
-        static FirebaseAuthInvalidUserException UserNotFound() =>
-            new FirebaseAuthInvalidUserException("ERROR_USER_NOT_FOUND", "There is no user record corresponding to this identifier. The user may have been deleted.");
+        static FirebaseAuthException UserNotFound() =>
+            new FirebaseAuthException("There is no user record corresponding to this identifier. The user may have been deleted.");
 
-        static FirebaseAuthUserCollisionException EmailInUse() =>
-            new FirebaseAuthUserCollisionException("ERROR_EMAIL_ALREADY_IN_USE", "The email address is already in use by another account.");
+        static FirebaseAuthException EmailInUse() =>
+            new FirebaseAuthException("The email address is already in use by another account.");
 
         static System.Threading.Tasks.Task<IAuthResult> Run(Func<IAuthResult> work)
         {
@@ -257,35 +259,18 @@ namespace Firebase.Auth
         static void CheckEmail(string email)
         {
             if (string.IsNullOrWhiteSpace(email))
-                throw new FirebaseAuthInvalidCredentialsException("ERROR_INVALID_EMAIL", "Given String is empty or null");
+                throw new FirebaseAuthException("Given String is empty or null");
             if (!Regex.IsMatch(email, @"^[^@\s]+@[^@\s]+\.[^@\s]+$"))
-                throw new FirebaseAuthInvalidCredentialsException("ERROR_INVALID_EMAIL", "The email address is badly formatted.");
+                throw new FirebaseAuthException("The email address is badly formatted.");
         }
 
         static void CheckPassword(string password)
         {
             if (password == null || password.Length < 6)
-                throw new FirebaseAuthWeakPasswordException("ERROR_WEAK_PASSWORD", "The given password is invalid. [ Password should be at least 6 characters ]");
+                throw new FirebaseAuthException("The given password is invalid. [ Password should be at least 6 characters ]");
         }
 
-        static void SetPassword(Account account, string password)
-        {
-            var salt = new byte[16];
-            using (var random = RandomNumberGenerator.Create()) random.GetBytes(salt);
-            account.Salt = Convert.ToBase64String(salt);
-            account.PasswordHash = Hash(password, salt);
-        }
-
-        static bool PasswordMatches(Account account, string password) =>
-            password != null && Hash(password, Convert.FromBase64String(account.Salt)) == account.PasswordHash;
-
-        static string Hash(string password, byte[] salt)
-        {
-            using (var kdf = new Rfc2898DeriveBytes(password, salt, 10000))
-                return Convert.ToBase64String(kdf.GetBytes(32));
-        }
-
-        void Save() => DeviceServices.WriteFile(file, JsonConvert.SerializeObject(store, Formatting.Indented));
+        void Save() => AndroidStandIn.Host.WriteFile(file, JsonConvert.SerializeObject(store, Formatting.Indented));
 
         internal class AccountStore
         {
@@ -299,8 +284,7 @@ namespace Firebase.Auth
             public string Provider;
             public string Email;
             public bool Anonymous;
-            public string Salt;
-            public string PasswordHash;
+            public string Password;
         }
     }
 
@@ -395,54 +379,6 @@ namespace Firebase.Auth
 
     public class FirebaseAuthException : FirebaseException
     {
-        public FirebaseAuthException(string code, string message) : base(message) { ErrorCode = code; }
-        public string ErrorCode { get; }
-    }
-
-    public class FirebaseAuthInvalidCredentialsException : FirebaseAuthException
-    {
-        public FirebaseAuthInvalidCredentialsException(string code, string message) : base(code, message) { }
-    }
-
-    public class FirebaseAuthInvalidUserException : FirebaseAuthException
-    {
-        public FirebaseAuthInvalidUserException(string code, string message) : base(code, message) { }
-    }
-
-    public class FirebaseAuthUserCollisionException : FirebaseAuthException
-    {
-        public FirebaseAuthUserCollisionException(string code, string message) : base(code, message) { }
-    }
-
-    public class FirebaseAuthWeakPasswordException : FirebaseAuthInvalidCredentialsException
-    {
-        public FirebaseAuthWeakPasswordException(string code, string message) : base(code, message) { }
-    }
-}
-
-namespace Google.Services
-{
-    /// The sign-in tokens that the Google and Facebook stand-ins hand out, each good for its account's email.
-    internal static class IssuedCredentials
-    {
-        static readonly Dictionary<string, (string provider, string email)> issued = new Dictionary<string, (string, string)>();
-
-        public static string Issue(string provider, string email)
-        {
-            var token = provider + "." + Guid.NewGuid().ToString("N");
-            lock (issued) issued[token] = (provider, email);
-            return token;
-        }
-
-        public static bool TryRedeem(string provider, string token, out string email)
-        {
-            email = null;
-            lock (issued)
-            {
-                if (token == null || !issued.TryGetValue(token, out var entry) || entry.provider != provider) return false;
-                email = entry.email;
-                return true;
-            }
-        }
+        public FirebaseAuthException(string message) : base(message) { }
     }
 }

@@ -53,11 +53,6 @@ namespace Firebase.Database
             return node;
         }
 
-        internal DataSnapshot Snapshot(string[] path)
-        {
-            lock (gate) return new DataSnapshot(path, Find(path)?.DeepClone());
-        }
-
         internal void Write(string[] path, JToken value)
         {
             lock (gate)
@@ -93,7 +88,7 @@ namespace Firebase.Database
                     }
                     node[path[path.Length - 1]] = value;
                 }
-                DeviceServices.WriteFile(file, root.ToString(Formatting.Indented));
+                AndroidStandIn.Host.WriteFile(file, root.ToString(Formatting.Indented));
                 foreach (var registration in registrations.ToList())
                     if (Related(registration.Path, path))
                         registration.Update(Find(registration.Path)?.DeepClone());
@@ -139,10 +134,7 @@ namespace Firebase.Database
                 last = current;
                 var path = Path;
                 if (Listener is IValueEventListener value)
-                {
-                    var snapshot = new DataSnapshot(path, current);
-                    DeviceServices.Post(() => value.OnDataChange(snapshot));
-                }
+                    PostValue(value, current);
                 else if (Listener is IChildEventListener child)
                 {
                     string previous = null;
@@ -162,10 +154,7 @@ namespace Firebase.Database
                 last = current;
                 var path = Path;
                 if (Listener is IValueEventListener value)
-                {
-                    var snapshot = new DataSnapshot(path, current);
-                    DeviceServices.Post(() => value.OnDataChange(snapshot));
-                }
+                    PostValue(value, current);
                 else if (Listener is IChildEventListener child)
                 {
                     var before = new DataSnapshot(path, old).ChildList().ToDictionary(c => c.Key);
@@ -183,6 +172,12 @@ namespace Firebase.Database
                     foreach (var gone in before.Values)
                         DeviceServices.Post(() => child.OnChildRemoved(gone));
                 }
+            }
+
+            void PostValue(IValueEventListener value, JToken current)
+            {
+                var snapshot = new DataSnapshot(Path, current);
+                DeviceServices.Post(() => value.OnDataChange(snapshot));
             }
         }
     }

@@ -1,6 +1,6 @@
 // Stands in for Google Sign-In (Android.Gms.Auth.Api, Android.Gms.Auth.Api.SignIn). The device has at most
 // one Google account, named by BRIDAVEL_GOOGLE_ACCOUNT (an email). The sign-in intent starts the device's
-// account chooser, which answers with that account and an ID token for it, or, with none, Canceled; the
+// account chooser, which answers with that account and an ID token (its email), or, with none, Canceled; the
 // answer is read back with GetSignInResultFromIntent (a missing account reads as status 12501, cancelled).
 using System;
 using Android.Gms.Auth.Api.SignIn;
@@ -39,7 +39,7 @@ namespace Android.Gms.Auth.Api
                 var data = new Android.Content.Intent();
                 data.PutExtra(AccountExtra, email);
                 if (intent.GetStringExtra("serverClientId") != null)
-                    data.PutExtra(TokenExtra, IssuedCredentials.Issue(Firebase.Auth.GoogleAuthProvider.ProviderId, email));
+                    data.PutExtra(TokenExtra, email);
                 return Tuple.Create(Android.App.Result.Ok, data);
             });
         }
