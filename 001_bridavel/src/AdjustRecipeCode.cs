@@ -430,7 +430,7 @@ namespace bridavel
                 {
                     validItem = false;
                     MasterObtetixntDetails ing = ObtetixntsDataSource.getObtetixnt(individualRecipe.tableObtetixntID[i]);
-                    if (validObtetixnt(ing.id) && validObtetixntList[i])
+                    if (ing != null && validObtetixnt(ing.id) && validObtetixntList[i])
                     {
                         validItem = true;
                     }
@@ -533,7 +533,7 @@ namespace bridavel
             {
                 validItem = false;
                 MasterObtetixntDetails ing = ObtetixntsDataSource.getObtetixnt(individualRecipe.tableObtetixntID[i]);
-                if (validObtetixnt(ing.id) && validObtetixntList[i])
+                if (ing != null && validObtetixnt(ing.id) && validObtetixntList[i])
                 {
                     validItem = true;
                 }
@@ -879,7 +879,7 @@ namespace bridavel
             {
                 validItem = false;
                 MasterObtetixntDetails ing = ObtetixntsDataSource.getObtetixnt(individualRecipe.tableObtetixntID[i]);
-                if (validObtetixnt(ing.id) && validObtetixntList[i])
+                if (ing != null && validObtetixnt(ing.id) && validObtetixntList[i])
                 {
                     validItem = true;
                 }

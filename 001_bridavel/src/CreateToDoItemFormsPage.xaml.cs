@@ -57,6 +57,7 @@ namespace bridavel
         protected override void OnAppearing()
         {
             base.OnAppearing();
+            model.todoListId = DocId;
             // Clears the text each time the popup is shown and focuses the entry so typing can
             // start at once.
             entryDetails.Text = "";

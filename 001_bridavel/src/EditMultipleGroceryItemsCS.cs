@@ -224,7 +224,7 @@ namespace bridavel
 
                 DoneEntry ingredNumber = new DoneEntry
                 {
-                    Text = string.Format("{0:0.#}", ti.obtetixntAmount.ToString()),
+                    Text = string.Format("{0:0.#}", ti.obtetixntAmount),
                     Placeholder = "Amount",
                     ReturnType = ReturnType.Next,
                     Keyboard = Keyboard.Numeric,

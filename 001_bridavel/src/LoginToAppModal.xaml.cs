@@ -162,7 +162,7 @@ namespace bridavel
                 else
                 {
                     // show error
-                    await base.DisplayAlert(AppResources.Error_Message, resultString, AppResources.OK);
+                    await base.DisplayAlert(AppResources.Error_Message, "An unknown error occured, please try again", AppResources.OK);
                     await Navigation.PopModalAsync();
                 }
             }

@@ -16,6 +16,7 @@ namespace bridavel
 		protected override void OnAppearing()
 		{
 			base.OnAppearing();
+			MessageLabel.Text = mesage;
 		}
 		protected override bool OnBackButtonPressed()
 		{

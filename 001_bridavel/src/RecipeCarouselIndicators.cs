@@ -98,7 +98,7 @@ namespace bridavel
 
 		void BackImg_SizeChanged(object sender, System.EventArgs e)
 		{
-			Init(0);
+			Init(lastPos);
 		}
 
 		private void Clear()
@@ -108,6 +108,7 @@ namespace bridavel
 
 		private void Init(int position)
 		{
+			introLabel.TextColor = Color.Gray;
 			obtetixntsLabel.TextColor = Color.Gray;
 			methodLabel.TextColor = Color.Gray;
 			tipsLabel.TextColor = Color.Gray;

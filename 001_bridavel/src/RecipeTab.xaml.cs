@@ -62,7 +62,7 @@ namespace bridavel
 					return true;
 				}
 
-				if (myCarousel != null)
+				if (myCarousel != null && tickerPosts != null)
 				{
 					if (iSkipFirstFires < 2)
 					{

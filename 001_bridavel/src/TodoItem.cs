@@ -214,8 +214,7 @@ namespace bridavel
             if (obj.recipeId > 0) objName = obj.obtetixntName;
             else objName = obj.name;
 
-            if (thisName == null || objName == null) return 0;
-            return thisName.CompareTo(objName);
+            return string.Compare(thisName, objName);
         }
     }
 }

@@ -224,7 +224,7 @@ namespace bridavel
                             }
                             else
                             {
-                                item.Name = mobtetixnt.name;
+                                temp.Name = mobtetixnt.name;
                             }
                         }
 
@@ -256,7 +256,7 @@ namespace bridavel
                             }
                             else
                             {
-                                item.Name = mobtetixnt.name;
+                                temp.Name = mobtetixnt.name;
                             }
                         }
 

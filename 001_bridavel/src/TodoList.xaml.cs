@@ -72,13 +72,13 @@ namespace bridavel
 		{
 			string res;
 			var action = await DisplayActionSheet("Share List", "Cancel", null, "Share Per Recipe", "Share Combined List");
-			if (action.Equals("Share Per Recipe"))
+			if (action == "Share Per Recipe")
 			{
 				App.ParseMethods.LogEvent("SharePerRecipe");
 				string items = TodoItemManager.DefaultManager.ShareShoppingList(1);
 				res = SendEmail(items, "Sharing shopping list split by recipe");
 			}
-			else if (action.Equals("Share Combined List"))
+			else if (action == "Share Combined List")
 			{
 				App.ParseMethods.LogEvent("ShareEntireList");
 				string items = TodoItemManager.DefaultManager.ShareShoppingList(0);
@@ -120,13 +120,13 @@ namespace bridavel
 		{
 			string res;
 			var action = await DisplayActionSheet("Delete Items", "Cancel", null, "Clear checked items", "Clear entire shopping list");
-			if (action.Equals("Clear checked items"))
+			if (action == "Clear checked items")
 			{
 				App.ParseMethods.LogEvent("DeleteCheckedItems");
 				TodoItemManager.DefaultManager.DeleteCheckedItems();
 				res = "Cleared all checked items";
 			}
-			else if (action.Equals("Clear entire shopping list"))
+			else if (action == "Clear entire shopping list")
 			{
 				App.ParseMethods.LogEvent("DeleteEntireList");
 				TodoItemManager.DefaultManager.DeleteEntireList();
@@ -256,6 +256,10 @@ namespace bridavel
 
 			if (items == null)
 			{
+				if (list != null)
+				{
+					list.IsRefreshing = false;
+				}
 				return;
 			}
 			items.Sort(delegate (TodoItem t1, TodoItem t2)
@@ -430,7 +434,7 @@ namespace bridavel
 							}
 							else
 							{
-								item.Name = singleObtetixnt.name;
+								newItem.Name = singleObtetixnt.name;
 							}
 						}
 						recipesCombined.Add(newItem);
@@ -457,7 +461,7 @@ namespace bridavel
 							}
 							else
 							{
-								item.Name = singleObtetixnt.name;
+								newItem.Name = singleObtetixnt.name;
 							}
 						}
 						bool replaced = false;

@@ -119,7 +119,7 @@ namespace Firebase.Auth
         }
 
         /// Prints the reset email it would send; an unknown address fails the task.
-        public SysTask SendPasswordResetEmail(string email)
+        public SysTask SendPasswordResetEmailAsync(string email)
         {
             return Run(() =>
             {

@@ -119,10 +119,10 @@ namespace bridavel.Tests
         public void SignUpStoresTheAccountAndTheNewsletterChoice()
         {
             using var device = new DeviceSession();
-            SignUp(device, "new@example.com", "abcdef", newsletter: false);
+            SignUp(device, "new@example.info", "abcdef", newsletter: false);
             device.Tap("[tab] Extras");
             Assert.True(device.Shows("Logout") && !device.Shows("Login"), device.Screen);
-            Assert.Contains("\"new@example.com\"", Stored(device, "firebase-auth.json"));
+            Assert.Contains("\"new@example.info\"", Stored(device, "firebase-auth.json"));
             Assert.Contains("\"emailSubscribed\": false", Stored(device, "firebase-database.json"));
         }
 
@@ -242,8 +242,8 @@ namespace bridavel.Tests
             d.Tap("User Management");
             Assert.True(d.Shows("Switch: off"), d.Screen);
             d.Tap("ExtraText: Change Email}");
-            Fill(d, "Email", "moved@example.com");
-            Fill(d, "Repeat Email", "moved@example.com");
+            Fill(d, "Email", "moved@example.info");
+            Fill(d, "Repeat Email", "moved@example.info");
             d.Tap("Change Email Address");
             Assert.Equal("Email Address Changed", Alert(d));
             d.Tap("ExtraText: Change Password}");
@@ -256,7 +256,7 @@ namespace bridavel.Tests
             Assert.Contains("\"emailSubscribed\": true", Stored(d, "firebase-database.json"));
             d.Tap("Logout");
             d.Tap("[ OK ]");
-            LogInToTabs(d, "moved@example.com", "newpass1");
+            LogInToTabs(d, "moved@example.info", "newpass1");
             d.Tap("[tab] Extras");
             d.Tap("User Management");
             Assert.True(d.Shows("Switch: on"), d.Screen);

@@ -134,7 +134,7 @@ namespace bridavel.Login
         {
             try
             {
-                if (Regex.Match(email, @"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,3})+)$").Success == true)
+                if (Regex.Match(email, @"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,})+)$").Success == true)
                 {
                     return true;
                 }

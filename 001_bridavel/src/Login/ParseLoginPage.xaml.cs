@@ -122,7 +122,7 @@ namespace bridavel.Login
         {
             try
             {
-                Regex regex = new Regex(@"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,3})+)$");
+                Regex regex = new Regex(@"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,})+)$");
                 Match match = regex.Match(email);
                 if (match.Success)
                     return true;
@@ -251,6 +251,7 @@ namespace bridavel.Login
 
         protected override void OnAppearing()
         {
+            MessagingCenter.Unsubscribe<ParseLoginPage, string>(this, "loginresult");
             MessagingCenter.Subscribe<ParseLoginPage, string>(this, "loginresult", async (sender, values) => {
 
                 showPleaseWait();

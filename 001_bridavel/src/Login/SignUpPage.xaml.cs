@@ -219,6 +219,7 @@ namespace bridavel.Login
 
 		protected override void OnAppearing()
 		{
+			MessagingCenter.Unsubscribe<SignUpPage, string>(this, "loginresult");
 			MessagingCenter.Subscribe<SignUpPage, string>(this, "loginresult", 
 				async (sender, values) => 
 				{
@@ -270,7 +271,7 @@ namespace bridavel.Login
 		{
 			try
 			{
-				string pattern = @"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,3})+)$";
+				string pattern = @"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,})+)$";
 
 				var match = Regex.Match(email, pattern);
 				if (match.Success)

@@ -479,7 +479,7 @@ namespace bridavel.Recipes
 
         private void setTitle()
         {
-            if (searchString.Length > 2)
+            if (searchString.Length > 1)
             {
                 Title = "Search : " + searchString;
             }

@@ -204,10 +204,10 @@ namespace bridavel.Droid
                 Firebase.Auth.AuthCredential credential = Firebase.Auth.FacebookAuthProvider.GetCredential(token.Token);
                 var result = await ParseStorage.Default.LoginUserAsync(credential);
                 // The profile email is fetched after the Firebase login. When LoginUserAsync
-                // returned null and an email came back, the account email is changed before the
-                // page is told.
+                // returned null and an email came back (a failed profile request gives an empty
+                // one), the account email is changed before the page is told.
                 var email = await GetProfileInfo();
-                if(result == null && email != null)
+                if(result == null && !string.IsNullOrEmpty(email))
                     await ParseStorage.Default.ChangeEmailAddress(email);
 
 

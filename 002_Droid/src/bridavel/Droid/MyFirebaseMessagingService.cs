@@ -28,8 +28,10 @@ namespace bridavel.Droid
         {
             base.OnMessageReceived(message);
 
-            // Only the notification body is used; the title is fixed in SendNotification.
-            SendNotification(message.GetNotification().Body);
+            // Only the notification body is used; the title is fixed in SendNotification. A message
+            // with no notification part (data only) shows nothing.
+            if (message.GetNotification() != null)
+                SendNotification(message.GetNotification().Body);
         }
 
         void SendNotification(string body)

@@ -326,15 +326,16 @@ namespace bridavel.Droid
 
         protected ParseStorage()
         {
-            Task.Run(async () =>
-            {
-            await Task.Yield();
-
             numServingsDictionary = new Dictionary<string, double>();
             favouritesDictionary = new Dictionary<string, bool>();
             servingsMetricDictionary = new Dictionary<int, editedServings>();
             servingsUSADictionary = new Dictionary<int, editedServings>();
             shoppingList = new Dictionary<string, TodoItem>();
+
+            Task.Run(async () =>
+            {
+            await Task.Yield();
+
             storage = FirebaseStorage.Instance;
             bCheckingSubState = false;
             bRefreshingTicker = false;
@@ -489,7 +490,7 @@ namespace bridavel.Droid
                 handleLoginAuth = false;
                 loginResultString = null;
 
-                FirebaseAuth.Instance.SendPasswordResetEmail(emailaddress.ToLower());
+                await FirebaseAuth.Instance.SendPasswordResetEmailAsync(emailaddress.ToLower());
 
                 handleLoginAuth = true;
 
@@ -1627,7 +1628,7 @@ namespace bridavel.Droid
                                 }
                                 else if (key == "id")
                                 {
-                                    todoItem.obtetixntName = (string)(child.Value);
+                                    todoItem.Id = (string)(child.Value);
                                 }
                                 else
                                 {
@@ -1733,7 +1734,7 @@ namespace bridavel.Droid
                                 }
                                 else if (key == "id")
                                 {
-                                    todoItem.obtetixntName = (string)(child.Value);
+                                    todoItem.Id = (string)(child.Value);
                                 }
                                 else
                                 {
