@@ -30,8 +30,9 @@ namespace bridavel.Droid
 
             // Only the notification body is used; the title is fixed in SendNotification. A message
             // with no notification part (data only) shows nothing.
-            if (message.GetNotification() != null)
-                SendNotification(message.GetNotification().Body);
+            var notification = message.GetNotification();
+            if (notification != null)
+                SendNotification(notification.Body);
         }
 
         void SendNotification(string body)
