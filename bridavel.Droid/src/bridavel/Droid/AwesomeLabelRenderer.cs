@@ -13,13 +13,13 @@ using bridavel.Droid;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
-[assembly: ExportRenderer(typeof(AwesomeLabel), typeof(AwesomeLabelRendeer))]
+[assembly: ExportRenderer(typeof(AwesomeLabel), typeof(AwesomeLabelRenderer))]
 namespace bridavel.Droid
 {
-    public class AwesomeLabelRendeer : LabelRenderer
+    public class AwesomeLabelRenderer : LabelRenderer
     {
 
-        public AwesomeLabelRendeer(Android.Content.Context context) : base(context)
+        public AwesomeLabelRenderer(Android.Content.Context context) : base(context)
         {
             AutoPackage = false;
         }
