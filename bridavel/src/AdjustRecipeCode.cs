@@ -186,7 +186,7 @@ namespace bridavel
                 resetObtetixnts(true);
             };
 
-            var recipeButton = new ExtendedIconButton
+            var saveButton = new ExtendedIconButton
             {
                 FontSize = 15,
                 TextColor = Color.White,
@@ -197,14 +197,14 @@ namespace bridavel
                 BackgroundColor = Color.FromHex("EF6C00"),
             };
 
-            recipeButton.Clicked += async (sender, e) =>
+            saveButton.Clicked += async (sender, e) =>
             {
                 await saveObtetixnts();
                 return;
             };
 
             titleBar.Children.Add(refreshButton, 1, 0);
-            titleBar.Children.Add(recipeButton, 2, 0);
+            titleBar.Children.Add(saveButton, 2, 0);
 
             navStack.Children.Add(backStack);
             navStack.Children.Add(titleLabel);
@@ -754,8 +754,8 @@ namespace bridavel
 
                 label.FontFamily = App.robotoLightFont;
 
-                int fingerFood = individualRecipe.tableObtetixntID[i];
-                if (validObtetixnt(fingerFood) && individualRecipe.tableMetricValues[i] > 0.0)
+                int obtetixntId = individualRecipe.tableObtetixntID[i];
+                if (validObtetixnt(obtetixntId) && individualRecipe.tableMetricValues[i] > 0.0)
                 {
                     recipeItemGrid.Children.Add(qtyEntry, 0, 0);
                     recipeItemGrid.Children.Add(metric, 1, 0);

@@ -26,39 +26,39 @@ namespace bridavel
 
     public class ObtetixntsDataSource
     {
-        private static List<MasterObtetixntDetails> l;
+        private static List<MasterObtetixntDetails> masterObtetixnts;
 
         public static MasterObtetixntDetails getObtetixnt(int offset)
         {
-            if (l == null)
+            if (masterObtetixnts == null)
             {
                 GetObtetixntList();
             }
-            else if (l.Count < 1)
+            else if (masterObtetixnts.Count < 1)
             {
                 GetObtetixntList();
             }
 
-            if (offset >= l.Count)
+            if (offset >= masterObtetixnts.Count)
             {
                 return null;
             }
 
-            return l[offset];
+            return masterObtetixnts[offset];
         }
 
         public static List<MasterObtetixntDetails> GetObtetixntList()
         {
-            if(l == null)
+            if(masterObtetixnts == null)
             {
-                l = new List<MasterObtetixntDetails>();
+                masterObtetixnts = new List<MasterObtetixntDetails>();
             }
-            else if(l.Count > 0)
+            else if(masterObtetixnts.Count > 0)
             {
-                return l;
+                return masterObtetixnts;
             }
-            l = App.ParseMethods.GetMasterObtetixnts();
-            return l;       
+            masterObtetixnts = App.ParseMethods.GetMasterObtetixnts();
+            return masterObtetixnts;       
         }
     }
 }

@@ -24,7 +24,7 @@ namespace bridavel
 		private readonly BoxView positionIndicator;
 		public enum State { Selected = 0, Unselected = 1 };
 
-		public RecipeCarouselIndicators(string[] passedTitles, BoxView indicat)
+		public RecipeCarouselIndicators(string[] passedTitles, BoxView indicator)
 		{
 			_indicators = new StackLayout { Orientation = StackOrientation.Horizontal, HorizontalOptions = LayoutOptions.FillAndExpand };
 			this.HorizontalOptions = LayoutOptions.CenterAndExpand;
@@ -34,10 +34,10 @@ namespace bridavel
 			this.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(2.5, GridUnitType.Star) });
 			this.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(2.5, GridUnitType.Star) });
 			titles = passedTitles;
-			introLabel = BuildString(State.Selected, 0);
-			obtetixntsLabel = BuildString(State.Unselected, 1);
-			methodLabel = BuildString(State.Unselected, 2);
-			tipsLabel = BuildString(State.Unselected, 3);
+			introLabel = BuildLabel(State.Selected, 0);
+			obtetixntsLabel = BuildLabel(State.Unselected, 1);
+			methodLabel = BuildLabel(State.Unselected, 2);
+			tipsLabel = BuildLabel(State.Unselected, 3);
 			this.Children.Add(introLabel, 0, 0);
 			this.Children.Add(obtetixntsLabel, 1, 0);
 			this.Children.Add(methodLabel, 2, 0);
@@ -54,9 +54,9 @@ namespace bridavel
 			BoxView tips = new BoxView { Color = Color.Transparent, HorizontalOptions = LayoutOptions.Fill, VerticalOptions = LayoutOptions.Fill };
 			tips.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(() => { Position = 3; }) });
 			this.Children.Add(tips, 3, 0);
-			positionIndicator = indicat;
+			positionIndicator = indicator;
 			Init(0);
-			obtetixntsLabel.SizeChanged += BackImg_SizeChanged;
+			obtetixntsLabel.SizeChanged += TitleLabel_SizeChanged;
 		}
 
 		public string SelectedIndicator
@@ -96,7 +96,7 @@ namespace bridavel
 			set { SetValue(ItemsSourceProperty, value); }
 		}
 
-		void BackImg_SizeChanged(object sender, System.EventArgs e)
+		void TitleLabel_SizeChanged(object sender, System.EventArgs e)
 		{
 			Init(lastPos);
 		}
@@ -152,7 +152,7 @@ namespace bridavel
 			Init(lastPos);
 		}
 
-		private Label BuildString(State state, int position)
+		private Label BuildLabel(State state, int position)
 		{
 			string fontfamily = "Roboto-Light";
 			int xwide = 660;

@@ -23,7 +23,7 @@ namespace bridavel
 				Orientation = StackOrientation.Vertical,
 				Padding = new Thickness(3)
 			};
-			Label lbl_Macros = new Label
+			Label lbl_Intro = new Label
 			{
 				Text = individualRecipe.introText,
 				TextColor = Color.Black,
@@ -31,8 +31,8 @@ namespace bridavel
 				HorizontalTextAlignment = TextAlignment.Start,
 				LineBreakMode = LineBreakMode.WordWrap
 			};
-			lbl_Macros.FontFamily = App.robotoLightFont;
-			groupStack.Children.Add(lbl_Macros);
+			lbl_Intro.FontFamily = App.robotoLightFont;
+			groupStack.Children.Add(lbl_Intro);
 
 
 			if (individualRecipe.youtube != null && individualRecipe.youtube.Length > 1)

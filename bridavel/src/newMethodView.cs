@@ -27,7 +27,7 @@ namespace bridavel
 				Orientation = StackOrientation.Vertical,
 				Padding = new Thickness(3)
 			};
-			var methodLabel = new Grid()
+			var headerGrid = new Grid()
 			{
 				RowSpacing = 1,
 				ColumnSpacing = 1,
@@ -35,9 +35,9 @@ namespace bridavel
 				BackgroundColor = Color.White,
 				HeightRequest = 50
 			};
-			methodLabel.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Auto) });
-			methodLabel.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(40, GridUnitType.Star) });
-			methodLabel.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(60, GridUnitType.Star) });
+			headerGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Auto) });
+			headerGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(40, GridUnitType.Star) });
+			headerGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(60, GridUnitType.Star) });
 			ExtendedLabel lbl_Method = new ExtendedLabel
 			{
 				Text = "Method",
@@ -46,7 +46,7 @@ namespace bridavel
 				Margin = new Thickness(2, 8, 5, 10)
 			};
 			lbl_Method.FontFamily = App.robotoBoldFont;
-			methodLabel.Children.Add(lbl_Method, 0, 0);
+			headerGrid.Children.Add(lbl_Method, 0, 0);
 			ExtendedIconButton resetButton = new ExtendedIconButton()
 			{
 				TextColor = Color.White,
@@ -74,26 +74,26 @@ namespace bridavel
 				MessagingCenter.Send<newMethodView, int>(this, "ScrollPic", 1);
 			};
 
-			methodLabel.Children.Add(resetButton, 1, 0);
+			headerGrid.Children.Add(resetButton, 1, 0);
 
-			groupStack.Children.Add(methodLabel);
+			groupStack.Children.Add(headerGrid);
 
 			var tapGestureRecognizer = new TapGestureRecognizer();
 			tapGestureRecognizer.Tapped += (s, e) =>
 			{
 				App.ParseMethods.LogEvent("ViewRecipeCrossOffItem");
-				var Labelsent = s as Label;
+				var tappedLabel = s as Label;
 				int index = 0;
 				index = 0;
 				for (; index < methodLabels.Count(); index++)
 				{
-					if (Labelsent == methodLabels[index])
+					if (tappedLabel == methodLabels[index])
 					{
 						break;
 					}
 				}
 				bool bCrossItOff = false;
-				if (Labelsent.TextDecorations == TextDecorations.None)
+				if (tappedLabel.TextDecorations == TextDecorations.None)
 				{
 					bCrossItOff = false;
 				}
@@ -104,15 +104,15 @@ namespace bridavel
 				bCrossItOff = !bCrossItOff;
 				if (!bCrossItOff)
 				{
-					Labelsent.TextColor = Color.Black;
-					Labelsent.TextDecorations = TextDecorations.None;
+					tappedLabel.TextColor = Color.Black;
+					tappedLabel.TextDecorations = TextDecorations.None;
 				}
 				else
 				{
-					Labelsent.TextColor = Color.Gray;
-					Labelsent.TextDecorations = TextDecorations.Strikethrough;
+					tappedLabel.TextColor = Color.Gray;
+					tappedLabel.TextDecorations = TextDecorations.Strikethrough;
 				}
-				Labelsent.Text = Labelsent.Text + " ";
+				tappedLabel.Text = tappedLabel.Text + " ";
 				string methodKey = "method-" + individualRecipe.id.ToString() + "-" + index.ToString();
 				CookSettings.AppSettings.AddOrUpdateValue(methodKey, bCrossItOff);
 			};

@@ -516,8 +516,7 @@ namespace bridavel
                 }
                 else
                 {
-                    var getDevice = Device.RuntimePlatform;
-                    if (getDevice == Device.iOS)
+                    if (Device.RuntimePlatform == Device.iOS)
                     {
                         Alert("Sorry", "Sorry your device does not have HealthKit available", "OK");
                     }
@@ -713,7 +712,7 @@ namespace bridavel
         CheckBox makeCheckBox(int offset)
         {            
             var keyString = "obtetixnts-" + this.individualRecipe.id + "-" + offset;
-            bool val = CookSettings.AppSettings.GetValueOrDefault(keyString, true);
+            bool isChecked = CookSettings.AppSettings.GetValueOrDefault(keyString, true);
             var retval = new CheckBox
             {
                 WidthRequest = 35,
@@ -721,7 +720,7 @@ namespace bridavel
                 HorizontalOptions = LayoutOptions.CenterAndExpand,
                 VerticalOptions = LayoutOptions.StartAndExpand,
                 HeightRequest = 35,
-                Checked = val
+                Checked = isChecked
             };
             allCheckBox.Add(retval);
 
@@ -1298,8 +1297,7 @@ namespace bridavel
             }
             else
             {
-                var getDevice = Device.RuntimePlatform;
-                if (getDevice == Device.iOS)
+                if (Device.RuntimePlatform == Device.iOS)
                 {
                     Alert("Sorry", "Sorry your device does not have HealthKit available", "OK");
                 }

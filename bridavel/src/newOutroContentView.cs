@@ -103,17 +103,17 @@ namespace bridavel
 
 		Grid makeItem(string name)
 		{
-			var methodLineGrid = new Grid
+			var categoryLineGrid = new Grid
 			{
 				RowSpacing = 1,
 				ColumnSpacing = 1
 			};
-			methodLineGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Auto) });
-			methodLineGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Auto) });
-			methodLineGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
-			methodLineGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
-			methodLineGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
-			methodLineGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+			categoryLineGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Auto) });
+			categoryLineGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Auto) });
+			categoryLineGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+			categoryLineGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+			categoryLineGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+			categoryLineGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
 
 
 
@@ -127,7 +127,7 @@ namespace bridavel
 			};
 			lbl_Star.FontFamily = App.robotoLightFont;
 
-			ExtendedLabel lbl_Method = new ExtendedLabel()
+			ExtendedLabel lbl_Category = new ExtendedLabel()
 			{
 				Text = name,
 				TextColor = Color.Black,
@@ -135,11 +135,11 @@ namespace bridavel
 				IsStrikeThrough = false,
 				Margin = new Thickness(2, 2, 2, 2)
 			};
-			lbl_Method.FontFamily = App.robotoLightFont;
-			methodLineGrid.Children.Add(lbl_Star, 0, 0);
-			methodLineGrid.Children.Add(lbl_Method, 1, 0);
-			Grid.SetColumnSpan(lbl_Method, 4);
-			return methodLineGrid;
+			lbl_Category.FontFamily = App.robotoLightFont;
+			categoryLineGrid.Children.Add(lbl_Star, 0, 0);
+			categoryLineGrid.Children.Add(lbl_Category, 1, 0);
+			Grid.SetColumnSpan(lbl_Category, 4);
+			return categoryLineGrid;
 
 		}
 

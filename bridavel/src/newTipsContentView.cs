@@ -37,15 +37,15 @@ namespace bridavel
 
             for(int i = 0; i < individualRecipe.notes.Count(); i++)
             {
-                Grid recipeinput = new Grid();
-                recipeinput.RowSpacing = 1;
-                recipeinput.ColumnSpacing = 1;
-                recipeinput.RowDefinitions.Add(new RowDefinition() { Height = new GridLength(1, GridUnitType.Auto) });
-                recipeinput.ColumnDefinitions.Add(new ColumnDefinition() { Width = new GridLength(1, GridUnitType.Auto) });
-                recipeinput.ColumnDefinitions.Add(new ColumnDefinition() { Width = new GridLength(1, GridUnitType.Star) });
-                recipeinput.ColumnDefinitions.Add(new ColumnDefinition() { Width = new GridLength(1, GridUnitType.Star) });
-                recipeinput.ColumnDefinitions.Add(new ColumnDefinition() { Width = new GridLength(1, GridUnitType.Star) });
-                recipeinput.ColumnDefinitions.Add(new ColumnDefinition() { Width = new GridLength(1, GridUnitType.Star) });
+                Grid noteLineGrid = new Grid();
+                noteLineGrid.RowSpacing = 1;
+                noteLineGrid.ColumnSpacing = 1;
+                noteLineGrid.RowDefinitions.Add(new RowDefinition() { Height = new GridLength(1, GridUnitType.Auto) });
+                noteLineGrid.ColumnDefinitions.Add(new ColumnDefinition() { Width = new GridLength(1, GridUnitType.Auto) });
+                noteLineGrid.ColumnDefinitions.Add(new ColumnDefinition() { Width = new GridLength(1, GridUnitType.Star) });
+                noteLineGrid.ColumnDefinitions.Add(new ColumnDefinition() { Width = new GridLength(1, GridUnitType.Star) });
+                noteLineGrid.ColumnDefinitions.Add(new ColumnDefinition() { Width = new GridLength(1, GridUnitType.Star) });
+                noteLineGrid.ColumnDefinitions.Add(new ColumnDefinition() { Width = new GridLength(1, GridUnitType.Star) });
 
                 ExtendedLabel bulletpoint = new ExtendedLabel
                 {
@@ -67,11 +67,11 @@ namespace bridavel
                 };
                 notelabel.FontFamily = App.robotoLightFont;
 
-                recipeinput.Children.Add(bulletpoint, 0, 0);
-                recipeinput.Children.Add(notelabel, 1, 0);
+                noteLineGrid.Children.Add(bulletpoint, 0, 0);
+                noteLineGrid.Children.Add(notelabel, 1, 0);
                 Grid.SetColumnSpan(notelabel, 4);
 
-                frameHolderStackLayout.Children.Add(recipeinput);
+                frameHolderStackLayout.Children.Add(noteLineGrid);
             }
 
             MaterialFrame frameHolder = new MaterialFrame
