@@ -117,7 +117,7 @@ namespace bridavel
 
             mainView.Children.Add(saveButton);
 
-            if (Device.RuntimePlatform == "iOS")
+            if (Device.RuntimePlatform == Device.iOS)
             {
                 Thickness topandBottom = DependencyService.Get<IHelperClasses>(DependencyFetchTarget.GlobalInstance).SafeArea();
                 if (topandBottom.Top > 0)
@@ -203,7 +203,7 @@ namespace bridavel
                     Padding = new Thickness(5)
                 };
 
-                Label siungredientTitle = new Label
+                Label recipeNameLabel = new Label
                 {
                     TextColor = Color.Black,
                     FontSize = 18,
@@ -211,10 +211,10 @@ namespace bridavel
                     Margin = new Thickness(5),
                 };
 
-                siungredientTitle.FontFamily = robotoRegularFont;
+                recipeNameLabel.FontFamily = robotoRegularFont;
 
 
-                rowStack.Children.Add(siungredientTitle);
+                rowStack.Children.Add(recipeNameLabel);
 
                 StackLayout rowStack2 = new StackLayout
                 {
@@ -232,7 +232,7 @@ namespace bridavel
                     FontSize = 18,
                 };
 
-                Label obtetixntName = new Label
+                Label servingTypeLabel = new Label
                 {
                     TextColor = Color.Black,
                     FontSize = 22,
@@ -243,7 +243,7 @@ namespace bridavel
                 };
 
                 rowStack2.Children.Add(ingredNumber);
-                rowStack2.Children.Add(obtetixntName);
+                rowStack2.Children.Add(servingTypeLabel);
                 entryHolders.Add(ingredNumber);
                 rowStack.Children.Add(rowStack2);
                 mainColumn.Children.Add(rowStack);
@@ -292,18 +292,18 @@ namespace bridavel
 
             for (int i = 0; i < entryHolders.Count(); i++)
             {
-                TodoItem ti2 = groceryItems[i];
-                ti2.UserId = Extras.CookSettings.UserId;
-                ti2.obtetixntAmount = convertedNumbers[i];
-                if (ti2.obtetixntAmount > 0)
+                TodoItem groceryItem = groceryItems[i];
+                groceryItem.UserId = Extras.CookSettings.UserId;
+                groceryItem.obtetixntAmount = convertedNumbers[i];
+                if (groceryItem.obtetixntAmount > 0)
                 {
-                    ti2.Name = string.Format("{0:0.#} ", ti2.obtetixntAmount) + ti2.ServingType + " " + ti2.obtetixntName;
+                    groceryItem.Name = string.Format("{0:0.#} ", groceryItem.obtetixntAmount) + groceryItem.ServingType + " " + groceryItem.obtetixntName;
                 }
                 else
                 {
-                    ti2.Name = ti2.obtetixntName;
+                    groceryItem.Name = groceryItem.obtetixntName;
                 }
-                TodoItemManager.DefaultManager.SaveTaskAsync(ti2);
+                TodoItemManager.DefaultManager.SaveTaskAsync(groceryItem);
             }
 
             App.myShoppingTab.refreshList();

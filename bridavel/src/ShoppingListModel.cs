@@ -10,10 +10,10 @@ namespace bridavel
 
         public int CompareTo(ShoppingListModel obj)
         {
-            string objName = this.LongName;
-            string thisName = obj.LongName;
+            string thisName = this.LongName;
+            string objName = obj.LongName;
 
-            return objName.CompareTo(thisName);
+            return thisName.CompareTo(objName);
         }
     }
 }

@@ -68,7 +68,7 @@ namespace bridavel
 
             var shoppingListPersonal = new ShoppingListModel() {LongName = "Personal Items", ShortName = "Personal Items"};
             Dictionary<string, TodoItem> personalDictionary = new Dictionary<string, TodoItem>();
-            Dictionary<string, TodoItem> exitingObtetixntsDictionary = new Dictionary<string, TodoItem>();
+            Dictionary<string, TodoItem> existingObtetixntsDictionary = new Dictionary<string, TodoItem>();
 
             /* RECIPE SHOPPING LIST */
             var shoppingListObtetixnts = new ShoppingListModel()
@@ -77,8 +77,8 @@ namespace bridavel
             Dictionary<string, List<TodoItem>> dictionaryNotDone = new Dictionary<string, List<TodoItem>>();
 
             var tempList = new ShoppingListModel() {LongName = "Temp", ShortName = "Temp"};
-            var listByObtetixntGroup = new List<ShoppingListModel>();
-            var listByRecipeGroup = new List<int>();
+            var recipeGroups = new List<ShoppingListModel>();
+            var recipeGroupIds = new List<int>();
 
             foreach (TodoItem item in arrayItems)
             {
@@ -118,14 +118,14 @@ namespace bridavel
                 foreach (TodoItem item in tempList)
                 {
                     bool found = false;
-                    for (var i = 0; i < listByObtetixntGroup.Count(); i++)
+                    for (var i = 0; i < recipeGroups.Count(); i++)
                     {
-                        if (listByRecipeGroup[i] == item.recipeId)
+                        if (recipeGroupIds[i] == item.recipeId)
                         {
-                            listByObtetixntGroup[i].Add(item);
-                            if (!exitingObtetixntsDictionary.ContainsKey(item.Id))
+                            recipeGroups[i].Add(item);
+                            if (!existingObtetixntsDictionary.ContainsKey(item.Id))
                             {
-                                exitingObtetixntsDictionary.Add(item.Id, item);
+                                existingObtetixntsDictionary.Add(item.Id, item);
                             }
                             found = true;
                             break;
@@ -136,22 +136,22 @@ namespace bridavel
                     {
                         var recipeItem = App.getRecipe(item.recipeId);
 
-                        var shoppingList2 = new ShoppingListModel()
+                        var recipeGroup = new ShoppingListModel()
                             {LongName = recipeItem.title, ShortName = recipeItem.title};
-                        shoppingList2.Add(item);
-                        listByObtetixntGroup.Add(shoppingList2);
-                        listByRecipeGroup.Add(item.recipeId);
+                        recipeGroup.Add(item);
+                        recipeGroups.Add(recipeGroup);
+                        recipeGroupIds.Add(item.recipeId);
                         bObtetixnts = true;
 
-                        if (!exitingObtetixntsDictionary.ContainsKey(item.Id))
+                        if (!existingObtetixntsDictionary.ContainsKey(item.Id))
                         {
-                            exitingObtetixntsDictionary.Add(item.Id, item);
+                            existingObtetixntsDictionary.Add(item.Id, item);
                         }
                     }
                 }
 
-                listByObtetixntGroup.Sort((a, b) => a.CompareTo(b));
-                foreach (ShoppingListModel shoppingList in listByObtetixntGroup)
+                recipeGroups.Sort((a, b) => a.CompareTo(b));
+                foreach (ShoppingListModel shoppingList in recipeGroups)
                 {
                     string name = "   " + shoppingList.LongName;
 
@@ -178,8 +178,7 @@ namespace bridavel
                     {
                         if (!dictionaryDone.ContainsKey(item.obtetixntId.ToString()))
                         {
-                            var list2 = new List<TodoItem>();
-                            dictionaryDone.Add(item.obtetixntId.ToString(), list2);
+                            dictionaryDone.Add(item.obtetixntId.ToString(), new List<TodoItem>());
                         }
 
                         dictionaryDone[item.obtetixntId.ToString()].Add(item);
@@ -189,8 +188,7 @@ namespace bridavel
                     {
                         if (!dictionaryNotDone.ContainsKey(item.obtetixntId.ToString()))
                         {
-                            var list2 = new List<TodoItem>();
-                            dictionaryNotDone.Add(item.obtetixntId.ToString(), list2);
+                            dictionaryNotDone.Add(item.obtetixntId.ToString(), new List<TodoItem>());
                         }
 
                         dictionaryNotDone[item.obtetixntId.ToString()].Add(item);
@@ -201,17 +199,17 @@ namespace bridavel
                 listObtetixntsDone = listObtetixntsDone.Distinct().ToList();
                 listObtetixntsNotDone = listObtetixntsNotDone.Distinct().ToList();
 
-                foreach (int idents in listObtetixntsDone)
+                foreach (int obtetixntId in listObtetixntsDone)
                 {
-                    List<TodoItem> list2 = dictionaryDone[idents.ToString()];
-                    if (list2.Count() > 0)
+                    List<TodoItem> obtetixntItems = dictionaryDone[obtetixntId.ToString()];
+                    if (obtetixntItems.Count() > 0)
                     {
-                        TodoItem temp = (list2[0].Clone() as TodoItem);
-                        temp.Id = "DONE-" + idents;
-                        temp.obtetixntId = idents;
+                        TodoItem temp = (obtetixntItems[0].Clone() as TodoItem);
+                        temp.Id = "DONE-" + obtetixntId;
+                        temp.obtetixntId = obtetixntId;
                         temp.obtetixntAmount = 0;
 
-                        foreach (TodoItem item in list2)
+                        foreach (TodoItem item in obtetixntItems)
                         {
                             temp.obtetixntAmount += item.obtetixntAmount;
                             MasterObtetixntDetails mobtetixnt =
@@ -233,17 +231,17 @@ namespace bridavel
                     }
                 }
 
-                foreach (int idents in listObtetixntsNotDone)
+                foreach (int obtetixntId in listObtetixntsNotDone)
                 {
-                    List<TodoItem> list2 = dictionaryNotDone[idents.ToString()];
-                    if (list2.Count() > 0)
+                    List<TodoItem> obtetixntItems = dictionaryNotDone[obtetixntId.ToString()];
+                    if (obtetixntItems.Count() > 0)
                     {
-                        TodoItem temp = (list2[0].Clone() as TodoItem);
-                        temp.Id = "NOTDONE-" + idents;
-                        temp.obtetixntId = idents;
+                        TodoItem temp = (obtetixntItems[0].Clone() as TodoItem);
+                        temp.Id = "NOTDONE-" + obtetixntId;
+                        temp.obtetixntId = obtetixntId;
                         temp.obtetixntAmount = 0;
 
-                        foreach (TodoItem item in list2)
+                        foreach (TodoItem item in obtetixntItems)
                         {
                             temp.obtetixntAmount += item.obtetixntAmount;
                             MasterObtetixntDetails mobtetixnt =

@@ -14,7 +14,7 @@ namespace bridavel
 {
 	public partial class TodoList : ContentPage
 	{
-		ObservableCollection<ShoppingListModel> _offsetsGroup;
+		ObservableCollection<ShoppingListModel> _grouped;
 		bool bRefreshType;
 		bool bShowing;
 		readonly Dictionary<string, List<TodoItem>> combinedItemsDone;
@@ -60,10 +60,10 @@ namespace bridavel
 
 		ObservableCollection<ShoppingListModel> grouped
 		{
-			get { return _offsetsGroup; }
+			get { return _grouped; }
 			set
 			{
-				_offsetsGroup = value;
+				_grouped = value;
 				OnPropertyChanged("grouped");
 			}
 		}
@@ -342,11 +342,11 @@ namespace bridavel
 					}
 					if (!added)
 					{
-						var itemTitle = App.getRecipe(itemPass.recipeId);
+						var recipe = App.getRecipe(itemPass.recipeId);
 						ShoppingListModel recipeGroupTemp = new ShoppingListModel()
 						{
-							LongName = itemTitle.title,
-							ShortName = itemTitle.title
+							LongName = recipe.title,
+							ShortName = recipe.title
 						};
 						recipeGroupTemp.Add(itemPass);
 						recipeGroups.Add(recipeGroupTemp);
@@ -394,8 +394,7 @@ namespace bridavel
 					{
 						if (!combinedItemsDone.ContainsKey(item.obtetixntId.ToString()))
 						{
-							List<TodoItem> newItem = new List<TodoItem>();
-							combinedItemsDone.Add(item.obtetixntId.ToString(), newItem);
+							combinedItemsDone.Add(item.obtetixntId.ToString(), new List<TodoItem>());
 						}
 						combinedItemsDone[item.obtetixntId.ToString()].Add(item);
 						obtetixntIdSelected.Add(item.obtetixntId);
@@ -404,8 +403,7 @@ namespace bridavel
 					{
 						if (!combinedItemsNotDone.ContainsKey(item.obtetixntId.ToString()))
 						{
-							List<TodoItem> newItem = new List<TodoItem>();
-							combinedItemsNotDone.Add(item.obtetixntId.ToString(), newItem);
+							combinedItemsNotDone.Add(item.obtetixntId.ToString(), new List<TodoItem>());
 						}
 						combinedItemsNotDone[item.obtetixntId.ToString()].Add(item);
 						obtetixntIdSelectedNotDone.Add(item.obtetixntId);
@@ -667,7 +665,7 @@ namespace bridavel
 				recipesCombined.Remove(recipeIndividualDict[item.Id]);
 				if (recipesCombined.Count() == 0)
 				{
-					var noPersonalItem = new TodoItem
+					var noRecipesItem = new TodoItem
 					{
 						dividerVisible = false,
 						bigLabelVisible = true,
@@ -679,7 +677,7 @@ namespace bridavel
 						sectionId = -1,
 						todoListId = -1
 					};
-					recipesCombined.Add(noPersonalItem);
+					recipesCombined.Add(noRecipesItem);
 				}
 				return true;
 			}
