@@ -275,7 +275,7 @@ namespace bridavel
 
             mainView = new StackLayout();
 
-            if (Device.RuntimePlatform == "iOS")
+            if (Device.RuntimePlatform == Device.iOS)
             {
                 Thickness safeInsets = DependencyService.Get<IHelperClasses>().SafeArea();
 

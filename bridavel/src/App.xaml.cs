@@ -294,7 +294,7 @@ namespace bridavel
             {
                 // On iOS the image path gets an "images/" prefix, so "pasta.jpg" becomes
                 // "images/pasta.jpg". The passed-in items are changed in place.
-                if(Device.RuntimePlatform == "iOS")
+                if(Device.RuntimePlatform == Device.iOS)
                 {
                     rItem.fullImage = String.Format("images/{0}", rItem.fullImage);
                 }

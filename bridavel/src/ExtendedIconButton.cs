@@ -8,17 +8,13 @@ namespace bridavel
 {
     public class ExtendedIconButton: Button
     {
-        /// <summary>
-        /// Registered under the name ExtraIcon, so XAML and bindings use that name, not
-        /// IconProperty.
-        /// </summary>
-        public static readonly BindableProperty IconProperty =
+        public static readonly BindableProperty ExtraIconProperty =
             BindableProperty.Create(  nameof(ExtraIcon) ,typeof(string), typeof(ExtendedIconButton),"");
 
         public string ExtraIcon
         {
-            get => (string)GetValue(IconProperty);
-            set => SetValue(IconProperty, value);
+            get => (string)GetValue(ExtraIconProperty);
+            set => SetValue(ExtraIconProperty, value);
         }
 
 		public static readonly BindableProperty ExtraTextProperty =

@@ -48,7 +48,7 @@ namespace bridavel
 
         bool UserEmailSubscribedState();
 
-        Task setUserEmailSubscribedState(bool purchased);
+        Task setUserEmailSubscribedState(bool subscribed);
 
         Task UserPurchasedLean(bool state);
 

@@ -9,7 +9,7 @@ namespace bridavel
         {
             InitializeComponent();
 
-            if (Device.RuntimePlatform == "iOS")
+            if (Device.RuntimePlatform == Device.iOS)
             {
                 Thickness safeArea = DependencyService.Get<IHelperClasses>().SafeArea();
 

@@ -153,7 +153,7 @@ namespace bridavel
 					else
 					{
 						//ask for push notifications on IOS. Android doesn't need permission
-						if (Device.RuntimePlatform == "iOS")
+						if (Device.RuntimePlatform == Device.iOS)
 						{
 							if (CookSettings.AppSettings.GetValueOrDefault("showPushRequest", true))
 							{
@@ -450,7 +450,7 @@ namespace bridavel
 
 			Xamarin.Essentials.Preferences.Set("shownPaceBanner",true);
 
-			if (Device.RuntimePlatform == "iOS")
+			if (Device.RuntimePlatform == Device.iOS)
 			{
 				var url = "https://itunes.apple.com/app/running-pacer/id0000000000";
 				await Xamarin.Essentials.Browser.OpenAsync(url, new Xamarin.Essentials.BrowserLaunchOptions
@@ -463,7 +463,7 @@ namespace bridavel
 			}
 			else
 			{
-				if (Device.RuntimePlatform == "Android")
+				if (Device.RuntimePlatform == Device.Android)
 				{
 					var url = "https://play.google.com/store/apps/details?id=com.example.runningpacer";
 					await Xamarin.Essentials.Browser.OpenAsync(url, new Xamarin.Essentials.BrowserLaunchOptions

@@ -16,7 +16,7 @@ namespace bridavel.LaunchHelp
         {
             InitializeComponent();
             //need this because top of screen not sensitive on iPhones with no physical home button , adjust the StackLayout manually this way
-            if (Device.RuntimePlatform == "iOS")
+            if (Device.RuntimePlatform == Device.iOS)
             {
                 var thick = DependencyService.Get<IHelperClasses>().SafeArea();
                 if (thick.Top > 0)

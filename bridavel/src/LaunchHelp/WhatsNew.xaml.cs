@@ -11,7 +11,7 @@ namespace bridavel.LaunchHelp
         {
             InitializeComponent();
 
-            if (Device.RuntimePlatform == "iOS")
+            if (Device.RuntimePlatform == Device.iOS)
             {
                 var insets = DependencyService.Get<IHelperClasses>().SafeArea();
 

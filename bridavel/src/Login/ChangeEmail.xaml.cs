@@ -24,7 +24,7 @@ namespace bridavel.Login
 
             _bPressed = false;
 
-            if (Device.RuntimePlatform == "iOS")
+            if (Device.RuntimePlatform == Device.iOS)
             {
                 Thickness t = DependencyService.Get<IHelperClasses>().SafeArea();
 

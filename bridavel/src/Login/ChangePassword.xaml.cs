@@ -19,7 +19,7 @@ namespace bridavel.Login
             InitializeComponent();
             _bPressed = false;
 
-            if (Device.RuntimePlatform == "iOS")
+            if (Device.RuntimePlatform == Device.iOS)
             {
                 var safe = DependencyService.Get<IHelperClasses>().SafeArea();
                 if (safe.Top > 0)

@@ -33,7 +33,7 @@ namespace bridavel.Login
 
 			App.mySignUpPage = this;
 
-			if (Device.RuntimePlatform == "iOS")
+			if (Device.RuntimePlatform == Device.iOS)
 			{
 				Thickness padding = DependencyService.Get<IHelperClasses>().SafeArea();
 				if (padding.Top > 0)

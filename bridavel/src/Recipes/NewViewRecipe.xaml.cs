@@ -27,7 +27,7 @@ namespace bridavel.Recipes
 
             individualRecipe = App.getRecipe(recipeId);
             updateRecents();
-            if (Xamarin.Forms.Device.RuntimePlatform == "iOS")
+            if (Xamarin.Forms.Device.RuntimePlatform == Xamarin.Forms.Device.iOS)
             {
                 Thickness test = DependencyService.Get<IHelperClasses>().SafeArea();
                 
