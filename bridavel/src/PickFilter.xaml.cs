@@ -176,20 +176,20 @@ namespace bridavel
 		private int UpdateListAndCounts()
 		{
 			bool hasAnySelectedTags = false;
-			List<string> strTemp = new List<string>();
+			List<string> selectedTags = new List<string>();
 			int count = 0;
 			foreach (var item in workingList)
 			{
 
 				if (allCheckBox[count].Checked)
 				{
-					strTemp.Add(item.Tags);
+					selectedTags.Add(item.Tags);
 					hasAnySelectedTags = true;
 				}
 				count++;
 			}
 
-			string[] current = strTemp.ToArray();
+			string[] current = selectedTags.ToArray();
 			currentTags = current;
 			if (!hasAnySelectedTags)
 			{

@@ -1,8 +1,6 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-using extendedControls = bridavel.Effects;
-
 namespace bridavel
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]

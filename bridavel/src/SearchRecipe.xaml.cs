@@ -32,7 +32,7 @@ namespace bridavel
             {
                 // The delay lets a Cancel tap that caused the completion set pressedCancel before
                 // it is checked below.
-                await System.Threading.Tasks.Task.Delay((Int32)200);
+                await System.Threading.Tasks.Task.Delay(200);
 
                 if (pressedCancel)
                     return;
@@ -44,7 +44,7 @@ namespace bridavel
                     // open.
                     if (entryDetails.Text != null && entryDetails.Text.Length > 0)
                     {
-                        (entryDetails as Xamarin.Forms.Entry).Unfocus();
+                        entryDetails.Unfocus();
                         searchString = entryDetails.Text;
                         MessagingCenter.Send(this, "search", searchString);
 
@@ -56,7 +56,7 @@ namespace bridavel
 
             };
 
-            (entryDetails as Xamarin.Forms.Entry).Unfocus();
+            entryDetails.Unfocus();
             entryDetails.Text = "";
         }
 
@@ -72,7 +72,7 @@ namespace bridavel
             base.OnAppearing();
 
             entryDetails.Text = searchString;
-            (entryDetails as Xamarin.Forms.Entry).Focus();
+            entryDetails.Focus();
         }
 
 
@@ -80,7 +80,7 @@ namespace bridavel
         {
             if (entryDetails != null )
             {
-                (entryDetails as Xamarin.Forms.Entry).Unfocus();
+                entryDetails.Unfocus();
 
                 if (entryDetails != null)
                 {

@@ -29,14 +29,14 @@ namespace bridavel.Recipes
             updateRecents();
             if (Xamarin.Forms.Device.RuntimePlatform == Xamarin.Forms.Device.iOS)
             {
-                Thickness test = DependencyService.Get<IHelperClasses>().SafeArea();
+                Thickness safeArea = DependencyService.Get<IHelperClasses>().SafeArea();
                 
-                if (test.Top > 0 )
+                if (safeArea.Top > 0 )
                 {
                     
-                    titleBar.Padding = new Thickness(0, test.Top, 0, 0);
-                    test.Top = 0;
-                    this.Padding = test;
+                    titleBar.Padding = new Thickness(0, safeArea.Top, 0, 0);
+                    safeArea.Top = 0;
+                    this.Padding = safeArea;
                     
                 }
                 else
@@ -172,9 +172,9 @@ namespace bridavel.Recipes
         }
         private void ParallaxScrollViewOnScrolled(object sender, ScrolledEventArgs e)
         {
-            double rbg1 = 67;
-            double rbg2 = 160;
-            double rbg3 = 71;
+            double red = 67;
+            double green = 160;
+            double blue = 71;
             double opacity;
 
             if (e.ScrollY >= 300)
@@ -188,7 +188,7 @@ namespace bridavel.Recipes
                 opacity = 255 * tempOpacity;
             }
 
-            titleBar.BackgroundColor = Color.FromRgba(rbg1 / 255, rbg2 / 255, rbg3 / 255, opacity / 255);
+            titleBar.BackgroundColor = Color.FromRgba(red / 255, green / 255, blue / 255, opacity / 255);
             titleBarText.TextColor = Color.FromRgba(255, 255, 255, opacity / 255);
 
         }

@@ -30,7 +30,7 @@ namespace bridavel.Recipes
 
         public ICommand ItemTappedCommand { get; private set; }
 
-        private int selectedRecipedId;
+        private int selectedRecipeId;
 
         string[] tagFilters;
 
@@ -125,12 +125,12 @@ namespace bridavel.Recipes
             flView.FlowColumnTemplate = new RecipeGridPageSelector();
             flView.FlowItemsSource = gridViewModel.list;
             flView.BackgroundColor = Color.FromHex("#EEEEEE");
-            if (tabViewMode == 0)
+            if (tabViewMode == ViewType.LargeGridView)
             {
                 flView.SeparatorVisibility = SeparatorVisibility.None;
                 flView.SeparatorColor = Color.Black;
             }
-            else if (tabViewMode == 1)
+            else if (tabViewMode == ViewType.SmallGridView)
             {
                 flView.SeparatorVisibility = SeparatorVisibility.Default;
                 flView.SeparatorColor = Color.Black;
@@ -232,12 +232,12 @@ namespace bridavel.Recipes
                     }
                 }
 
-                if (tabViewMode == 0)
+                if (tabViewMode == ViewType.LargeGridView)
                 {
                     ChangeView.Source = FontAwesomeProCollections.ImageSource("fas-align-justify", Color.White);
 
                 }
-                else if (tabViewMode == 1)
+                else if (tabViewMode == ViewType.SmallGridView)
                 {
                     ChangeView.Source = FontAwesomeProCollections.ImageSource("fas-th-list", Color.White);
                 }
@@ -304,11 +304,11 @@ namespace bridavel.Recipes
                 }
 
                 int index = 0;
-                var detailstons = (flView.FlowItemsSource as IList<RecipeGridViewModel.ItemModel>);
+                var shownItems = (flView.FlowItemsSource as IList<RecipeGridViewModel.ItemModel>);
 
-                if (detailstons.Count > 1 && detailstons.Count > index)
+                if (shownItems.Count > 1 && shownItems.Count > index)
                 {
-                    flView.FlowScrollTo(detailstons[index], ScrollToPosition.Start, true);
+                    flView.FlowScrollTo(shownItems[index], ScrollToPosition.Start, true);
                 }
                 showHideFilters();
             });
@@ -404,7 +404,7 @@ namespace bridavel.Recipes
                 App.ParseMethods.LogEvent("RecipeGridMakeFavourite");
                 var passedModel = (RecipeGridViewModel.ItemModel) value;
                 gridViewModel.toggleFavourite(passedModel);
-                selectedRecipedId = passedModel.recipeId;
+                selectedRecipeId = passedModel.recipeId;
             }
         }
 
@@ -426,11 +426,11 @@ namespace bridavel.Recipes
             List<NewMasterTag> tagData = FrontPageDataSource.GetTagList(true, true);
             string tagNameRemove = string.Empty;
 
-            foreach (var tagsName in tagData)
+            foreach (var tag in tagData)
             {
-                if (tagsName.id == tagItemTapped.TagId)
+                if (tag.id == tagItemTapped.TagId)
                 {
-                    tagNameRemove = tagsName.Tags;
+                    tagNameRemove = tag.Tags;
                 }
             }
 
@@ -459,11 +459,11 @@ namespace bridavel.Recipes
                 setTitle();
                 gridViewModel.getList(tagFilters, true);
                 int index = 0;
-                var detail = (flView.FlowItemsSource as IList<RecipeGridViewModel.ItemModel>);
+                var shownItems = (flView.FlowItemsSource as IList<RecipeGridViewModel.ItemModel>);
 
-                if (detail.Count > 1 && detail.Count > index)
+                if (shownItems.Count > 1 && shownItems.Count > index)
                 {
-                    flView.FlowScrollTo(detail[index], ScrollToPosition.Start, true);
+                    flView.FlowScrollTo(shownItems[index], ScrollToPosition.Start, true);
                 }
 
                 showHideFilters();

@@ -431,12 +431,12 @@ namespace bridavel.Recipes
 
             public ICommand ObtetixntsCommand
             {
-                get { return (ICommand)showObtetixntsCommand; }
+                get { return showObtetixntsCommand; }
             }
 
             public ICommand FavouritesCommand
             {
-                get { return (ICommand)toggleFavCommand; }
+                get { return toggleFavCommand; }
             }
 
             public ImageSource ImageUrl { get; set; }
