@@ -7,16 +7,16 @@ namespace bridavel
 	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class PopUpMessagePage : Rg.Plugins.Popup.Pages.PopupPage
 	{
-		public string mesage { get; set; }
+		public string message { get; set; }
 		public PopUpMessagePage()
 		{
 			InitializeComponent();
-			MessageLabel.Text = mesage;
+			MessageLabel.Text = message;
 		}
 		protected override void OnAppearing()
 		{
 			base.OnAppearing();
-			MessageLabel.Text = mesage;
+			MessageLabel.Text = message;
 		}
 		protected override bool OnBackButtonPressed()
 		{

@@ -23,12 +23,12 @@ namespace bridavel.Extras
 
             if (Xamarin.Forms.Device.RuntimePlatform == Device.iOS)
             {
-                Thickness b = DependencyService.Get<IHelperClasses>().SafeArea();
-                if (b.Top > 0)
+                Thickness safeArea = DependencyService.Get<IHelperClasses>().SafeArea();
+                if (safeArea.Top > 0)
                 {
-                    navStack.Padding = new Thickness(0, b.Top, 0, 0);
-                    b.Top = 0;
-                    this.Padding = b;
+                    navStack.Padding = new Thickness(0, safeArea.Top, 0, 0);
+                    safeArea.Top = 0;
+                    this.Padding = safeArea;
                 }
                 else
                 {
@@ -73,7 +73,7 @@ namespace bridavel.Extras
             navStack.Children.Add(LoadingLabel);
 
 
-            var wV = new WebView
+            var webView = new WebView
             {
                 Source = new UrlWebViewSource
                 {
@@ -82,13 +82,13 @@ namespace bridavel.Extras
                 VerticalOptions = LayoutOptions.FillAndExpand
             };
 
-            wV.Navigating += WebOnNavigating;
-            wV.Navigated += WebOnEndNavigating;
+            webView.Navigating += WebOnNavigating;
+            webView.Navigated += WebOnEndNavigating;
 
 
             var mainStack = new StackLayout { Padding = new Thickness(0, 0, 0, 0) };
             mainStack.Children.Add(navStack);
-            mainStack.Children.Add(wV);
+            mainStack.Children.Add(webView);
             Content = mainStack;
 
         }

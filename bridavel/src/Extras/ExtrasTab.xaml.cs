@@ -134,10 +134,10 @@ namespace bridavel.Extras
 			{
 				var info = DependencyService.Get<IInfoService>();
 
-				var ver = info.AppVersionName;
-				var ver2 = info.AppVersionCode;
+				var versionName = info.AppVersionName;
+				var versionCode = info.AppVersionCode;
 
-				var yourVersionIs = AppResources.About_1 + ver + AppResources.About_2 + ver2 + AppResources.About_3;
+				var yourVersionIs = AppResources.About_1 + versionName + AppResources.About_2 + versionCode + AppResources.About_3;
 
 				yourVersionIs += "\nUser ID: " + App.ParseMethods.getParseUserID();
 

@@ -46,10 +46,10 @@ namespace bridavel.LaunchHelp
 
         protected override DataTemplate OnSelectTemplate(object item, BindableObject container)
         {
-            var increment = (int) item;
+            var position = (int) item;
 
 
-            return increment == 0 ? _templateOne : increment == 1 ? _templateTwo : _templateThree;
+            return position == 0 ? _templateOne : position == 1 ? _templateTwo : _templateThree;
         }
     }
 }

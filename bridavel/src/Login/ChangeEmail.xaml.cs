@@ -26,15 +26,15 @@ namespace bridavel.Login
 
             if (Device.RuntimePlatform == Device.iOS)
             {
-                Thickness t = DependencyService.Get<IHelperClasses>().SafeArea();
+                Thickness safeArea = DependencyService.Get<IHelperClasses>().SafeArea();
 
-                if (t.Top > 0)
+                if (safeArea.Top > 0)
                 {
 
-                    topStack.Padding = new Thickness(0, t.Top, 0, 0);
+                    topStack.Padding = new Thickness(0, safeArea.Top, 0, 0);
 
-                    t.Top = 0;
-                    Padding = t;
+                    safeArea.Top = 0;
+                    Padding = safeArea;
 
                 }
                 else

@@ -256,18 +256,16 @@ namespace bridavel.Login
 
                 showPleaseWait();
 
-                string resultString = values;
-
-                await HandleLoginResult(resultString);
+                await HandleLoginResult(values);
 
             });
 
-            if (StartupStyle == 1)
+            if (StartupStyle == StartupStates.GoogleSignIn)
             {
                 StartupStyle = 0;
                 OnGoogleSignIn(null, null);
             }
-            else if (StartupStyle == 2)
+            else if (StartupStyle == StartupStates.FacebookSignIn)
             {
                 StartupStyle = 0;
                 OnFacebookSignIn(null, null);

@@ -91,9 +91,9 @@ namespace bridavel.Login
 
 			try
 			{
-				string em1 = usernameEntry.Text;
-				string em2 = usernameEntryRepeat.Text;
-				if (em1.CompareTo(em2) != 0)
+				string email = usernameEntry.Text;
+				string emailRepeat = usernameEntryRepeat.Text;
+				if (email.CompareTo(emailRepeat) != 0)
 				{
 					await DisplayAlert("Sorry", "Your email addresses do not match", AppResources.OK);
 					return;
@@ -115,9 +115,9 @@ namespace bridavel.Login
 
 			try
 			{
-				string em1 = passwordEntry.Text;
-				string em2 = passwordEntryRepeat.Text;
-				if (em1.CompareTo(em2) != 0)
+				string password = passwordEntry.Text;
+				string passwordRepeat = passwordEntryRepeat.Text;
+				if (password.CompareTo(passwordRepeat) != 0)
 				{
 					await DisplayAlert("Sorry", "Your passwords do not match", AppResources.OK);
 					return;
@@ -228,17 +228,17 @@ namespace bridavel.Login
 				}
 			);
 
-			if (StartupStyle == 1)
+			if (StartupStyle == SignInStyle.Google)
 			{
 				OnGoogleSignIn(null, null);
 				StartupStyle = 0;
 			}
-			else if (StartupStyle == 2)
+			else if (StartupStyle == SignInStyle.Facebook)
 			{
 				StartupStyle = 0;
 				OnFacebookSignIn(null, null);
 			}
-			else if (StartupStyle == 3)
+			else if (StartupStyle == SignInStyle.SignUpAsAnonymousUser)
 			{
 				StartupStyle = 0;
 				OnPrivacyClicked(null, null);
