@@ -302,13 +302,13 @@ namespace bridavel.Droid
             userNode.Child(playSignatureId).SetValue(newValue);
         }
 
-        private static readonly ParseStorage todoServiceInstance = new ParseStorage();
+        private static readonly ParseStorage parseInstance = new ParseStorage();
 
         public static ParseStorage Default
         {
             get
             {
-                return todoServiceInstance;
+                return parseInstance;
             }
         }
 
@@ -1427,9 +1427,7 @@ namespace bridavel.Droid
 
             foreach (int key in obtetixnts.Keys)
             {
-                string stStr = obtetixnts[key].ToString();
-
-                recipeNode.Child(recipeId.ToString()).Child(key.ToString()).SetValue(stStr);
+                recipeNode.Child(recipeId.ToString()).Child(key.ToString()).SetValue(obtetixnts[key].ToString());
             }
 
         }
@@ -1564,7 +1562,7 @@ namespace bridavel.Droid
             {
                 if (snapshot != null)
                 {
-                    string recipeId = snapshot.Key;
+                    string itemId = snapshot.Key;
 
                     if (snapshot.ChildrenCount > 0)
                     {
@@ -1573,7 +1571,7 @@ namespace bridavel.Droid
                         try
                         {
                             todoItem = new TodoItem();
-                            todoItem.Id = recipeId;
+                            todoItem.Id = itemId;
 
                             var enumerator = snapshot.Children.Iterator();
 
@@ -1612,7 +1610,7 @@ namespace bridavel.Droid
                                 }
                                 else if (key == "obtetixntAmount")
                                 {
-                                    todoItem.obtetixntAmount = (double)(double)(child.Value);
+                                    todoItem.obtetixntAmount = (double)(child.Value);
                                 }
                                 else if (key == "obtetixntMeasurementTypeId")
                                 {
@@ -1670,7 +1668,7 @@ namespace bridavel.Droid
             {
                 if (snapshot != null)
                 {
-                    string recipeId = snapshot.Key;
+                    string itemId = snapshot.Key;
 
                     if (snapshot.ChildrenCount > 0)
                     {
@@ -1679,7 +1677,7 @@ namespace bridavel.Droid
                         try
                         {
                             todoItem = new TodoItem();
-                            todoItem.Id = recipeId;
+                            todoItem.Id = itemId;
 
                             var enumerator = snapshot.Children.Iterator();
 
@@ -1718,7 +1716,7 @@ namespace bridavel.Droid
                                 }
                                 else if (key == "obtetixntAmount")
                                 {
-                                    todoItem.obtetixntAmount = (double)(double)(child.Value);
+                                    todoItem.obtetixntAmount = (double)(child.Value);
                                 }
                                 else if (key == "obtetixntMeasurementTypeId")
                                 {
