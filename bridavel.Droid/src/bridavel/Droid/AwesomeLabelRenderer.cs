@@ -28,8 +28,7 @@ namespace bridavel.Droid
         {
             base.OnElementChanged(e);
             var label = (AwesomeLabel)Element;
-            var control = Control;
-            UpdateUi(label, control);
+            UpdateUi(label, Control);
         }
 
         protected override void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
@@ -43,8 +42,7 @@ namespace bridavel.Droid
                 e.PropertyName == Label.FormattedTextProperty.PropertyName ||
                 e.PropertyName == Label.FontSizeProperty.PropertyName)
             {
-                var control = Control;
-                UpdateUi(label, control);
+                UpdateUi(label, Control);
             }
         }
 

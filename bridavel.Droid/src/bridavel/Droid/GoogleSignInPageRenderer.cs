@@ -280,8 +280,8 @@ namespace bridavel.Droid
                 // A failed result is mapped from its status code to a user message. For example,
                 // status 7 yields "Network Error" and 12501 yields "User cancelled Sign in
                 // process. Please try again."
-                var number = GoogleResult.Status.StatusCode;
-                switch (number)
+                var statusCode = GoogleResult.Status.StatusCode;
+                switch (statusCode)
                 {
                     case 16: //error 16 - pressed back or cancelled process
                         errorMsg = "Signin cancelled, please try again";
@@ -310,13 +310,13 @@ namespace bridavel.Droid
                     case 6:     //error 6 - resolution required
                         errorMsg = "Error, please contact support code : 42";
                         break;
-                    case 12501: //error 12501 - user cancelled process
+                    case GoogleSignInStatusCodes.SignInCancelled: //error 12501 - user cancelled process
                         errorMsg = "User cancelled Sign in process. Please try again.";
                         break;
-                    case 12500: //error 12500 - signin failed.
+                    case GoogleSignInStatusCodes.SignInFailed: //error 12500 - signin failed.
                         errorMsg = "Signin Failed. Please try again.";
                         break;
-                    case 4: //error 4 - signin required. Login again please
+                    case CommonStatusCodes.SignInRequired: //error 4 - signin required. Login again please
                         errorMsg = "Signin required, please try again.";
                         break;
                     case 15: //error 15 - Timeout.
@@ -461,7 +461,7 @@ namespace bridavel.Droid
             // EnableAutoManage ties the client's connection to the activity's lifecycle under
             // googleSigninId; the sign-in intent is built from that client.
             var signInIntent = GoogleSignInApi.GetSignInIntent(mGoogleApiClient);
-            ((Activity)(FormsAppCompatActivity)Context).StartActivityForResult(signInIntent, 9001);
+            ((FormsAppCompatActivity)Context).StartActivityForResult(signInIntent, 9001);
 
             // The next call gets a new auto-manage id, so a new client is never registered under
             // an id this renderer already used on the activity.

@@ -103,7 +103,7 @@ namespace bridavel.Droid
 
             DeviceOrientationImplementation.Init();
             ImageCircle.Forms.Plugin.Droid.ImageCircleRenderer.Init();
-            var x = sw.ElapsedMilliseconds;
+            var formsInitMs = sw.ElapsedMilliseconds;
            
             sw.Stop();
 
@@ -116,7 +116,7 @@ namespace bridavel.Droid
             FFImageLoading.Forms.Platform.CachedImageRenderer.Init(true);
             FlowListView.Init();
             UserDialogs.Init(() => this);
-            var y = sw.ElapsedMilliseconds;
+            var pluginsInitMs = sw.ElapsedMilliseconds;
             sw.Stop();
 
             // HealthMethods gets this activity as both context and activity before App.Init
@@ -131,7 +131,7 @@ namespace bridavel.Droid
             // Runs before LoadApplication, so setJsonData already holds the recipe list when the
             // App is constructed.
             LoadJson();
-            var z = sw.ElapsedMilliseconds;
+            var loadJsonMs = sw.ElapsedMilliseconds;
             sw.Stop();
 
 
@@ -140,7 +140,7 @@ namespace bridavel.Droid
             sw.Start();
             LoadApplication(new bridavel.App());
 
-            var asd = sw.ElapsedMilliseconds;
+            var loadApplicationMs = sw.ElapsedMilliseconds;
             // Because of this await, everything below runs in a later continuation, after OnCreate
             // has returned to Android.
             await Task.Delay(1);
@@ -201,7 +201,7 @@ namespace bridavel.Droid
                 // The in-progress flag is cleared for every result under this code;
                 // ActivityResultOk runs only for Result.Ok.
                 HealthMethods.authInProgress = false;
-                if ((int)resultCode == (int)Result.Ok)
+                if (resultCode == Result.Ok)
                 {
                     HealthMethods.Default.ActivityResultOk();
                 }
@@ -260,7 +260,7 @@ namespace bridavel.Droid
                         results = fsr.ReadToEnd();
                     }
                     stopwatchTest.Stop();
-                    var a = stopwatchTest.ElapsedMilliseconds;
+                    var readRecipesMs = stopwatchTest.ElapsedMilliseconds;
                     stopwatchTest.Reset();
                     stopwatchTest.Start();
                     // Every recipe starts with bIsFav false; tags, method steps and the obtetixnt
@@ -297,7 +297,7 @@ namespace bridavel.Droid
                         }
                     }
                     stopwatchTest.Stop();
-                    var b = stopwatchTest.ElapsedMilliseconds;
+                    var parseRecipesMs = stopwatchTest.ElapsedMilliseconds;
                 }
                 catch
                 {

@@ -56,7 +56,7 @@ namespace bridavel.Droid
             // Kept in a field so the touch, focus and clear-button helpers can reach the native
             // EditText.
             thisEntryText = Control;
-            ((EditText)Control).SetSelection(((EditText)Control).Text.Length);
+            Control.SetSelection(Control.Text.Length);
 
             if (Control != null && base_entry != null)
             {
@@ -71,7 +71,7 @@ namespace bridavel.Droid
                 SetReturnType(base_entry);
 
                 /// Add a custom listener when a keyboard button is pressed.
-                ((TextView)Control).EditorAction += (object sender, TextView.EditorActionEventArgs args) =>
+                Control.EditorAction += (object sender, TextView.EditorActionEventArgs args) =>
                 {
                     // Next leaves the keyboard open so focus can move on; every other action hides
                     // the keyboard and unfocuses, and any failure there is swallowed.
@@ -92,8 +92,8 @@ namespace bridavel.Droid
                 };
 
                 /// Check for any text change on entry
-                ((TextView)Control).TextChanged += OnTextChanged;
-                ((global::Android.Views.View)Control).SetOnTouchListener(this);
+                Control.TextChanged += OnTextChanged;
+                Control.SetOnTouchListener(this);
             }
 
             // Sets the initial icon state from the text already present.
@@ -163,20 +163,20 @@ namespace bridavel.Droid
 
         void addClearButton()
         {
-            Drawable[] boundsArray;
+            Drawable[] drawables;
             // Reads all four drawables (left, top, right, bottom) so that only the right slot is
             // replaced.
-            boundsArray = thisEntryText.GetCompoundDrawables();
-            thisEntryText.SetCompoundDrawablesWithIntrinsicBounds(boundsArray[0], boundsArray[1], imgX, boundsArray[3]);
+            drawables = thisEntryText.GetCompoundDrawables();
+            thisEntryText.SetCompoundDrawablesWithIntrinsicBounds(drawables[0], drawables[1], imgX, drawables[3]);
         }
 
         void removeClearButton()
         {
-            Drawable[] boundsArray;
-            boundsArray = thisEntryText.GetCompoundDrawables();
+            Drawable[] drawables;
+            drawables = thisEntryText.GetCompoundDrawables();
             // Null in the right slot removes the icon; the other three slots are put back
             // unchanged.
-            thisEntryText.SetCompoundDrawablesWithIntrinsicBounds(boundsArray[0], boundsArray[1], null, boundsArray[3]);
+            thisEntryText.SetCompoundDrawablesWithIntrinsicBounds(drawables[0], drawables[1], null, drawables[3]);
         }
 
         void SetReturnType(ExtendedEntry entry)
